@@ -1,0 +1,45 @@
+using System;
+using System.Windows.Input;
+using System.Windows.Threading;
+using System.Threading;
+using System.Windows;
+using GeneralItems.Classes;
+using norleZo.ApplicationWide;
+
+namespace norleZo.AllCommands
+{
+    /// <summary>
+    /// Prints the colored plot using mode 2 of the shared saver and printer.
+    /// </summary>
+    public class PrintColoredCommand : ICommand
+    {
+        private const string fileNamePrint = "D://tempPrint.bmp";
+        
+        [field: NonSerializedAttribute()] 
+        public event EventHandler CanExecuteChanged;
+
+        public void OnCanExecuteChanged()
+        {
+            if (CanExecuteChanged != null)
+            {
+                if (Dispatcher.FromThread(Thread.CurrentThread) != AppResources.MyDispatcher)
+                    AppResources.MyDispatcher.Invoke(new Action(() => CanExecuteChanged(this, EventArgs.Empty)));
+                else
+                    CanExecuteChanged(this, EventArgs.Empty);
+            }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            // don't use this function - overriding the CanExecute function, always returning true
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            // Started without awaiting; skipped while the application is closing.
+            if (!AppFlagsAndLocks.IsAppClosing)
+                Singleton.VisualSaverAndPrinter.Instance.ColoredUIAsync(2);
+        }
+    }
+}

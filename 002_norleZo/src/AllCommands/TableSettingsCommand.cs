@@ -1,0 +1,39 @@
+using System;
+using System.Windows.Input;
+using System.Windows.Threading;
+using System.Threading;
+using norleZo.ApplicationWide;
+
+namespace norleZo.AllCommands
+{
+    /// <summary>
+    /// Placeholder for table settings; Execute does nothing and does not check the closing flag.
+    /// </summary>
+    public class TableSettingsCommand : ICommand
+    {
+        [field: NonSerializedAttribute()] 
+        public event EventHandler CanExecuteChanged;
+
+        public void OnCanExecuteChanged()
+        {
+            if (CanExecuteChanged != null)
+            {
+                if (Dispatcher.FromThread(Thread.CurrentThread) != AppResources.MyDispatcher)
+                    AppResources.MyDispatcher.Invoke(new Action(() => CanExecuteChanged(this, EventArgs.Empty)));
+                else
+                    CanExecuteChanged(this, EventArgs.Empty);
+            }
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            // don't use this function - overriding the CanExecute function, always returning true
+            return true;
+        }
+
+        public void Execute(object parameter)
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using norleZo.Operations;
+using System.Collections.Generic;
+
+namespace norleZo.Inputs
+{
+    public class OperationInputVariantsManager
+    {
+        List<OperationInputVariant> allVariants = new List<OperationInputVariant>();
+
+        public OperationInputVariant GetVariant(Operation sender)
+        {
+            OperationInputVariant variant = null;
+            for (int i = 0; i < allVariants.Count; i++)
+            {
+                // An operation joins the first existing variant whose rate and delay set matches
+                // its inputs. A new variant is created only when none matches.
+                if (allVariants[i].IsEqual(sender.AllInputs))
+                {
+                    variant = allVariants[i];
+                    variant.RegisterUser(sender);
+                    break;
+                }
+            }
+            if (variant == null)
+            {
+                variant = new OperationInputVariant(sender.AllInputs);
+                variant.RegisterUser(sender);
+                allVariants.Add(variant);
+            }
+            return variant;
+        }
+
+        public void LeaveVariant(Operation sender)
+        {
+            if (sender.MyInputVariant != null)
+            {
+                OperationInputVariant myVariant = sender.MyInputVariant;
+                myVariant.UnregisterObject(sender);
+                // Removal depends on DependentInputs, and UnregisterObject never empties that
+                // list.
+                if (myVariant.DependentInputs.Count == 0)
+                {
+                    allVariants.Remove(myVariant);
+                }
+            }
+        }
+
+        public void RegisterSpatialRestart()
+        {
+            for (int i = 0; i < allVariants.Count; i++)
+            {
+                allVariants[i].RegisterSpatialRestart();
+            }
+        }
+    }
+}

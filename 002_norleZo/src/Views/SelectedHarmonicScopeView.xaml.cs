@@ -1,0 +1,26 @@
+using norleZo.ApplicationWide;
+using Themes.Managers;
+using norleZo.ViewModel;
+using SharedOnlineAndViewer.Interfaces;
+using SharedOnlineAndViewer.Views;
+using MeasurementsLib;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace norleZo.Views
+{
+    /// <summary>
+    /// Interaction logic for SelectedHarmonicScopeView.xaml
+    /// </summary>
+    public partial class SelectedHarmonicScopeView : UserControl
+    {
+        /// <summary>
+        /// This scope view has no code-behind logic; its content and bindings, including the scope
+        /// it shows, come from XAML.
+        /// </summary>
+        public SelectedHarmonicScopeView()
+        {
+            InitializeComponent();
+        }
+    }
+}

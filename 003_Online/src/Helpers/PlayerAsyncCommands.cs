@@ -1,0 +1,16 @@
+namespace Online.Helpers
+{
+    using Online_Offline.ViewModels.Interfaces;
+    using DeviceWide;
+
+    /// <summary>
+    /// Playback commands plus connect and disconnect for the player.
+    /// </summary>
+    public enum PlayerAsyncCommands
+    {
+        Play,
+        Pause,
+        Connect,
+        Disconnect,
+    }
+}

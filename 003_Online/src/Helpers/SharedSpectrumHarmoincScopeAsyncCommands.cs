@@ -1,0 +1,14 @@
+namespace Online.Helpers
+{
+    using Online_Offline.ViewModels.Interfaces;
+    using System.Windows;
+    using DeviceWide;
+
+    /// <summary>
+    /// Command shared by spectrum and harmonic scopes for changing window settings.
+    /// </summary>
+    public enum SharedSpectrumHarmoincScopeAsyncCommands
+    {
+        ChangeWindowSettings,
+    }
+}

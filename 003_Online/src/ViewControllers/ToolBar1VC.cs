@@ -1,0 +1,10 @@
+namespace Online.ViewControllers
+{
+    class ToolBar1VC
+    {
+        public ToolBar1VC()
+        {
+            
+        }
+    }
+}

@@ -1,0 +1,27 @@
+namespace Online.Views
+{
+    using System.Windows;
+    using System.Windows.Controls;
+
+    using GeneralItems.Classes;
+    using GeneralItems.Resources.Languages;
+
+    using Online.Helpers;
+    using Online.Resources.Strings;
+
+
+    /// <summary>
+    /// Interaction logic for AnalysisSettings.xaml
+    /// </summary>
+    public partial class AnalysisSettings : UserControl
+    {
+        /// <summary>
+        /// Holds only the generated layout; the analysis settings are driven entirely by the markup
+        /// and its data context.
+        /// </summary>
+        public AnalysisSettings()
+        {
+            InitializeComponent();
+        }
+    }
+}

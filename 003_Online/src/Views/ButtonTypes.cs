@@ -1,0 +1,19 @@
+using System.Windows;
+using System.Windows.Controls;
+using ImageHandling;
+using Online;
+using Online.SecondaryDialogs;
+
+namespace Online.Views
+{
+    /// <summary>
+    /// Which message box button a setting refers to; None selects no button.
+    /// </summary>
+    enum ButtonTypes
+    {
+        Middle,
+        Left,
+        Right,
+        None,
+    }
+}

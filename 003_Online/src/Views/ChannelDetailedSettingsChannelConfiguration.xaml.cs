@@ -1,0 +1,30 @@
+namespace Online.Views
+{
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Media.Animation;
+
+    using CustomExceptionMessageBox;
+
+    using GeneralItems.Classes;
+    using GeneralItems.Resources.Languages;
+
+    using Online.Helpers;
+    using Online.Inputs;
+    using Online.Scopes;
+
+    /// <summary>
+    /// Interaction logic for ChannelDetailedSettingsChannelConfiguration.xaml
+    /// </summary>
+    public partial class ChannelDetailedSettingsChannelConfiguration : UserControl
+    {
+        /// <summary>
+        /// Holds only the generated layout; its DataContext is the Input chosen in the detailed
+        /// settings window.
+        /// </summary>
+        public ChannelDetailedSettingsChannelConfiguration()
+        {
+            InitializeComponent();
+        }
+    }
+}
