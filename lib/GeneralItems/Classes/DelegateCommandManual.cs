@@ -1,0 +1,52 @@
+using System;
+using System.Windows.Input;
+
+namespace GeneralItems.Classes
+{
+    /// <summary>
+    /// A command whose CanExecute is re-queried only when the owner calls OnCanExecuteChanged.
+    /// Without a canExecute predicate the command can always execute.
+    /// </summary>
+    public class DelegateCommandManual<T> : ICommand
+    {
+        private readonly Action<T> execute;
+        private readonly Predicate<T> canExecute;
+
+        public event EventHandler CanExecuteChanged;
+
+        public DelegateCommandManual(Action<T> execute)
+            : this(execute, null)
+        {
+        }
+
+        public DelegateCommandManual(Action<T> execute, Predicate<T> canExecute)
+        {
+            if (execute == null)
+                throw new ArgumentNullException("execute");
+            this.execute = execute;
+            this.canExecute = canExecute;
+        }
+
+        public bool CanExecute(object parameter)
+        {
+            return canExecute == null || canExecute(Cast(parameter));
+        }
+
+        public void Execute(object parameter)
+        {
+            execute(Cast(parameter));
+        }
+
+        public void OnCanExecuteChanged()
+        {
+            EventHandler handler = CanExecuteChanged;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
+        }
+
+        private static T Cast(object parameter)
+        {
+            return parameter == null ? default(T) : (T)parameter;
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using System;
+
+namespace GeneralItems.EventArguments
+{
+    public class NullableBoolChangeEventArgs : EventArgs
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GeneralItems.EventArguments
+{
+    public class SingleDoubleEventArgs : EventArgs
+    {
+        public double Value { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace GeneralItems.EventArguments
+{
+    public class SingleStringEventArgs : EventArgs
+    {
+        public string Value { get; set; }
+    }
+}

@@ -1,0 +1,9 @@
+namespace GeneralItems.Interfaces
+{
+    /// <summary>
+    /// Marks a program's main view model.
+    /// </summary>
+    public interface IMainViewModelItemsGetter
+    {
+    }
+}

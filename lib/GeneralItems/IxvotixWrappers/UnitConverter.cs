@@ -1,0 +1,62 @@
+using System;
+using GeneralItems.Enums;
+
+namespace GeneralItems.IxvotixWrappers
+{
+    /// <summary>
+    /// Converts computed magnitudes into the unit chosen for display. The destination array is
+    /// reallocated when its length differs from the source.
+    /// </summary>
+    public static class UnitConverter
+    {
+        /// <summary>
+        /// Spectrum: decibels relative to maxValue (the spectrum's maximum, shown as 0 dB), or
+        /// the magnitudes unchanged for the amplitude unit.
+        /// </summary>
+        public static void ConvertNSByRef(ref double[] source, FFTUnitType unit, ref double[] destination, double maxValue)
+        {
+            double[] data = source;
+            if (destination == null || destination.Length != data.Length)
+                destination = new double[data.Length];
+            if (unit == FFTUnitType.DB)
+            {
+                for (int i = 0; i < data.Length; i++)
+                    destination[i] = 20 * Math.Log10(data[i] / maxValue);
+            }
+            else
+                Array.Copy(data, destination, data.Length);
+        }
+
+        /// <summary>
+        /// Harmonics (index 0 is the fundamental): the amplitudes, or relative to the fundamental
+        /// as a fraction, in percent or in decibels.
+        /// </summary>
+        public static void ConvertMITNSByRef(ref double[] source, HarmonicsUnitType unit, ref double[] destination)
+        {
+            double[] data = source;
+            if (destination == null || destination.Length != data.Length)
+                destination = new double[data.Length];
+            if (data.Length == 0)
+                return;
+            double fundamental = data[0];
+            for (int i = 0; i < data.Length; i++)
+            {
+                switch (unit)
+                {
+                    case HarmonicsUnitType.Percentage:
+                        destination[i] = 100 * data[i] / fundamental;
+                        break;
+                    case HarmonicsUnitType.Decimal:
+                        destination[i] = data[i] / fundamental;
+                        break;
+                    case HarmonicsUnitType.dBp:
+                        destination[i] = 20 * Math.Log10(data[i] / fundamental);
+                        break;
+                    default:
+                        destination[i] = data[i];
+                        break;
+                }
+            }
+        }
+    }
+}
