@@ -247,7 +247,7 @@ namespace Online.Operations
 
             string ErrorMessage = null;
             string InputsResolvedExpression = this.InputsResolvedExpression;
-            if (!EquationSolver.EquationSolver.IsValid(ref InputsResolvedExpression, funcCollection, operatorCollection, inputCollection, ref ErrorMessage)) return false;
+            if (!EquationSolver.EquationSolver.IsValid(ref InputsResolvedExpression, funcCollection, operatorCollection, inputCollection, out ErrorMessage)) return false;
 
             // Each terminal operand's value indexes Inputs, so it must be below the number of
             // mapped inputs.

@@ -1,0 +1,54 @@
+// Stand-in for the plotting controls' scope channels and their data (Ixvotix.PlotLab).
+// The data is kept as given; nothing is drawn from it.
+using System.Collections.ObjectModel;
+using System.Drawing;
+
+namespace Ixvotix.PlotLab
+{
+    public class ScopeChannelData
+    {
+        internal double[] XData = new double[0];
+        internal double[] YData = new double[0];
+
+        public void Clear()
+        {
+            XData = new double[0];
+            YData = new double[0];
+        }
+
+        /// <summary>Y values at the sample indices 0, 1, 2 ...</summary>
+        public void SetYData(double[] yData)
+        {
+            XData = new double[0];
+            YData = yData;
+        }
+
+        public void SetXYData(double[] xData, double[] yData)
+        {
+            XData = xData;
+            YData = yData;
+        }
+    }
+
+    public class ScopeChannel
+    {
+        public ScopeChannelData Data { get; } = new ScopeChannelData();
+        public ScopeChannelMode ChannelMode { get; set; }
+        public Color Color { get; set; }
+        public bool Visible { get; set; } = true;
+        public int Width { get; set; } = 1;
+        /// <summary>0 is the main axis, N above 0 the additional axis N - 1.</summary>
+        public int XAxisIndex { get; set; }
+        public int YAxisIndex { get; set; }
+    }
+
+    public class ScopeChannels : Collection<ScopeChannel>
+    {
+        public ScopeChannel Add()
+        {
+            ScopeChannel channel = new ScopeChannel();
+            Add(channel);
+            return channel;
+        }
+    }
+}
