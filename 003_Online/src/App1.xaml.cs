@@ -22,7 +22,6 @@ namespace Online
 	using SharedOnlineAndViewer.Views;
 	using SharedOnlineAndViewer.SplashScreen;
 
-    using Themes.Extensions;
     using Themes.Managers;
     using SharedOnlineAndViewer.ViewControllers;
     using EquationSolver;

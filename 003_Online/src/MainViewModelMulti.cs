@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using GeneralItems.Classes;
 using Online.Operations;
-using Zooming.Interfaces;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
 using GeneralItems.Interfaces;
@@ -15,22 +14,17 @@ using GeneralItems.EventArguments;
 using System.Windows.Documents;
 using Online.Helpers;
 using System.Windows;
-using SharedOnlineAndViewer.SingleInstance;
 using Online.ApplicationWide;
 using Online.SpectrumComputer;
 using Online.PowerAnalysisModule;
-using SharedOnlineAndViewer.Themes;
 using Online.ColorTheme;
 using Online.DeviceWide;
 using Online.OffsetRemoval;
-using GeneralItems.PlotSettings;
 using Measurements.Managers;
 using Online.Channels;
 using Online.Inputs;
 using Online.Interfaces;
 using Online.Measurements;
-using Online.Plotters;
-using Zooming;
 
 
 

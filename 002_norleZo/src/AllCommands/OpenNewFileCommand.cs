@@ -3,7 +3,6 @@ using System.Windows.Input;
 using Microsoft.Win32;
 using System.Windows.Threading;
 using System.Threading;
-using GeneralItems.Classes;
 using norleZo.ApplicationWide;
 
 namespace norleZo.AllCommands

@@ -3,7 +3,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using System.Threading;
 using System.Windows;
-using GeneralItems.Classes;
 using norleZo.ApplicationWide;
 
 namespace norleZo.AllCommands

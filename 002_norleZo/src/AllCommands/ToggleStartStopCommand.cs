@@ -3,7 +3,6 @@ using System.Threading;
 using System.Windows.Input;
 using System.Windows.Threading;
 using norleZo.ApplicationWide;
-using SharedOnlineAndViewer.SingleInstance;
 
 namespace norleZo.AllCommands
 {

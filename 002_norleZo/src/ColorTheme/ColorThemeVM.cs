@@ -1,7 +1,6 @@
 using norleZo.ApplicationWide;
 using Ixvotix.PlotLab;
 using SharedOnlineAndViewer.Helpers;
-using SharedOnlineAndViewer.Interfaces.PublicCommands;
 using System;
 using System.Windows;
 using System.Windows.Forms;

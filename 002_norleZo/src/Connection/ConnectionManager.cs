@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Runtime.Serialization.Formatters.Binary;
-using Ixvotix.PlotLab;
 
 using System.Windows;
 using GeneralItems.Classes;
@@ -13,10 +12,8 @@ using GeneralItems.FlagsAndLocks;
 using SharedOnlineAndViewer.SingleInstance;
 using Themes.Managers;
 using System.Windows.Threading;
-using norleZo.DataProcessing;
 using norleZo.ApplicationWide;
 using System.Runtime.Serialization;
-using SharedOnlineAndViewer.Helpers;
 using norleZo.Inputs;
 using norleZo.AllCommands;
 

@@ -1,4 +1,3 @@
-using GeneralItems.Classes;
 using SharedOnlineAndViewer.DeviceWide;
 namespace norleZo.FakeHelpers
 {

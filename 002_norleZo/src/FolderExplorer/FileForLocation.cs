@@ -1,5 +1,4 @@
 using GeneralItems.Classes;
-using GeneralItems.FlagsAndLocks;
 
 namespace norleZo.FolderExplorer
 {

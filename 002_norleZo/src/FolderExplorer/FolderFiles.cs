@@ -1,5 +1,4 @@
 using GeneralItems.Classes;
-using GeneralItems.FlagsAndLocks;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;

@@ -1,5 +1,4 @@
 using GeneralItems.Classes;
-using GeneralItems.FlagsAndLocks;
 using System;
 
 namespace norleZo.FolderExplorer

@@ -1,15 +1,12 @@
 using System;
 using System.Windows;
-using SharedOnlineAndViewer.Messaging;
 using System.Windows.Controls;
 using Microsoft.Win32;
-using OxyPlot;
 using GeneralItems.Classes;
 using GeneralItems.FlagsAndLocks;
 using System.Threading.Tasks;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
-using SharedOnlineAndViewer.SingleInstance;
 
 namespace norleZo.Helpers
 {

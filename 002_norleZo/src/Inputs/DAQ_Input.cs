@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using GeneralItems.Enums;
 using SharedOnlineAndViewer.Configurations.DAQ;
-using SharedOnlineAndViewer.DeviceWide.INTi2_A1;
 using SharedOnlineAndViewer.Helpers;
 using norleZo.ApplicationWide;
 using norleZo.FakeHelpers;

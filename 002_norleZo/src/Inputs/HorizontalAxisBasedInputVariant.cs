@@ -1,8 +1,6 @@
 using GeneralItems.Classes;
-using GeneralItems.Methods;
 using norleZo.ApplicationWide;
 using norleZo.ScopeSettings;
-using Ixvotix.BasicLab;
 using Ixvotix.PlotLab;
 using System;
 using System.Reflection;

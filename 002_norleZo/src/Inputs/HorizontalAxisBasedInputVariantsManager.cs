@@ -4,14 +4,9 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Axes;
-using Axes.OneD_Axes;
 using GeneralItems.Classes;
-using GeneralItems.Collections.CollectionBase;
-using SharedOnlineAndViewer.DeviceWide;
 using SharedOnlineAndViewer.Helpers;
 using norleZo.ApplicationWide;
-using AxisInteraction = SharedOnlineAndViewer.Helpers.AxisInteraction;
 
 namespace norleZo.Inputs
 {

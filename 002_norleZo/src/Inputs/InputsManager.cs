@@ -5,10 +5,7 @@ using System.Reflection;
 using System.Windows;
 using GeneralItems.Classes;
 using norleZo.ScopeSettings;
-using norleZo.Methods;
 using norleZo.Operations;
-using Ixvotix.BasicLab;
-using GeneralItems.Methods;
 using System.Windows.Threading;
 using norleZo.ApplicationWide;
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using GeneralItems.Methods;
 using norleZo.ApplicationWide;
-using Ixvotix.PlotLab;
 
 namespace norleZo.Inputs
 {

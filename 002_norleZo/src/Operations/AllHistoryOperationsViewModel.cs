@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 
 using GeneralItems.Classes;
 using SharedOnlineAndViewer.Helpers;
-using Resources.Properties;
 
 
 namespace norleZo.Operations

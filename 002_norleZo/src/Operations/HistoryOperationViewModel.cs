@@ -12,13 +12,7 @@ using GeneralItems.EventArguments;
 using SharedOnlineAndViewer.Helpers;
 
 using norleZo.ApplicationWide;
-using OxyPlot;
-using OxyPlot.Series;
-using OxyPlot.Wpf;
-using OxyPlot.Axes;
-using EquationSolver;
 using norleZo.Inputs;
-using GeneralItems.Resources.Language;
 
 
 namespace norleZo.Operations

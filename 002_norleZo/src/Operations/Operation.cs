@@ -1,4 +1,3 @@
-using GeneralItems;
 using GeneralItems.Classes;
 using GeneralItems.Classes.Operations;
 using GeneralItems.Enums;
@@ -6,11 +5,7 @@ using GeneralItems.FlagsAndLocks;
 using norleZo.ApplicationWide;
 using norleZo.Channels;
 using norleZo.Inputs;
-using SharedOnlineAndViewer.Communication.Commands;
-using SharedOnlineAndViewer.DeviceWide.Commands.Operation;
 using SharedOnlineAndViewer.DeviceWide.Operations;
-using SharedOnlineAndViewer.DeviceWide.Outputs.Derived;
-using SharedOnlineAndViewer.Measurements.Engines;
 using SharedOnlineAndViewer.SingleInstance;
 using System;
 using System.Collections.Generic;

@@ -6,7 +6,6 @@ using FourierTransformLibrary.WindowFunctions;
 using GeneralItems.Classes;
 using norleZo.ApplicationWide;
 using norleZo.Helpers;
-using SharedOnlineAndViewer.Helpers;
 
 namespace norleZo.ScopeSettings
 {

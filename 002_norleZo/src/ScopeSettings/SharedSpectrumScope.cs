@@ -8,14 +8,12 @@ using GeneralItems.Classes;
 using GeneralItems.Enums;
 using GeneralItems.Methods;
 using GeneralItems.FlagsAndLocks;
-using GeneralItems.Interfaces;
 using Zooming.Interfaces;
 using Zooming.Helpers;
 using Zooming.Enums;
 using norleZo.Channels;
 using norleZo.Inputs;
 using norleZo.Operations;
-using norleZo.Interfaces;
 
 using System;
 using System.Threading;

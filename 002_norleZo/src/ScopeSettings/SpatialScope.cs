@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 
-using Ixvotix;
 using Ixvotix.PlotLab;
 using System.Windows;
 using System.Windows.Threading;
@@ -14,7 +13,6 @@ using SharedOnlineAndViewer.Helpers;
 using System.Threading;
 using System.Reflection;
 using System.Windows.Forms;
-using Zooming.Interfaces;
 using Zooming.Helpers;
 using Grouping.Interfaces;
 using norleZo.Inputs;

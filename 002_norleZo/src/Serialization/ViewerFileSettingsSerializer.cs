@@ -1,4 +1,3 @@
-using GeneralItems.Classes;
 using norleZo.Inputs;
 using norleZo.Operations;
 using System;

@@ -1,4 +1,3 @@
-using FourierTransformLibrary;
 using System.Collections.Generic;
 using norleZo.Inputs;
 using FourierTransformLibrary.Managers;

@@ -8,9 +8,7 @@ using SharedOnlineAndViewer.Helpers;
 using Ixvotix.PlotLab;
 using norleZo.Inputs;
 using System.Collections.Generic;
-using norleZo.Preferences;
 using norleZo.ApplicationWide;
-using GeneralItems.Enums;
 using System.Reflection;
 
 namespace norleZo.Trigger

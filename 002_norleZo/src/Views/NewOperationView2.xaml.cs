@@ -1,9 +1,6 @@
-using norleZo.EquationSolver;
-using norleZo.IndividualAnalysis;
 using norleZo.Operations;
 using System.Windows;
 using System.Windows.Controls;
-using Themes.Managers;
 
 namespace norleZo.Views
 {

@@ -1,6 +1,3 @@
-using norleZo.ApplicationWide;
-using norleZo.ViewModel;
-using SharedOnlineAndViewer.Views;
 using System.Windows;
 using System.Windows.Controls;
 

@@ -1,9 +1,5 @@
 using norleZo.ApplicationWide;
 using Themes.Managers;
-using norleZo.ViewModel;
-using SharedOnlineAndViewer.Interfaces;
-using SharedOnlineAndViewer.Views;
-using MeasurementsLib;
 using System;
 using System.Windows;
 using System.Windows.Controls;

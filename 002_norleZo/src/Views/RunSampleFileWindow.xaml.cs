@@ -1,4 +1,3 @@
-using norleZo.ViewModel;
 using System.Windows;
 
 namespace norleZo.Views

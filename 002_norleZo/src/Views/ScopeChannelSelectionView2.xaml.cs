@@ -1,4 +1,3 @@
-using MeasurementsLib;
 using System.Collections.Generic;
 using System.Dynamic;
 using System.Windows;

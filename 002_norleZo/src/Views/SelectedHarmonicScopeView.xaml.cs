@@ -1,9 +1,3 @@
-using norleZo.ApplicationWide;
-using Themes.Managers;
-using norleZo.ViewModel;
-using SharedOnlineAndViewer.Interfaces;
-using SharedOnlineAndViewer.Views;
-using MeasurementsLib;
 using System.Windows;
 using System.Windows.Controls;
 

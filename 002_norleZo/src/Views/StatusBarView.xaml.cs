@@ -1,4 +1,3 @@
-using norleZo.ApplicationWide;
 using norleZo.Singleton;
 using System.Windows;
 using System.Windows.Controls;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Shapes;
 using GeneralItems.Classes;
-using LibCustom1;
 using Microsoft.Win32;
 
 namespace norleZo.Views

@@ -7,26 +7,20 @@ namespace Online.ApplicationWide
 
     using Channels;
 
-    using DiscreteFourierTransform;
 
-    using FourierTransformLibrary;
 
     using GeneralItems.Classes;
 
     using GeneralItems.FlagsAndLocks;
 
-    using LibCustom1;
 
     using Ixvotix.PlotLab;
 
     using Online.DevicesManager;
 
-    using SharedOnlineAndViewer.Helpers;
 
     using System.Windows.Controls;
-    using Grouping;
     using SharedOnlineAndViewer.Interfaces;
-    using Zooming.Helpers;
 
     public class AppResources : ITriggerDataContextSetter
     {

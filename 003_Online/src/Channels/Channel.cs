@@ -21,9 +21,7 @@ using Online.DeviceWide;
 using SharedOnlineAndViewer.Helpers;
 using Online.ScopeSettings;
 
-using Online.DrawingHelpers;
 
-using MOLImageClass = Online.ImageProcessing.Image.MOLImage;
 
 using Measurements.Interfaces;
 using Measurements.EventArguments;
@@ -35,7 +33,6 @@ using Zooming.Interfaces;
 using Zooming.Helpers;
 
 using Grouping.Interfaces;
-using Grouping;
 
 
 using GeneralItems.FlagsAndLocks;

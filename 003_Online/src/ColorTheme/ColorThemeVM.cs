@@ -6,8 +6,6 @@ using GeneralItems.FlagsAndLocks;
 using Ixvotix.PlotLab;
 using Online.ApplicationWide;
 using Online.Channels;
-using Online.DynamicCurves;
-using Online.Scopes;
 using SharedOnlineAndViewer.Helpers;
 using SharedOnlineAndViewer.Interfaces;
 using System.Reflection;
@@ -159,8 +157,8 @@ namespace Online.ColorTheme
                     // brush and mycolor are filled through ref on each pass and are copied to the
                     // channel straight away.
                     ThemeManager.Instance.GetColor(
-                        ref brush,
-                        ref mycolor,
+                        out brush,
+                        out mycolor,
                         mainViewModel.MyChannelManager.ConnectedChannels[i].ColorIndex);
 
                     mainViewModel.MyChannelManager.ConnectedChannels[i].AssignedBrush = brush;

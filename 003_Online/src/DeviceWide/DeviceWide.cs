@@ -10,29 +10,17 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
 using GeneralItems.Classes;
-using GeneralItems.Classes.Operations;
-using GeneralItems.Enums;
-using DeviceCommunicationModule.EventArguments;
 using DeviceCommunicationModule.HelperInterfaces;
-using DeviceCommunicationModule.Selector;
 using Online.ApplicationWide;
-using Online.Classes;
 using Online.Inputs;
 using Online.Operations;
 using SharedOnlineAndViewer.DeviceWide;
-using SharedOnlineAndViewer.DeviceWide.INTi2_A1;
 using SolutionWideEnums.Device;
 using Online.Helpers;
 using Online.DevicesManager;
-using GeneralItems.Converters;
 using DeviceCommunicationModule.HelperClasses;
-using SolutionWideEnums.Password;
-using DeviceCommunicationModule.HelperInterfaces.Devices;
 using Online.Singleton;
 using System.IO;
-using GeneralItems.Classes.MessageWindow;
-using Online.Classes.Custom;
-using SolutionWideEnums;
 
 namespace Online.DeviceWide
 {
@@ -745,12 +733,12 @@ namespace Online.DeviceWide
         }
         #endregion
 
-        public DeviceType MyType {
+        public SolutionWideEnums.Device.DeviceType MyType {
             get { return _MyType; }
             set { _MyType = value;
             }
         }
-        DeviceType _MyType;
+        SolutionWideEnums.Device.DeviceType _MyType;
 
         
     }

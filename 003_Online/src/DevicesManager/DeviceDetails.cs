@@ -1,4 +1,3 @@
-using GeneralItems.Classes;
 using System;
 using System.CodeDom.Compiler;
 using System.ComponentModel;

@@ -1,7 +1,6 @@
 namespace Online.DevicesManager
 {
     using System.CodeDom.Compiler;
-    using System.Runtime.CompilerServices;
     using System.Runtime.Serialization;
 
     [GeneratedCode("System.Runtime.Serialization", "4.0.0.0")]

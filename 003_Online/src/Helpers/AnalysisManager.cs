@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using GeneralItems.Classes;
-using Measurements.Helpers;
 using Measurements.Interfaces;
 using GeneralItems.IxvotixWrappers;
 using GeneralItems.Enums;
@@ -32,9 +31,7 @@ using Zooming.Helpers;
 using Zooming.Interfaces;
 using GeneralItems.FlagsAndLocks;
 using FourierTransformLibrary;
-using Resources.Helpers;
 using Online.ScopeSettings;
-using Online.ApplicationWide.Windows;
 
 namespace Online.Helpers
 {

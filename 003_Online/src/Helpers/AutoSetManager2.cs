@@ -11,12 +11,10 @@ using GeneralItems.Classes;
 using GeneralItems.Enums;
 using GeneralItems.FlagsAndLocks;
 using Grouping;
-using Measurements.Components.SingleChannel.BaseClass;
 using Measurements.Managers;
 using Online.Channels;
 using Online.Inputs;
 using Online.Operations;
-using Online.ViewModels;
 
 namespace Online.Helpers
 {

@@ -2,11 +2,7 @@ namespace Online.Helpers
 {
     using System.Windows;
     using Online.Interfaces;
-    using Online_Offline.ViewModels.Interfaces;
     using DeviceWide;
-    using SpectrumVisualizerLib;
-    using OnlineAndViewer_SharedElements;
-    using Player;
 
     /// <summary>
     /// Per-channel commands: coupling, visibility in spatial or spectral and harmonic scopes, color

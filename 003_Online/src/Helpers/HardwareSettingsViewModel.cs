@@ -26,7 +26,6 @@ using DeviceCommunicationModule.HelperInterfaces;
 using System.Windows.Threading;
 using System.Reflection;
 using GeneralItems.FlagsAndLocks;
-using Measurements.Managers;
 using Microsoft.Win32;
 using System.Diagnostics.PerformanceData;
 using Online.Operations;
@@ -559,7 +558,7 @@ namespace Online.Helpers
                 {
                     // Only the four known device types get a package. A device of any other type
                     // is never added, but the rate recompute still runs for it.
-                    if (devices[tempIndices[i]].Settings.Type == DeviceType.INTi2_A1)
+                    if (devices[tempIndices[i]].Settings.Type == DevicesManager.DeviceType.INTi2_A1)
                     {
                         INTi2_A1_PackageAsync packageAsync = 
                             new INTi2_A1_PackageAsync(myAppResources, devices[tempIndices[i]]);
@@ -567,7 +566,7 @@ namespace Online.Helpers
                         MyDevices.Add(packageAsync);
                         myPaths.Add(devices[tempIndices[i]].Settings.Path);
                     }
-                    else if (devices[tempIndices[i]].Settings.Type == DeviceType.INTDAQ_A1)
+                    else if (devices[tempIndices[i]].Settings.Type == DevicesManager.DeviceType.INTDAQ_A1)
                     {
                         INT_DAQ_PackageAsync packageAsync =
                             new INT_DAQ_PackageAsync(myAppResources, devices[tempIndices[i]]);
@@ -575,7 +574,7 @@ namespace Online.Helpers
                         MyDevices.Add(packageAsync);
                         myPaths.Add(devices[tempIndices[i]].Settings.Path);
                     }
-                    else if (devices[tempIndices[i]].Settings.Type == DeviceType.INTBridge_A1)
+                    else if (devices[tempIndices[i]].Settings.Type == DevicesManager.DeviceType.INTBridge_A1)
                     {
                         INT_Bridge_PackageAsync packageAsync =
                             new INT_Bridge_PackageAsync(myAppResources, devices[tempIndices[i]]);
@@ -583,7 +582,7 @@ namespace Online.Helpers
                         MyDevices.Add(packageAsync);
                         myPaths.Add(devices[tempIndices[i]].Settings.Path);
                     }
-                    else if (devices[tempIndices[i]].Settings.Type == DeviceType.PEController)
+                    else if (devices[tempIndices[i]].Settings.Type == DevicesManager.DeviceType.PEController)
                     {
                         PEController_PackageAsync packageAsync =
                             new PEController_PackageAsync(myAppResources, devices[tempIndices[i]]);
@@ -1187,8 +1186,8 @@ namespace Online.Helpers
                             // 0, 1 and 2, the first usable operation gets 3.
                             tempInput.ColorIndex = i;
                             ThemeManager.Instance.GetColor(
-                                ref tempSolidColorBrush,
-                                ref colorforWF, i++);
+                                out tempSolidColorBrush,
+                                out colorforWF, i++);
                             tempInput.AssignedBrush = tempSolidColorBrush;
                             tempInput.MyColorForWF = colorforWF;
                             tempInputIdentifiers.Add(tempDevInfo.MyInputs[k].MyIdentifier);
@@ -1221,8 +1220,8 @@ namespace Online.Helpers
                     AppResources.MyMainViewModel.AllConnectableOperations.Add(tempOperation);
                     tempOperation.ColorIndex = i;
                     ThemeManager.Instance.GetColor(
-                        ref operationBrush,
-                        ref operationColorForWF, i++);
+                        out operationBrush,
+                        out operationColorForWF, i++);
                     tempOperation.AssignedBrush = operationBrush;
                     tempOperation.MyColorForWF = operationColorForWF;
                 }

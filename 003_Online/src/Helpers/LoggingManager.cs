@@ -1,14 +1,9 @@
 using GeneralItems.Classes;
-using GeneralItems.Classes.ResultHandling;
-using GeneralItems.FlagsAndLocks;
 using Online.ApplicationWide;
 using Online.DeviceWide;
 using Online.Helpers;
-using Online.Helpers.Events;
 using Online.Inputs;
 using Online.Logging;
-using Online.PowerAnalyzer.Events;
-using SharedOnlineAndViewer.Helpers;
 using System;
 using System.IO;
 using System.Linq;

@@ -1,7 +1,6 @@
 using GeneralItems.Classes;
 using Online.ApplicationWide;
 using Online.Inputs;
-using SharedOnlineAndViewer.Helpers;
 using System;
 using System.Collections.ObjectModel;
 using System.IO;

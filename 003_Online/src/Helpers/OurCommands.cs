@@ -9,25 +9,17 @@ using System.Windows.Input;
 using System.Windows.Threading;
 
 using GeneralItems.Classes;
-using GeneralItems.Exceptions;
 using GeneralItems.FlagsAndLocks;
 
 using Online.Views;
 using Online.Properties;
-using Online.Users;
 using Online.Helpers;
-using Online.Config;
 
 using Online.ApplicationWide;
-using Online.ApplicationWide.Enums;
 
-using Online.Watchdog2;
 
-using Online.Lex;
 using Online.Singleton;
-using SharedOnlineAndViewer.Wcf;
 using SharedOnlineAndViewer;
-using SharedOnlineAndViewer.ViewModel;
 using SharedOnlineAndViewer.SingleInstance;
 
 namespace Online.Helpers

@@ -1,6 +1,5 @@
 namespace Online.Helpers
 {
-    using Online_Offline.ViewModels.Interfaces;
     using DeviceWide;
 
     /// <summary>

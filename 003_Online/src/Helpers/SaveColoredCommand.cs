@@ -5,7 +5,6 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using Online.ApplicationWide;
 using Online.Singleton;
-using SharedOnlineAndViewer.Helpers;
 using SharedOnlineAndViewer.Singleton;
 
 namespace Online.Helpers

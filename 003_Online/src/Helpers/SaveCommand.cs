@@ -4,8 +4,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Threading;
 using Online.ApplicationWide;
-using SharedOnlineAndViewer.Helpers;
-using SharedOnlineAndViewer.Singleton;
 
 namespace Online.Helpers
 {

@@ -1,7 +1,5 @@
 namespace Online.Helpers
 {
-    using Online_Offline.ViewModels.Interfaces;
-    using SpectrumVisualizerLib;
 
     /// <summary>
     /// Commands shared by harmonic scopes for changing their range or units.

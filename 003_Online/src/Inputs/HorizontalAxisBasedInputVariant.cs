@@ -1,13 +1,10 @@
 using GeneralItems.Classes;
-using Ixvotix.PlotLab;
-using SharedOnlineAndViewer.Helpers;
 using System;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows;
 using System.Windows.Threading;
-using Zooming;
 using Online.ApplicationWide;
 using Online.ScopeSettings;
 

@@ -14,7 +14,6 @@ using Online.Helpers;
 using SharedOnlineAndViewer.SingleInstance;
 using Synchronization = GeneralItems.FlagsAndLocks.BasicFlagsAndLocks;
 using AsyncCommands = Online.Helpers.InputAsyncCommands;
-using GeneralItems.Services;
 using DeviceCommunicationModule.HelperInterfaces;
 
 namespace Online.Inputs

@@ -8,7 +8,6 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
-using SharedOnlineAndViewer.Configurations;
 using SharedOnlineAndViewer.Configurations.PEController;
 using Online;
 using GeneralItems.Classes;

@@ -1,5 +1,4 @@
 #region Using Directives
-using GeneralItems.Enums;
 using Measurements.Interfaces;
 using Online.ApplicationWide;
 using SharedOnlineAndViewer.SingleInstance;

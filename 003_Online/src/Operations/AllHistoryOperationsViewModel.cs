@@ -1,8 +1,6 @@
 using GeneralItems.Classes;
 using Online.ApplicationWide;
-using Online.Bases;
 using SharedOnlineAndViewer.Helpers;
-using SharedOnlineAndViewer.Operations;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -20,8 +20,6 @@ using Online.Channels;
 using Online.ApplicationWide;
 using Online.DeviceWide;
 using Online.Inputs;
-using HistoryViewer.ViewModel;
-using Online.Communication;
 
 #endregion Directives
 

@@ -1,4 +1,3 @@
-using EquationSolver;
 using Online.ApplicationWide;
 using GeneralItems.Classes;
 using GeneralItems.Classes.Operations;
@@ -216,7 +215,7 @@ namespace Online.Operations
             int systemScale = 0;
             // Takes a colour slot from the theme; the returned index must be handed back through
             // FreeIndex when the operation is removed, otherwise the slot stays taken.
-            int index = ThemeManager.Instance.GetFreeColor(ref receivedBrush, ref receivedColor, ref systemScale);
+            int index = ThemeManager.Instance.GetFreeColor(out receivedBrush, out receivedColor, out systemScale);
             operation.ColorIndex = index;
             operation.AssignedBrush = receivedBrush;
             operation.MyColorForWF = receivedColor;
@@ -327,7 +326,7 @@ namespace Online.Operations
                 Operation receivedOperation = AppliedOperationItems.PresentOperations[AppliedOperationItems.PresentOperations.Count - 1];
                 SolidColorBrush receivedBrush = null; System.Drawing.Color receivedColor = default(System.Drawing.Color);
                 int systemScale = 0;
-                int index = ThemeManager.Instance.GetFreeColor(ref receivedBrush, ref receivedColor, ref systemScale);
+                int index = ThemeManager.Instance.GetFreeColor(out receivedBrush, out receivedColor, out systemScale);
                 receivedOperation.ColorIndex = index;
                 receivedOperation.AssignedBrush = receivedBrush;
                 receivedOperation.MyColorForWF = receivedColor;
@@ -416,7 +415,7 @@ namespace Online.Operations
                 {
                     SolidColorBrush receivedBrush = null; System.Drawing.Color receivedColor = default(System.Drawing.Color);
                     int systemScale = 0;
-                    int index = ThemeManager.Instance.GetFreeColor(ref receivedBrush, ref receivedColor, ref systemScale);
+                    int index = ThemeManager.Instance.GetFreeColor(out receivedBrush, out receivedColor, out systemScale);
                     receivedOperation.ColorIndex = index;
                     receivedOperation.AssignedBrush = receivedBrush;
                     receivedOperation.MyColorForWF = receivedColor;

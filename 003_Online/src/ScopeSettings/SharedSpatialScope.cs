@@ -1,11 +1,8 @@
 using Ixvotix.PlotLab;
 using Online.ApplicationWide;
-using Online.ApplicationWide.Enums;
-using Online.ChannelCollections;
 using Online.Channels;
 using Online.Helpers;
 using Online.Inputs;
-using Ixvotix.BasicLab;
 using SharedOnlineAndViewer.Helpers;
 using GeneralItems.Classes;
 using GeneralItems.Methods;
@@ -16,7 +13,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using System.Windows.Threading;
 using Zooming.Helpers;
-using Ixvotix.BasicLab.BasicDisplay;
 using SharedOnlineAndViewer.Views;
 
 namespace Online.ScopeSettings
@@ -888,7 +884,7 @@ namespace Online.ScopeSettings
             {
                 lock (BasicFlagsAndLocks.LockSpatialDisplay)
                 {
-                    if (AppFlagsAndLocks.IsSpatialDisplayActive && _UpdateRequirementForCursors.Value && Cursors.CurrentMode != DualCursorMode.None)
+                    if (AppFlagsAndLocks.IsSpatialDisplayActive && _UpdateRequirementForCursors.Value && Cursors.CurrentMode != CursorModes.Off)
                     {
                         try
                         {
@@ -932,7 +928,7 @@ namespace Online.ScopeSettings
 
         private void updateCursorValuesTimer_Tick(object sender, EventArgs e)
         {
-            if (_UpdateRequirementForCursors.Value && Cursors.CurrentMode != DualCursorMode.None)
+            if (_UpdateRequirementForCursors.Value && Cursors.CurrentMode != CursorModes.Off)
             {
                 UpdateCursors();
             }

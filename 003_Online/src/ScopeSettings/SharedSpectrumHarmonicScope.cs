@@ -3,7 +3,6 @@ using GeneralItems.Classes;
 using GeneralItems.FlagsAndLocks;
 using Online.ApplicationWide;
 using Online.Helpers;
-using SharedOnlineAndViewer.Helpers;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

@@ -3,7 +3,6 @@ using System.Linq;
 using Online.ApplicationWide;
 using Online.Helpers;
 using GeneralItems.Classes;
-using GeneralItems.Extensions;
 using SharedOnlineAndViewer.Interfaces;
 using GeneralItems.Methods;
 using System.Globalization;

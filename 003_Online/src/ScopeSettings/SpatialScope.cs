@@ -7,7 +7,6 @@ namespace Online.ScopeSettings
     using Online.Channels;
     using Online.Helpers;
     using Online.Inputs;
-    using OnlineAndViewerHelpers;
     using SharedOnlineAndViewer.Helpers;
     using SharedOnlineAndViewer.SingleInstance;
     using System;
@@ -266,7 +265,7 @@ namespace Online.ScopeSettings
             {
                 throw new InvalidOperationException();
             }
-            SingleInstance.SharedFlags.Instance.ConnectionChanged -= new EventHandler<EventArgs>(this.MainConnectionChanged);
+            SharedFlags.Instance.ConnectionChanged -= new EventHandler<EventArgs>(this.MainConnectionChanged);
             this.MyPosition.ValueUpdated -= new EventHandler<EventArgs>(this.MyYPosition_NumericValueUpdated);
             this.MyDivisions.SelectionUpdated -= new EventHandler<EventArgs>(this.MyYDivisions_SelectionUpdated);
             this.ClearDataRunOnUI();
@@ -997,14 +996,14 @@ namespace Online.ScopeSettings
                     // The handler is always removed before it may be added again, so repeated
                     // calls never stack subscriptions. The handler is kept only while the scope is
                     // enabled.
-                    SingleInstance.SharedFlags.Instance.ConnectionChanged -= new EventHandler<EventArgs>(this.MainConnectionChanged);
+                    SharedFlags.Instance.ConnectionChanged -= new EventHandler<EventArgs>(this.MainConnectionChanged);
                     if (IsEnabled)
                     {
-                        SingleInstance.SharedFlags.Instance.ConnectionChanged += new EventHandler<EventArgs>(this.MainConnectionChanged);
+                        SharedFlags.Instance.ConnectionChanged += new EventHandler<EventArgs>(this.MainConnectionChanged);
                     }
                     // The trace and zero line show only when the scope is enabled and the
                     // connection is up.
-                    IsEnabled &= SingleInstance.SharedFlags.Instance.IsConnected;
+                    IsEnabled &= SharedFlags.Instance.IsConnected;
                     try
                     {
                         if (this.MyChannel != null)
@@ -1023,7 +1022,7 @@ namespace Online.ScopeSettings
                 }
                 else
                 {
-                    SingleInstance.SharedFlags.Instance.ConnectionChanged -= new EventHandler<EventArgs>(this.MainConnectionChanged);
+                    SharedFlags.Instance.ConnectionChanged -= new EventHandler<EventArgs>(this.MainConnectionChanged);
                 }
             }
             catch (Exception exception2)

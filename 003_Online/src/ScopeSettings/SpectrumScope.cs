@@ -1,15 +1,12 @@
 using Zooming.Helpers;
-using Zooming.Interfaces;
 using GeneralItems.Classes;
 using GeneralItems.Enums;
 using GeneralItems.FlagsAndLocks;
 using GeneralItems.Methods;
 using GeneralItems.IxvotixWrappers;
 using Grouping.Interfaces;
-using Ixvotix.BasicLab.Design;
 using Ixvotix.PlotLab;
 using Online.ApplicationWide;
-using Online.ChannelWidthModule;
 using Online.Channels;
 using SharedOnlineAndViewer.Helpers;
 using SharedOnlineAndViewer.SingleInstance;
@@ -21,7 +18,6 @@ using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Threading;
-using Zooming.ZoomingGenerics;
 
 namespace Online.ScopeSettings
 {

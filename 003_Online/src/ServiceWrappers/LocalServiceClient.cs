@@ -1,5 +1,3 @@
-using GeneralItems.Classes;
-using Online.ApplicationWide;
 using Online.DevicesManager;
 using System;
 using System.ServiceModel;

@@ -1,10 +1,6 @@
-using GeneralItems.Resources;
-using Online.ViewModel.SoftwareConfiguration;
 using GeneralItems.Classes;
 using Online.ApplicationWide;
 using System.Windows;
-using Online.ViewModel.Acquire;
-using GeneralItems.FlagsAndLocks;
 
 namespace Online.Singleton
 {

@@ -1,6 +1,5 @@
 using GeneralItems.Classes;
 using System.Windows;
-using Measurements.Inputs;
 
 namespace Online.ViewControllers
 {

@@ -3,7 +3,6 @@ namespace Online.Views
     using System.Windows;
     using System.Windows.Controls;
 
-    using Online.Scopes;
     using Online.Helpers;
     using Online.Inputs;
 

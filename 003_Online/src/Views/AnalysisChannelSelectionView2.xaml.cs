@@ -3,12 +3,9 @@ namespace Online.Views
     using System.Windows;
     using System.Windows.Controls;
 
-    using GeneralItems.Classes;
-    using GeneralItems.Interfaces;
 
     using Online.Helpers;
 
-    using Target.CustomEventArgs;
 
 
     /// <summary>

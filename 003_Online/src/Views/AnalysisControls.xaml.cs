@@ -3,18 +3,10 @@ namespace Online.Views
     using System.Windows;
     using System.Windows.Controls;
 
-    using CustomExceptionMessageBox;
 
-    using FontAwesome.WPF;
 
-    using GeneralItems.Classes;
-    using GeneralItems.Resources.Languages;
-    using GeneralItems.Enums;
 
     using Online.Helpers;
-    using Resources;
-    using Resources.Anims;
-    using Resources.Strings;
     using Online.ApplicationWide;
 
     /// <summary>

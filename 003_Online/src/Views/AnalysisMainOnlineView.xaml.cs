@@ -3,20 +3,11 @@ namespace Online.Views
     using System.Windows;
     using System.Windows.Controls;
 
-    using FontAwesome.WPF;
     
-    using GeneralItems.Classes;
-    using GeneralItems.Resources.Languages;
 
     using Online.Helpers;
     using Online.Inputs;
-    using Online.RaiseOnPropertyChanged;
-    using Online.Scopes;
-    using Online.Resources.Anims;
-    using Online.Resources.Strings;
 
-    using SharedOnlineAndViewer.Cursors;
-    using SharedOnlineAndViewer.Views;
 
     /// <summary>
     /// Interaction logic for AnalysisMainOnlineView.xaml

@@ -3,11 +3,8 @@ namespace Online.Views
     using System.Windows;
     using System.Windows.Controls;
 
-    using GeneralItems.Classes;
-    using GeneralItems.Resources.Languages;
 
     using Online.Helpers;
-    using Online.Resources.Strings;
 
 
     /// <summary>

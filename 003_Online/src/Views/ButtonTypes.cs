@@ -1,8 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
-using ImageHandling;
 using Online;
-using Online.SecondaryDialogs;
 
 namespace Online.Views
 {

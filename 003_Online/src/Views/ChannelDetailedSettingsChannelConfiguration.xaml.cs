@@ -4,14 +4,10 @@ namespace Online.Views
     using System.Windows.Controls;
     using System.Windows.Media.Animation;
 
-    using CustomExceptionMessageBox;
 
-    using GeneralItems.Classes;
-    using GeneralItems.Resources.Languages;
 
     using Online.Helpers;
     using Online.Inputs;
-    using Online.Scopes;
 
     /// <summary>
     /// Interaction logic for ChannelDetailedSettingsChannelConfiguration.xaml

@@ -4,9 +4,7 @@ namespace Online.Views
     using System.Windows.Controls;
 
     using Online.Inputs;
-    using Online.Scopes;
     using Online.Helpers;
-    using FontAwesome.WPF;
 
     /// <summary>
     /// Interaction logic for ChannelDetailedSettingsWindow.xaml

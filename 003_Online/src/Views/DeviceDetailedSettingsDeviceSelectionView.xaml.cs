@@ -3,11 +3,9 @@ namespace Online.Views
     using System.Windows;
     using System.Windows.Controls;
 
-    using GeneralItems.Classes;
 
     using Online.Helpers;
 
-    using Target.CustomEventArgs;
 
     /// <summary>
     /// Interaction logic for DeviceDetailedSettingsDeviceSelectionView.xaml

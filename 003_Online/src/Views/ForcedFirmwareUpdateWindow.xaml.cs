@@ -1,5 +1,3 @@
-using GeneralItems.Classes;
-using GeneralItems.Delegate;
 using Online.Interfaces;
 using System.Windows;
 

@@ -1,4 +1,3 @@
-using Online.ViewModels;
 using System.Windows.Controls;
 
 namespace Online.Views

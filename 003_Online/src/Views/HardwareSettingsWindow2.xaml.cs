@@ -1,6 +1,4 @@
-using GeneralItems.Classes;
 using Online.ApplicationWide;
-using Online.ViewModels;
 using System;
 using System.Windows;
 using System.Windows.Controls;

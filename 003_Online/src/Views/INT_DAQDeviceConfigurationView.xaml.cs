@@ -1,7 +1,4 @@
 using System.Windows.Controls;
-using Online.ViewModels;
-using Online.Events;
-using GeneralItems.Delegate;
 using System.Windows;
 using Online.ApplicationWide;
 

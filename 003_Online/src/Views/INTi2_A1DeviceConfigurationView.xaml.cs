@@ -1,6 +1,4 @@
-using GeneralItems.Classes;
 using Online.ApplicationWide;
-using Online.ViewModels;
 using System.Windows.Controls;
 
 namespace Online.Views

@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Online.ViewModels;
 
 namespace Online.Views
 {

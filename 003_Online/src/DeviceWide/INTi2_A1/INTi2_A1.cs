@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using DeviceCommunicationModule.EventArguments;
 using Online.ApplicationWide;
-using Online.Classes;
 using Online.Inputs;
 using SharedOnlineAndViewer.DeviceWide.INTi2_A1;
 using SolutionWideEnums.Device;
@@ -23,7 +22,6 @@ using SharedOnlineAndViewer.DeviceWide;
 using Online.Helpers;
 using Online.DevicesManager;
 using Online.Singleton;
-using HidSharp;
 using DeviceCommunicationModule.HelperInterfaces.Devices;
 namespace Online.DeviceWide.INTi2_A1
 {
@@ -57,7 +55,7 @@ namespace Online.DeviceWide.INTi2_A1
 
              this.MyPath = representation.Settings.Path;
 
-             DeviceType type = DeviceType.INTEGRATED_INTERFACE_II__VERSION_A1P0;
+             SolutionWideEnums.Device.DeviceType type = SolutionWideEnums.Device.DeviceType.INTEGRATED_INTERFACE_II__VERSION_A1P0;
 
 
              MyName = GeneralItems.Enums.EnumHandler.GetEnumDescription(type);   
@@ -76,7 +74,7 @@ namespace Online.DeviceWide.INTi2_A1
              MyInputs = new ObservableCollection<Input>();
 
              MyDevResources.MyInputs = MyInputs;
-             MyType = DeviceType.INTEGRATED_INTERFACE_II__VERSION_A1P0;
+             MyType = SolutionWideEnums.Device.DeviceType.INTEGRATED_INTERFACE_II__VERSION_A1P0;
 
              MyDeviceIdentifier = new DeviceIdentifier()
              {
