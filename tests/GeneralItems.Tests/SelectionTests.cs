@@ -11,7 +11,7 @@ namespace GeneralItems.Tests
     {
         private static TwoStateSingleSelectableCollection MakeDivisions(params double[] values)
         {
-            var divisions = new TwoStateSingleSelectableCollection(Dispatcher.CurrentDispatcher, new object(), new object());
+            var divisions = new TwoStateSingleSelectableCollection(Dispatcher.CurrentDispatcher);
             foreach (double value in values)
                 divisions.AddItem(new DoublePrePostFormat { MyPreFix = "Divs: ", MyPostFix = "V / Div", MyValue = value });
             return divisions;
@@ -36,6 +36,24 @@ namespace GeneralItems.Tests
             Assert.Equal(3, updates);
             Assert.Equal(-1, divisions.MySelectedIndex);
             Assert.Null(divisions.MySelectedItem);
+        }
+
+        [Fact]
+        public void WithLocksTheChangeIsReportedOnceTheLocksAreFreeWithoutBlockingTheCaller()
+        {
+            object lockChanges = new object();
+            var sources = new TwoStateSingleSelectableCollection(Dispatcher.CurrentDispatcher, lockChanges);
+            sources.AddItem(new DoublePrePostFormat { MyValue = 1 });
+            var reported = new System.Threading.ManualResetEventSlim();
+            sources.SelectionUpdated += (s, e) => reported.Set();
+
+            lock (lockChanges)
+            {
+                sources.MyItems[0].IsSelected = true;
+                Assert.Equal(0, sources.MySelectedIndex);
+                Assert.False(reported.Wait(200));
+            }
+            Assert.True(reported.Wait(5000));
         }
 
         [Fact]

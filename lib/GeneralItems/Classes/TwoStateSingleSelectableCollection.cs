@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows.Threading;
 
 namespace GeneralItems.Classes
@@ -28,8 +29,9 @@ namespace GeneralItems.Classes
         public event EventHandler<EventArgs> SelectionUpdated;
 
         /// <summary>
-        /// The list is changed on the dispatcher's thread, since views bind to it. The locks are
-        /// held, in the given order, while a selection change is applied and reported.
+        /// The list is changed on the dispatcher's thread, since views bind to it. With locks given,
+        /// a selection change is reported on a worker thread that holds them, in the given order, so
+        /// the caller, often the dispatcher's thread, never waits on a lock a worker holds.
         /// </summary>
         public TwoStateSingleSelectableCollection(Dispatcher dispatcher, params object[] locks)
         {
@@ -117,38 +119,50 @@ namespace GeneralItems.Classes
 
         private void ApplySelection(TwoStateSelectUnselectEvent item, bool isSelected)
         {
+            if (isSelected)
+            {
+                TwoStateSelectUnselectEvent previous = _MySelectedItem;
+                _MySelectedItem = item;
+                _MySelectedIndex = _MyItems.IndexOf(item);
+                if (previous != null && previous != item)
+                    previous.SetSelectedQuietly(false);
+            }
+            else
+            {
+                if (item != _MySelectedItem)
+                    return;
+                _MySelectedItem = null;
+                _MySelectedIndex = -1;
+            }
+            OnPropertyChanged("MySelectedItem");
+            OnPropertyChanged("MySelectedIndex");
+            if (locks.Length == 0)
+                RaiseSelectionUpdated();
+            else
+                Task.Run(() => RaiseSelectionUpdatedLocked());
+        }
+
+        private void RaiseSelectionUpdatedLocked()
+        {
             int entered = 0;
             try
             {
                 for (; entered < locks.Length; entered++)
                     Monitor.Enter(locks[entered]);
-
-                if (isSelected)
-                {
-                    TwoStateSelectUnselectEvent previous = _MySelectedItem;
-                    _MySelectedItem = item;
-                    _MySelectedIndex = _MyItems.IndexOf(item);
-                    if (previous != null && previous != item)
-                        previous.SetSelectedQuietly(false);
-                }
-                else
-                {
-                    if (item != _MySelectedItem)
-                        return;
-                    _MySelectedItem = null;
-                    _MySelectedIndex = -1;
-                }
-                OnPropertyChanged("MySelectedItem");
-                OnPropertyChanged("MySelectedIndex");
-                EventHandler<EventArgs> handler = SelectionUpdated;
-                if (handler != null)
-                    handler(this, EventArgs.Empty);
+                RaiseSelectionUpdated();
             }
             finally
             {
                 for (int i = entered - 1; i >= 0; i--)
                     Monitor.Exit(locks[i]);
             }
+        }
+
+        private void RaiseSelectionUpdated()
+        {
+            EventHandler<EventArgs> handler = SelectionUpdated;
+            if (handler != null)
+                handler(this, EventArgs.Empty);
         }
 
         private void OnDispatcher(Action action)
