@@ -279,6 +279,7 @@ namespace norleZo
                 DeserializeChannelWidthVM(temp);
                 DeserializeMyPlayer(temp);
                 DeserializeZoomingHistory(temp);
+                DeserializeDualChannelMeasurementManager(temp);
             }
             catch (Exception e)
             {
