@@ -228,11 +228,10 @@ namespace norleZo.Inputs
 
             double[] myData = new double[reducedNoOfSamples];
             reader.BaseStream.Seek(StartIndex, SeekOrigin.Begin);
-            myData[0] = reader.ReadDouble();
 
             for (int i = 0; i < reducedNoOfSamples; i ++)
             {
-                // After each read, the stride minus one doubles are skipped, so this takes every
+                // Before each read, the stride minus one doubles are skipped, so this takes every
                 // stride-th sample.
                 if (reducedSampleSize > 1) reader.BaseStream.Seek((reducedSampleSize - 1) * 8, SeekOrigin.Current);
                 myData[i] = reader.ReadDouble();

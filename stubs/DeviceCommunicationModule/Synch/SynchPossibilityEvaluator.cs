@@ -1,0 +1,19 @@
+// Stand-in for the driver library's check that a group of probes can run synchronised (DeviceCommunicationModule.Synch).
+using System.Collections.Generic;
+using DeviceCommunicationModule.HelperInterfaces;
+using GeneralItems.Classes;
+
+namespace DeviceCommunicationModule.Synch
+{
+    public static class SynchPossibilityEvaluator
+    {
+        /// <summary>
+        /// IsValid reports a reason the group cannot be synchronised, as the online program reads it.
+        /// Simulated probes all share one clock, so any group can.
+        /// </summary>
+        public static ResultError IsSynchable(List<IDeviceIdentifier> identifiers)
+        {
+            return new ResultError { Error = string.Empty, IsValid = false };
+        }
+    }
+}
