@@ -988,7 +988,7 @@ namespace Online.Helpers
             }
 
             ResultError synchResult = DeviceCommunicationModule.Synch.SynchPossibilityEvaluator.IsSynchable(identifiers);
-            if (synchResult.IsValid)
+            if (!synchResult.IsValid)
             {
                 UIResponseBasic.DisplayModalMessage(
                     new GeneralItems.Classes.WPFMessageBoxViewModel(

@@ -8,12 +8,11 @@ namespace DeviceCommunicationModule.Synch
     public static class SynchPossibilityEvaluator
     {
         /// <summary>
-        /// IsValid reports a reason the group cannot be synchronised, as the online program reads it.
-        /// Simulated probes all share one clock, so any group can.
+        /// Simulated probes all share one clock, so any group can run synchronised.
         /// </summary>
         public static ResultError IsSynchable(List<IDeviceIdentifier> identifiers)
         {
-            return new ResultError { Error = string.Empty, IsValid = false };
+            return new ResultError { Error = string.Empty, IsValid = true };
         }
     }
 }
