@@ -122,7 +122,7 @@ namespace Online.Helpers
                         if (SharedFlags.Instance.IsConnected)
                         {
                             AppFlagsAndLocks.IsAutoSetInputActiveRefreshed = true;
-                            AppInfo.BufferedMode = OperationalModeType.DataRequestOnce;
+                            AppInfo.BufferedMode = OperationalModeType.AutoSetSpec;
                             // Blocks until a requested data frame is reported. If the frame is
                             // never reported, this thread waits forever while still holding
                             // LockChanges.

@@ -10,13 +10,14 @@ namespace SharedOnlineAndViewer.Helpers
     public static class IxvotixMethods
     {
         /// <summary>
-        /// Main axes from 0 to the given numbers of divisions, and one additional X axis, the
-        /// control's first time axis.
+        /// Main X axis from 0 to the given number of divisions, main Y axis centred on 0 (the
+        /// zooms and mouse handlers read a Y point as divisions above the centre), and one
+        /// additional X axis, the control's first time axis.
         /// </summary>
         public static void InitializeScopeWithXAndYand1AddX(Scope scope, int xDivisions, int yDivisions)
         {
-            InitializeDivisionAxis(scope.XAxis, xDivisions);
-            InitializeDivisionAxis(scope.YAxis, yDivisions);
+            InitializeDivisionAxis(scope.XAxis, 0, xDivisions);
+            InitializeDivisionAxis(scope.YAxis, -yDivisions / 2.0, yDivisions / 2.0);
             scope.Legend.Visible = false;
             InitializeXAxis(scope.XAxis.AdditionalAxes.Add().Axis);
         }
@@ -31,12 +32,12 @@ namespace SharedOnlineAndViewer.Helpers
             InitializeDataAxis(axis);
         }
 
-        private static void InitializeDivisionAxis(ScopeAxis axis, int divisions)
+        private static void InitializeDivisionAxis(ScopeAxis axis, double min, double max)
         {
-            axis.Min.Value = 0;
-            axis.Min.DataValue = 0;
-            axis.Max.Value = divisions;
-            axis.Max.DataValue = divisions;
+            axis.Min.Value = min;
+            axis.Min.DataValue = min;
+            axis.Max.Value = max;
+            axis.Max.DataValue = max;
             axis.MajorTicks.Mode = MajorTicksMode.Caculated;
             axis.Visible = false;
             axis.ToolBar.Visible = false;
