@@ -58,9 +58,9 @@ namespace Online.PowerAnalysisModule
                             }
                         }
 
-                        // Inputs that feed no phase are skipped and keep their current
-                        // AnalysisData.
-                        if (index == -1) continue;
+                        // Inputs that feed no phase are not collected; one left required by an
+                        // earlier analysis would be filled into its emptied AnalysisData.
+                        if (index == -1) { item.IsRequiredInAnalysis = false; continue; }
 
                         uint requiredOrder = AcquireNewOrder(item.MyHABIV.DecimalSamplingRate, 21u);
 
