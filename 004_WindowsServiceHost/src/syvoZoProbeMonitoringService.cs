@@ -141,7 +141,7 @@ namespace WindowsServiceHost
         private void InitializeComponent()
         {
             components = new Container();
-            this.ServiceName = "DeviceManagementService";
+            this.ServiceName = "syvoZo Probe Monitoring Service";
         }
     }
 }

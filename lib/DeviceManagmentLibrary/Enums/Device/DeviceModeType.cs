@@ -1,0 +1,11 @@
+using System.Runtime.Serialization;
+
+namespace Enums.Device
+{
+    [DataContract]
+    public enum DeviceModeType
+    {
+        [EnumMember] Device,
+        [EnumMember] BootLoader
+    }
+}
