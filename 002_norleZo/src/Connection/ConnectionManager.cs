@@ -316,6 +316,8 @@ namespace norleZo.Connection
 
             mainViewModel.MyOperationManager.RemoveUnComputables();
 
+            mainViewModel.MyOperationManager.HistoryItems.ComputeAvailability(allInputs.Select(input => input.MyIdentifier).ToList());
+
             for (int i = 0; i < mainViewModel.MyOperationManager.AppliedOperationItems.PresentOperations.Count; i++)
                 mainViewModel.MyChannelManager.AddChannel(AppResources.MyMainViewModel.MyOperationManager.AppliedOperationItems.PresentOperations[i]);
 
