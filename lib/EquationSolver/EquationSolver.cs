@@ -134,11 +134,7 @@ namespace EquationSolver
             if (symbolTypes == null)
                 Initialize();
             root = null;
-            StringBuilder text = new StringBuilder();
-            foreach (char c in expression ?? string.Empty)
-                if (!char.IsWhiteSpace(c))
-                    text.Append(char.ToUpperInvariant(c));
-            expression = text.ToString();
+            expression = Normalize(expression);
 
             if (!Tokenize(expression, functions, inputs, out tokens, out message))
                 return false;

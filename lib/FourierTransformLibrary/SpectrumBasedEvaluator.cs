@@ -16,12 +16,12 @@ namespace FourierTransformLibrary
         private readonly int harmonics;
         private readonly double sampleRate;
         private readonly int lobe;
-        private double[] window;
-        private double windowSum;
+        private readonly double[] window;
+        private readonly double windowSum;
         /// <summary>Equivalent noise bandwidth of the window, in bins.</summary>
-        private double enbw;
-        private double[] re;
-        private double[] im;
+        private readonly double enbw;
+        private readonly double[] re;
+        private readonly double[] im;
 
         /// <param name="windowType">Window applied before the transform.</param>
         /// <param name="scale">Factor applied to every magnitude.</param>
@@ -186,15 +186,6 @@ namespace FourierTransformLibrary
             THDPN = 100 * Math.Sqrt((harmonicPower + noisePower) / fundamentalPower);
             SINAD = 10 * Math.Log10(fundamentalPower / (harmonicPower + noisePower));
             SNR = 10 * Math.Log10(fundamentalPower / noisePower);
-        }
-
-        /// <summary>
-        /// Frees the buffers; the evaluator is not used afterwards.
-        /// </summary>
-        internal void Release()
-        {
-            window = re = im = new double[0];
-            MagnitudeData = new double[0];
         }
     }
 }

@@ -28,9 +28,11 @@ namespace FourierTransformLibrary
 
         public SpectrumBasedEvaluator Evaluator { get; private set; }
 
+        /// <summary>
+        /// Nothing is held outside managed memory.
+        /// </summary>
         public void Dispose()
         {
-            Evaluator.Release();
         }
     }
 }

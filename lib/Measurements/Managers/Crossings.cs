@@ -11,9 +11,10 @@ namespace Measurements.Managers
         /// Positions, in samples and between samples, where the signal rises through the level
         /// halfway between its lowest and highest sample. A crossing counts only when the signal
         /// was below the level less the tolerance before and reaches the level plus the tolerance
-        /// after, so noise around the level is not taken for crossings.
+        /// after, so noise around the level is not taken for crossings. The tolerance is the given
+        /// one plus the share hysteresis of the peak-to-peak.
         /// </summary>
-        public static List<double> Rising(double[] data, int count, double tolerance)
+        public static List<double> Rising(double[] data, int count, double tolerance, double hysteresis)
         {
             List<double> crossings = new List<double>();
             if (count < 2)
@@ -25,6 +26,7 @@ namespace Measurements.Managers
                 if (data[i] > max) max = data[i];
             }
             double level = (min + max) / 2;
+            tolerance += hysteresis * (max - min);
             bool armed = false;
             double candidate = -1;
             for (int i = 1; i < count; i++)

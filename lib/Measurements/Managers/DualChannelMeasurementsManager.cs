@@ -57,8 +57,8 @@ namespace Measurements.Managers
             int count = Math.Min(x.Length, Math.Min(y1.Length, y2.Length));
             if (count < 2)
                 return;
-            List<double> crossings1 = Crossings.Rising(y1, count, Hysteresis * PeakToPeak(y1, count));
-            List<double> crossings2 = Crossings.Rising(y2, count, Hysteresis * PeakToPeak(y2, count));
+            List<double> crossings1 = Crossings.Rising(y1, count, 0, Hysteresis);
+            List<double> crossings2 = Crossings.Rising(y2, count, 0, Hysteresis);
             if (crossings1.Count < 2)
                 return;
             double interval = x[1] - x[0];
@@ -71,17 +71,6 @@ namespace Measurements.Managers
                 MyDelay.MyValue = delay;
             if (MyPhase.IsWanted)
                 MyPhase.MyValue = 360 * delay / period;
-        }
-
-        private static double PeakToPeak(double[] data, int count)
-        {
-            double min = data[0], max = data[0];
-            for (int i = 1; i < count; i++)
-            {
-                if (data[i] < min) min = data[i];
-                if (data[i] > max) max = data[i];
-            }
-            return max - min;
         }
     }
 }

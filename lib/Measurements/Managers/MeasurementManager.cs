@@ -21,8 +21,6 @@ namespace Measurements.Managers
         private const int Harmonics = 50;
 
         [NonSerialized]
-        private IMeasurementContainer _Container;
-        [NonSerialized]
         private SpectrumBasedEvaluator evaluator;
         [NonSerialized]
         private double evaluatorInterval;
@@ -60,15 +58,11 @@ namespace Measurements.Managers
             get { return MyMeasurements.Where(m => m.IsApplicable).ToList(); }
         }
 
-        /// <summary>Unit of the channel's samples.</summary>
-        public string MyYUnits { get; private set; }
-
         public IMeasurementContainer Container
         {
-            get { return _Container; }
+            get { return MyFreq.Container; }
             set
             {
-                _Container = value;
                 for (int i = 0; i < MyMeasurements.Count; i++)
                     MyMeasurements[i].Container = value;
             }
@@ -80,9 +74,11 @@ namespace Measurements.Managers
                 MyMeasurements[i].IsApplicable = true;
         }
 
+        /// <summary>
+        /// None of these measurements is in the unit of the samples, so nothing changes.
+        /// </summary>
         public void SetYUnits(string units)
         {
-            MyYUnits = units;
         }
 
         /// <summary>
@@ -99,7 +95,7 @@ namespace Measurements.Managers
 
             if (MyFreq.IsWanted || MyPeriod.IsWanted)
             {
-                List<double> crossings = Crossings.Rising(data, data.Length, triggerTolerance);
+                List<double> crossings = Crossings.Rising(data, data.Length, triggerTolerance, 0);
                 if (crossings.Count >= 2)
                 {
                     double period = (crossings[crossings.Count - 1] - crossings[0]) / (crossings.Count - 1) * xInterval;

@@ -14,7 +14,6 @@ namespace Measurements.Components.SingleChannel.BaseClass
         private string _MyUnit;
         private double _MyValue;
         private double _MyValueBuffered = double.NaN;
-        private bool _IsComputed;
         private bool _IsRequired = true;
         private bool _IsApplicable;
         [NonSerialized]
@@ -59,11 +58,7 @@ namespace Measurements.Components.SingleChannel.BaseClass
             }
         }
 
-        public bool IsComputed
-        {
-            get { return _IsComputed; }
-            set { _IsComputed = value; }
-        }
+        public bool IsComputed { get; set; }
 
         /// <summary>Wanted by the user; only required measurements are computed.</summary>
         public bool IsRequired
