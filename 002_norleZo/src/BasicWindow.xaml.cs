@@ -29,16 +29,42 @@ namespace norleZo
 
         /// <summary>
         /// The image of the visual area of the shown tab. For a black-and-white image the caller
-        /// has already switched to the print theme.
+        /// has already switched to the print theme. The plots are WinForms controls, which a
+        /// render of the WPF area leaves blank, so each is drawn over the render at its place.
         /// </summary>
         public System.Drawing.Bitmap GetVisualAreaImage(bool isBlackAndWhite)
         {
-            string file = VisualSaverAndPrinter.Instance.SaveUIAsGraphicFile(VisualArea(), AppStrings.FileLocations + "\\VisualArea", ".png");
+            FrameworkElement area = VisualArea();
+            string file = VisualSaverAndPrinter.Instance.SaveUIAsGraphicFile(area, AppStrings.FileLocations + "\\VisualArea", ".png");
             if (file == null)
                 return null;
 
-            return VisualSaverAndPrinter.Instance.ConcatenateBitmaps(
+            System.Drawing.Bitmap image = VisualSaverAndPrinter.Instance.ConcatenateBitmaps(
                 new List<ContatenateImagesInfo> { new ContatenateImagesInfo { Name = file, Left = 0, Top = 0 } });
+            using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image))
+                DrawHostedControls(area, area, g);
+            return image;
+        }
+
+        private static void DrawHostedControls(DependencyObject element, FrameworkElement area, System.Drawing.Graphics g)
+        {
+            System.Windows.Forms.Integration.WindowsFormsHost host = element as System.Windows.Forms.Integration.WindowsFormsHost;
+            if (host != null)
+            {
+                System.Windows.Forms.Control control = host.Child;
+                if (control != null && host.IsVisible && control.Width > 0 && control.Height > 0)
+                {
+                    Point at = host.TranslatePoint(new Point(0, 0), area);
+                    using (System.Drawing.Bitmap part = new System.Drawing.Bitmap(control.Width, control.Height))
+                    {
+                        control.DrawToBitmap(part, new System.Drawing.Rectangle(0, 0, control.Width, control.Height));
+                        g.DrawImage(part, new System.Drawing.Rectangle((int)at.X, (int)at.Y, (int)host.ActualWidth, (int)host.ActualHeight));
+                    }
+                }
+                return;
+            }
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); i++)
+                DrawHostedControls(System.Windows.Media.VisualTreeHelper.GetChild(element, i), area, g);
         }
 
         /// <summary>

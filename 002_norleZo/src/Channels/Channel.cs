@@ -46,8 +46,6 @@ namespace norleZo.Channels
         [NonSerialized]
         protected bool inLockMode = true;
 
-        public Channel() { }
-
         [NonSerialized]
         protected AppResources myAppResources;
 
@@ -184,7 +182,7 @@ namespace norleZo.Channels
 
                 MyColor = defaultColor;
 
-                SpatialCursorResults = new ChannelCurorResults(AppResources.MyMainViewModel.MySharedSpatialScope.UpdateRequirementForCursors, MySpatialScope.MyChannel);
+                spatialCursorResults = new ChannelCurorResults(AppResources.MyMainViewModel.MySharedSpatialScope.UpdateRequirementForCursors, MySpatialScope.MyChannel);
             }
             catch (Exception exc)
             {
@@ -207,7 +205,7 @@ namespace norleZo.Channels
                     {
                         MySpectralScope.BulkValidateRunInBack();
 
-                        AppResources.MyDispatcher.BeginInvoke(new EmptyDelegate(ValidateSpectrumScope), DispatcherPriority.ContextIdle);
+                        AppResources.MyDispatcher.BeginInvoke(new Action(ValidateSpectrumScope), DispatcherPriority.ContextIdle);
                     }
                 }
             }
@@ -270,46 +268,40 @@ namespace norleZo.Channels
 
         public void RemoveMeasurementsRunInBack()
         {
-            if (AppResources.MyDispatcher != Dispatcher.FromThread(Thread.CurrentThread))
-                AppResources.MyDispatcher.Invoke(new Action(() => RemoveMeasurementsRunOnUI()));
-            else
-                RemoveMeasurementsRunOnUI();
+            RunOnUI(() => ShowMeasurementsRunOnUI(false));
         }
 
         public void AddMeasurementsRunInBack()
         {
+            RunOnUI(() => ShowMeasurementsRunOnUI(true));
+        }
+
+        private void ShowMeasurementsRunOnUI(bool isShown)
+        {
+            try
+            {
+                for (int i = 0; i < MyMeasurementManager.AllApplicableMeasurements.Count; i++)
+                {
+                    IMeasurement measurement = MyMeasurementManager.AllApplicableMeasurements[i];
+                    if (isShown && !allMeasurements.Contains(measurement))
+                        allMeasurements.Add(measurement);
+                    else if (!isShown)
+                        allMeasurements.Remove(measurement);
+                }
+            }
+            catch (Exception)
+            { }
+        }
+
+        /// <summary>
+        /// Runs the action on the UI thread and waits for it.
+        /// </summary>
+        private static void RunOnUI(Action action)
+        {
             if (AppResources.MyDispatcher != Dispatcher.FromThread(Thread.CurrentThread))
-                AppResources.MyDispatcher.Invoke(new Action(() => AddMeasurementsRunOnUI()));
+                AppResources.MyDispatcher.Invoke(action);
             else
-                AddMeasurementsRunOnUI();
-        }
-
-        private void RemoveMeasurementsRunOnUI()
-        {
-            try
-            {
-                for (int i = 0; i < MyMeasurementManager.AllApplicableMeasurements.Count; i++)
-                {
-                    if (allMeasurements.Contains(MyMeasurementManager.AllApplicableMeasurements[i]))
-                        allMeasurements.Remove(MyMeasurementManager.AllApplicableMeasurements[i]);
-                }
-            }
-            catch (Exception)
-            { }
-        }
-
-        private void AddMeasurementsRunOnUI()
-        {
-            try
-            {
-                for (int i = 0; i < MyMeasurementManager.AllApplicableMeasurements.Count; i++)
-                {
-                    if (!allMeasurements.Contains(MyMeasurementManager.AllApplicableMeasurements[i]))
-                        allMeasurements.Add(MyMeasurementManager.AllApplicableMeasurements[i]);
-                }
-            }
-            catch (Exception)
-            { }
+                action();
         }
         #endregion Measurements
 
@@ -876,7 +868,7 @@ namespace norleZo.Channels
             ValidateColorNonUI();
 
             if (AppResources.MyDispatcher != Dispatcher.FromThread(Thread.CurrentThread))
-                AppResources.MyDispatcher.BeginInvoke(new EmptyDelegate(ValidateColorRunUI), DispatcherPriority.Background);
+                AppResources.MyDispatcher.BeginInvoke(new Action(ValidateColorRunUI), DispatcherPriority.Background);
             else
                 ValidateColorRunUI();
         }
@@ -940,8 +932,7 @@ namespace norleZo.Channels
 
                 if (MyBufferedCouplingType == CouplingType.AC)
                 {
-                    if (mySpatialYCoupledData == null || mySpatialYCoupledData.Length != SpatialDataY.Length || SpatialDataY == mySpatialYCoupledData)
-                        mySpatialYCoupledData = new double[SpatialDataY.Length];
+                    NewCoupledBuffer();
 
                     previousMeanForACCoupling = GenericMethods.GetMean(meanOfPreviousDisplays);
 
@@ -953,8 +944,7 @@ namespace norleZo.Channels
                 }
                 else if (MyBufferedCouplingType == CouplingType.GND)
                 {
-                    if (mySpatialYCoupledData == null || mySpatialYCoupledData.Length != SpatialDataY.Length || SpatialDataY == mySpatialYCoupledData)
-                        mySpatialYCoupledData = new double[SpatialDataY.Length];
+                    NewCoupledBuffer();
 
                     for (int i = 0; i < SpatialDataY.Length; i++)
                         mySpatialYCoupledData[i] = 0;
@@ -984,6 +974,15 @@ namespace norleZo.Channels
         }
 
         /// <summary>
+        /// The coupled view gets a buffer of its own, the size of the read samples.
+        /// </summary>
+        private void NewCoupledBuffer()
+        {
+            if (mySpatialYCoupledData == null || mySpatialYCoupledData.Length != SpatialDataY.Length || SpatialDataY == mySpatialYCoupledData)
+                mySpatialYCoupledData = new double[SpatialDataY.Length];
+        }
+
+        /// <summary>
         /// Draws a new evaluated view once, on the UI thread.
         /// </summary>
         public virtual void DisplaySpatial()
@@ -993,7 +992,7 @@ namespace norleZo.Channels
                 isNewSpatialAvailable = false;
 
                 if (AppResources.MyDispatcher != Dispatcher.FromThread(Thread.CurrentThread))
-                    AppResources.MyDispatcher.Invoke(new Action(() => DisplayDataOnOscilloscopeRunOnUI()), DispatcherPriority.Normal);
+                    AppResources.MyDispatcher.Invoke(new Action(DisplayDataOnOscilloscopeRunOnUI), DispatcherPriority.Normal);
                 else
                     DisplayDataOnOscilloscopeRunOnUI();
             }
@@ -1153,8 +1152,7 @@ namespace norleZo.Channels
 
                 if (MyBufferedCouplingType == CouplingType.AC)
                 {
-                    if (mySpatialYCoupledData == null || mySpatialYCoupledData.Length != SpatialDataY.Length || SpatialDataY == mySpatialYCoupledData)
-                        mySpatialYCoupledData = new double[SpatialDataY.Length];
+                    NewCoupledBuffer();
 
                     // Centred on this view's own mean; the AC history is left alone.
                     double meanForAC = GenericMethods.GetMean(SpatialDataY);
@@ -1181,18 +1179,21 @@ namespace norleZo.Channels
         /// </summary>
         public void SetOscilloscopeAxisAccordingToAutoSet(double min, double max, int noOfAutoSetSpatialChannels, int indexOfThisInOnChannels)
         {
-            double range = max - min;
-            double mean = (max + min) / 2;
-
-            double sectionSize = 10.0 / noOfAutoSetSpatialChannels;
-            double scaleperdiv = range / sectionSize;
-
-            double devisionForEachChannel = sectionSize / 2.0;
-
-            double zeroPosForThis = 5 - devisionForEachChannel * (2 * indexOfThisInOnChannels + 1);
+            double scaleperdiv, zeroPosForThis;
+            AutoSetBand(min, max, noOfAutoSetSpatialChannels, indexOfThisInOnChannels, out scaleperdiv, out zeroPosForThis);
 
             MySpatialScope.SetDevisionGreaterThanRefContinuous(scaleperdiv);
-            MySpatialScope.SetPositionForAutoSet(zeroPosForThis, mean);
+            MySpatialScope.SetPositionForAutoSet(zeroPosForThis, (max + min) / 2);
+        }
+
+        /// <summary>
+        /// The scale per division and the zero position of a channel's band among the autoset ones.
+        /// </summary>
+        private static void AutoSetBand(double min, double max, int noOfAutoSetChannels, int indexOfThisInOnChannels, out double scaleperdiv, out double zeroPosForThis)
+        {
+            double sectionSize = 10.0 / noOfAutoSetChannels;
+            scaleperdiv = (max - min) / sectionSize;
+            zeroPosForThis = 5 - sectionSize / 2.0 * (2 * indexOfThisInOnChannels + 1);
         }
 
         protected void DisplayDataOnOscilloscopeRunOnUI()
@@ -1317,20 +1318,13 @@ namespace norleZo.Channels
                 max = MySpectralScope.MyConvertedMaxValue;
                 min = MySpectralScope.MyConvertedMinValue;
 
-                double range = max - min;
-                double mean = (max + min) / 2;
-
-                double sectionSize = 10.0 / noOfAutoSetSpectralChannels;
-                double scaleperdiv = range / sectionSize;
-
-                double devisionForEachChannel = sectionSize / 2.0;
-
-                double zeroPosForThis = 5 - devisionForEachChannel * (2 * indexOfThisInOnChannels + 1);
+                double scaleperdiv, zeroPosForThis;
+                AutoSetBand(min, max, noOfAutoSetSpectralChannels, indexOfThisInOnChannels, out scaleperdiv, out zeroPosForThis);
 
                 MySpectralScope.SetDevisionGreaterThanRefContinuous(scaleperdiv);
-                MySpectralScope.SetPositionForAutoSet(zeroPosForThis, mean);
+                MySpectralScope.SetPositionForAutoSet(zeroPosForThis, (max + min) / 2);
 
-                double thresholdMarker = 0.01 * range + min;
+                double thresholdMarker = 0.01 * (max - min) + min;
                 MySpectralMinAfterAutoSet = GenericMethods.GetFirstEqualOrLargerIndexForward(MySpectralScope.MyConvertedResults, thresholdMarker, 0);
                 MySpectralMaxAfterAutoSet = GenericMethods.GetFirstEqualOrLargerIndexReverse(MySpectralScope.MyConvertedResults, thresholdMarker, MySpectralScope.MyConvertedResults.Length - 1);
             }
@@ -1480,19 +1474,7 @@ namespace norleZo.Channels
 
         #region Cursors
         [NonSerialized]
-        private ChannelCurorResults _SpatialCursorResults;
-        public ChannelCurorResults SpatialCursorResults
-        {
-            get
-            {
-                return _SpatialCursorResults;
-            }
-            set
-            {
-                _SpatialCursorResults = value;
-                OnPropertyChanged("SpatialCursorResults");
-            }
-        }
+        private ChannelCurorResults spatialCursorResults;
 
         /// <summary>
         /// Turns the two cursor times into fractional sample indexes of the drawn view: with X
@@ -1516,7 +1498,7 @@ namespace norleZo.Channels
                     double dataRate = theXData[1] - theXData[0];
                     double start = (p1 - theXData[0]) / dataRate;
                     double stop = (p2 - theXData[0]) / dataRate;
-                    SpatialCursorResults.GetCursorInfo(start, stop, mySpatialYCoupledData, 0);
+                    spatialCursorResults.GetCursorInfo(start, stop, mySpatialYCoupledData, 0);
                 }
             }
             catch (Exception exc)
@@ -1643,7 +1625,7 @@ namespace norleZo.Channels
         {
             if (AppResources.MyDispatcher != Dispatcher.FromThread(Thread.CurrentThread))
             {
-                AppResources.MyDispatcher.BeginInvoke(new EmptyDelegate(UpdateMinandMax), DispatcherPriority.Background);
+                AppResources.MyDispatcher.BeginInvoke(new Action(UpdateMinandMax), DispatcherPriority.Background);
                 return;
             }
 
@@ -1653,7 +1635,5 @@ namespace norleZo.Channels
                 _storedForOperationSpectrum.ValidateMinMaxLimitForDivisions(MyUsedMinLimit, MyUsedMaxLimit);
         }
         #endregion Limits
-
-        private delegate void EmptyDelegate();
     }
 }

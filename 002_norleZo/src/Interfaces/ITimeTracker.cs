@@ -15,12 +15,12 @@ namespace norleZo.Interfaces
         /// <summary>
         /// The time playback resumes from; set to seek while paused.
         /// </summary>
-        decimal PauseTime { get; set; }
+        decimal PauseTime { set; }
 
         /// <summary>
         /// A time set from outside (a seek), taken over by the tracker's thread.
         /// </summary>
-        double NewCurrentTime { get; set; }
+        double NewCurrentTime { set; }
 
         bool IsCyclic { get; }
 
