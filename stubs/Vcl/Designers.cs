@@ -27,10 +27,5 @@ namespace Vcl
         public VCLCustomCollectionEditor(Type type) : base(type)
         {
         }
-
-        protected override Type CreateCollectionItemType()
-        {
-            return typeof(TItem);
-        }
     }
 }

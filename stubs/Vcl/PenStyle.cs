@@ -3,7 +3,6 @@ namespace Vcl
 {
     public enum PenStyle
     {
-        Solid,
         Dash
     }
 }

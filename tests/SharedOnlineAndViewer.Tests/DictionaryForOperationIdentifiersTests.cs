@@ -23,8 +23,8 @@ namespace SharedOnlineAndViewer.Tests
 
                 DictionaryForOperationIdentifiers.MakeNewInstance(folder, "Program");
                 DictionaryForOperationIdentifiers.Instance.AddIdentifiers(key, "second");
-                Assert.Equal("first", DictionaryForOperationIdentifiers.Instance.GetText(key));
-                Assert.Null(DictionaryForOperationIdentifiers.Instance.GetText(key + "x"));
+                DictionaryForOperationIdentifiers.Instance.AddIdentifiers(key + "x", "third");
+                Assert.Equal(new[] { key + "\tfirst", key + "x\tthird" }, File.ReadAllLines(Path.Combine(folder, "Program Operation Identifiers.txt")));
             }
             finally
             {

@@ -6,13 +6,13 @@ using GeneralItems.EventArguments;
 namespace SharedOnlineAndViewer.Configurations
 {
     /// <summary>
-    /// The units part of a channel configuration: the units the probe offers, the one chosen, and
-    /// whether the user may change the configuration.
+    /// The units part of a channel configuration: the units chosen (by default the first the
+    /// probe offers) and whether the user may change the configuration.
     /// </summary>
     [Serializable]
     public abstract class ChannelConfigurationBase : BindableBase, IChannelConfiguration
     {
-        private readonly List<string> _MyUnitList;
+        private readonly string defaultUnits;
         private string _Units;
         private bool _IsEditable = true;
 
@@ -27,13 +27,8 @@ namespace SharedOnlineAndViewer.Configurations
         /// </summary>
         protected ChannelConfigurationBase(List<string> units)
         {
-            _MyUnitList = new List<string>(units);
-            _Units = _MyUnitList.Count > 0 ? _MyUnitList[0] : string.Empty;
-        }
-
-        public List<string> MyUnitList
-        {
-            get { return _MyUnitList; }
+            defaultUnits = units.Count > 0 ? units[0] : string.Empty;
+            _Units = defaultUnits;
         }
 
         public string Units
@@ -85,7 +80,7 @@ namespace SharedOnlineAndViewer.Configurations
             }
             else
             {
-                _Units = _MyUnitList.Count > 0 ? _MyUnitList[0] : string.Empty;
+                _Units = defaultUnits;
                 TakeMultiplierOf(null);
             }
             OnPropertyChanged("Units");

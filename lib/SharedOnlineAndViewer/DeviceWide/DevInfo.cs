@@ -11,18 +11,29 @@ namespace SharedOnlineAndViewer.DeviceWide
     [Serializable]
     public class DevInfo
     {
-        public DeviceType TypeOfDevice { get; protected set; }
+        protected DevInfo(DeviceType typeOfDevice, int noOfInputs, decimal maxSamplingRate, decimal minSamplingRate, double maxPossibleValue, double minPossibleValue, double triggerTolerance)
+        {
+            TypeOfDevice = typeOfDevice;
+            NoOfInputs = noOfInputs;
+            MaxSamplingRate = maxSamplingRate;
+            MinSamplingRate = minSamplingRate;
+            MaxPossibleValue = maxPossibleValue;
+            MinPossibleValue = minPossibleValue;
+            TriggerTolerance = triggerTolerance;
+        }
 
-        public int NoOfInputs { get; protected set; }
+        public DeviceType TypeOfDevice { get; }
 
-        public decimal MaxSamplingRate { get; protected set; }
+        public int NoOfInputs { get; }
 
-        public decimal MinSamplingRate { get; protected set; }
+        public decimal MaxSamplingRate { get; }
 
-        public double MaxPossibleValue { get; protected set; }
+        public decimal MinSamplingRate { get; }
 
-        public double MinPossibleValue { get; protected set; }
+        public double MaxPossibleValue { get; }
 
-        public double TriggerTolerance { get; protected set; }
+        public double MinPossibleValue { get; }
+
+        public double TriggerTolerance { get; }
     }
 }

@@ -51,6 +51,11 @@ namespace SharedOnlineAndViewer.PowerAnalysis
         /// </summary>
         private const int NoOfPhases = 3;
 
+        /// <summary>
+        /// The time, in seconds, the data of an analysis should cover.
+        /// </summary>
+        private const decimal AnalysisDuration = 0.2m;
+
         [NonSerialized]
         private ObservableCollection<T> sourceCollection;
         [NonSerialized]
@@ -59,7 +64,6 @@ namespace SharedOnlineAndViewer.PowerAnalysis
         private DelegateCommandManual<object> _ComputeCmd;
 
         private int _MaxOrder = 21;
-        private decimal _MyAnalysisDuration = 0.2m;
         private readonly List<PowerPhaseSelection> _MyPhases = new List<PowerPhaseSelection>();
 
         protected PowerAnalysisManager_BaseExtension(ObservableCollection<T> sourceCollection)
@@ -70,6 +74,9 @@ namespace SharedOnlineAndViewer.PowerAnalysis
             _ComputeCmd = new DelegateCommandManual<object>(o => Task.Run(() => AcquireAndComputeSynched()));
         }
 
+        /// <summary>
+        /// The sources a phase's voltage and current are chosen from (the settings panel lists them).
+        /// </summary>
         public ObservableCollection<T> MySources
         {
             get { return sourceCollection; }
@@ -93,26 +100,13 @@ namespace SharedOnlineAndViewer.PowerAnalysis
             }
         }
 
-        /// <summary>
-        /// The time, in seconds, the data of an analysis should cover.
-        /// </summary>
-        public decimal MyAnalysisDuration
-        {
-            get { return _MyAnalysisDuration; }
-            set
-            {
-                _MyAnalysisDuration = value;
-                OnPropertyChanged("MyAnalysisDuration");
-            }
-        }
-
         public List<PhasePowerResult> MyResults
         {
             get { return _MyResults; }
         }
 
         /// <summary>
-        /// Runs an analysis away from the calling thread.
+        /// The settings panel's Compute: runs an analysis away from the calling thread.
         /// </summary>
         public DelegateCommandManual<object> ComputeCmd
         {
@@ -144,7 +138,7 @@ namespace SharedOnlineAndViewer.PowerAnalysis
         /// </summary>
         protected uint AcquireNewOrder(decimal samplingRate, uint maxOrder)
         {
-            decimal required = samplingRate * _MyAnalysisDuration;
+            decimal required = samplingRate * AnalysisDuration;
             uint order = 0;
             while (order < maxOrder && (decimal)Math.Pow(2, order) < required)
                 order++;
@@ -169,7 +163,6 @@ namespace SharedOnlineAndViewer.PowerAnalysis
                 _MyPhases[i].MyCurrentIndex = isStored ? source.MyPhases[i].MyCurrentIndex : -1;
             }
             MaxOrder = source == null ? 21 : source.MaxOrder;
-            MyAnalysisDuration = source == null ? 0.2m : source.MyAnalysisDuration;
         }
 
         private void AddSignal(PowerComputerDataModel model, int sourceIndex, PowerSignalKind kind, int phase)

@@ -59,18 +59,6 @@ namespace SharedOnlineAndViewer.SingleInstance
             }
         }
 
-        /// <summary>
-        /// The text kept with an identifier, or null for an unknown one.
-        /// </summary>
-        public string GetText(string identifier)
-        {
-            lock (lockEntries)
-            {
-                string text;
-                return entries.TryGetValue(identifier, out text) ? text : null;
-            }
-        }
-
         private void Load()
         {
             try

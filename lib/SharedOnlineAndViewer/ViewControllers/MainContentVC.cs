@@ -1,12 +1,11 @@
-using GeneralItems.Classes;
 using SharedOnlineAndViewer.Helpers;
 
 namespace SharedOnlineAndViewer.ViewControllers
 {
     /// <summary>
-    /// Gives the shared views the main plotter settings of the running program.
+    /// Holds the main plotter settings of the running program.
     /// </summary>
-    public class MainContentVC : BindableBase
+    public class MainContentVC
     {
         private static MainContentVC _Instance;
 
@@ -31,15 +30,9 @@ namespace SharedOnlineAndViewer.ViewControllers
             _Instance = new MainContentVC();
         }
 
-        public MainPlotterSettingsViewModel MyMainPlotterControls
-        {
-            get { return _MyMainPlotterControls; }
-        }
-
         public void SetMainPlotterControls(MainPlotterSettingsViewModel mainPlotterControls)
         {
             _MyMainPlotterControls = mainPlotterControls;
-            OnPropertyChanged("MyMainPlotterControls");
         }
     }
 }

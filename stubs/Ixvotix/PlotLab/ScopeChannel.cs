@@ -1,5 +1,5 @@
 // Stand-in for the plotting controls' scope channels and their data (Ixvotix.PlotLab).
-// The data is kept as given; nothing is drawn from it.
+// The data is taken and dropped; nothing is drawn from it.
 using System.Collections.ObjectModel;
 using System.Drawing;
 
@@ -7,26 +7,17 @@ namespace Ixvotix.PlotLab
 {
     public class ScopeChannelData
     {
-        internal double[] XData = new double[0];
-        internal double[] YData = new double[0];
-
         public void Clear()
         {
-            XData = new double[0];
-            YData = new double[0];
         }
 
         /// <summary>Y values at the sample indices 0, 1, 2 ...</summary>
         public void SetYData(double[] yData)
         {
-            XData = new double[0];
-            YData = yData;
         }
 
         public void SetXYData(double[] xData, double[] yData)
         {
-            XData = xData;
-            YData = yData;
         }
     }
 

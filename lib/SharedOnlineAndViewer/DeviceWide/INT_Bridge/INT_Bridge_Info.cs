@@ -7,14 +7,8 @@ namespace SharedOnlineAndViewer.DeviceWide.INT_Bridge
     public class INT_Bridge_Info : DevInfo
     {
         public INT_Bridge_Info()
+            : base(DeviceType.INTBridge, 2, 1000000m, 1000m, 10, 0.0001, 0.001)
         {
-            TypeOfDevice = DeviceType.INTBridge;
-            NoOfInputs = 2;
-            MaxSamplingRate = 1000000m;
-            MinSamplingRate = 1000m;
-            MaxPossibleValue = 10;
-            MinPossibleValue = 0.0001;
-            TriggerTolerance = 0.001;
         }
     }
 }

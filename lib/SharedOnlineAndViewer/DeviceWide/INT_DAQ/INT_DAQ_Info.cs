@@ -7,14 +7,8 @@ namespace SharedOnlineAndViewer.DeviceWide.INT_DAQ
     public class INT_DAQ_Info : DevInfo
     {
         public INT_DAQ_Info()
+            : base(DeviceType.INT_DAQ, 4, 500000m, 1000m, 10, 0.001, 0.01)
         {
-            TypeOfDevice = DeviceType.INT_DAQ;
-            NoOfInputs = 4;
-            MaxSamplingRate = 500000m;
-            MinSamplingRate = 1000m;
-            MaxPossibleValue = 10;
-            MinPossibleValue = 0.001;
-            TriggerTolerance = 0.01;
         }
     }
 }

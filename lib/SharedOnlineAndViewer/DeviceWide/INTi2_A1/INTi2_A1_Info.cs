@@ -7,14 +7,8 @@ namespace SharedOnlineAndViewer.DeviceWide.INTi2_A1
     public class INTi2_A1_Info : DevInfo
     {
         public INTi2_A1_Info()
+            : base(DeviceType.INTi2_A1, 2, 1000000m, 1000m, 10, 0.001, 0.01)
         {
-            TypeOfDevice = DeviceType.INTi2_A1;
-            NoOfInputs = 2;
-            MaxSamplingRate = 1000000m;
-            MinSamplingRate = 1000m;
-            MaxPossibleValue = 10;
-            MinPossibleValue = 0.001;
-            TriggerTolerance = 0.01;
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using SharedOnlineAndViewer.Helpers;
 
 namespace SharedOnlineAndViewer.DeviceWide.Operations
 {
@@ -9,10 +10,8 @@ namespace SharedOnlineAndViewer.DeviceWide.Operations
     public class OperationInfo : DevInfo
     {
         public OperationInfo(double maxPossibleValue, double minPossibleValue, double triggerTolerance)
+            : base(default(DeviceType), 0, 0, 0, maxPossibleValue, minPossibleValue, triggerTolerance)
         {
-            MaxPossibleValue = maxPossibleValue;
-            MinPossibleValue = minPossibleValue;
-            TriggerTolerance = triggerTolerance;
         }
     }
 }

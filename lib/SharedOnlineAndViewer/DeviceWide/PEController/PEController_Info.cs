@@ -7,14 +7,8 @@ namespace SharedOnlineAndViewer.DeviceWide.PEController
     public class PEController_Info : DevInfo
     {
         public PEController_Info()
+            : base(DeviceType.Piezo, 2, 125000m, 1000m, 10, 0.001, 0.01)
         {
-            TypeOfDevice = DeviceType.Piezo;
-            NoOfInputs = 2;
-            MaxSamplingRate = 125000m;
-            MinSamplingRate = 1000m;
-            MaxPossibleValue = 10;
-            MinPossibleValue = 0.001;
-            TriggerTolerance = 0.01;
         }
     }
 }
