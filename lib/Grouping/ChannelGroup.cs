@@ -83,7 +83,7 @@ namespace Grouping
         private void Spread(Action<ChannelGroup> apply)
         {
             apply(this);
-            if (IsTemporarySelected && manager != null && manager.IsTempGroupChanger)
+            if (IsTemporarySelected && manager.IsTempGroupChanger)
             {
                 foreach (ChannelGroup other in manager.GetTemporarySelectedGroups())
                 {

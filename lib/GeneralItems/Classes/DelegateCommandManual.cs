@@ -21,20 +21,18 @@ namespace GeneralItems.Classes
 
         public DelegateCommandManual(Action<T> execute, Predicate<T> canExecute)
         {
-            if (execute == null)
-                throw new ArgumentNullException("execute");
             this.execute = execute;
             this.canExecute = canExecute;
         }
 
         public bool CanExecute(object parameter)
         {
-            return canExecute == null || canExecute(Cast(parameter));
+            return canExecute == null || canExecute((T)parameter);
         }
 
         public void Execute(object parameter)
         {
-            execute(Cast(parameter));
+            execute((T)parameter);
         }
 
         public void OnCanExecuteChanged()
@@ -42,11 +40,6 @@ namespace GeneralItems.Classes
             EventHandler handler = CanExecuteChanged;
             if (handler != null)
                 handler(this, EventArgs.Empty);
-        }
-
-        private static T Cast(object parameter)
-        {
-            return parameter == null ? default(T) : (T)parameter;
         }
     }
 }

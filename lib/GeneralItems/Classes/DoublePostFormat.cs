@@ -6,29 +6,7 @@ namespace GeneralItems.Classes
     /// A selectable value shown before a postfix, e.g. 125000 "S / sec" for a data rate.
     /// </summary>
     [Serializable]
-    public class DoublePostFormat : TwoStateSelectUnselectEvent
+    public class DoublePostFormat : DoublePrePostFormat
     {
-        private double _MyValue;
-        private string _MyPostFix;
-
-        public double MyValue
-        {
-            get { return _MyValue; }
-            set
-            {
-                _MyValue = value;
-                OnPropertyChanged("MyValue");
-            }
-        }
-
-        public string MyPostFix
-        {
-            get { return _MyPostFix; }
-            set
-            {
-                _MyPostFix = value;
-                OnPropertyChanged("MyPostFix");
-            }
-        }
     }
 }

@@ -54,27 +54,22 @@ namespace GeneralItems.Classes
 
         public static void Write(Exception exception)
         {
-            Write(Describe(exception));
+            Write(exception.ToString());
         }
 
         public static void Write(string methodName, Exception exception)
         {
-            Write(methodName + ": " + Describe(exception));
+            Write(methodName + ": " + exception);
         }
 
         public static void Write(string className, string methodName, Exception exception)
         {
-            Write(className + "." + methodName + ": " + Describe(exception));
+            Write(className + "." + methodName + ": " + exception);
         }
 
         public static void Write(string className, string methodName, string message)
         {
             Write(className + "." + methodName + ": " + message);
-        }
-
-        private static string Describe(Exception exception)
-        {
-            return exception == null ? string.Empty : exception.ToString();
         }
     }
 }

@@ -32,39 +32,24 @@ namespace GeneralItems.Classes
         public int MyMin
         {
             get { return _MyMin; }
-            set
-            {
-                int newValue = Math.Min(Math.Max(value, lowerLimit), _MyMax);
-                if (_MyMin != newValue)
-                {
-                    _MyMin = newValue;
-                    OnMinMaxChanged();
-                }
-                // Also raised for a clamped value, so a bound typed out of range is shown corrected.
-                OnPropertyChanged("MyMin");
-            }
+            set { SetBound(ref _MyMin, Math.Min(Math.Max(value, lowerLimit), _MyMax), "MyMin"); }
         }
 
         public int MyMax
         {
             get { return _MyMax; }
-            set
-            {
-                int newValue = Math.Max(Math.Min(value, upperLimit), _MyMin);
-                if (_MyMax != newValue)
-                {
-                    _MyMax = newValue;
-                    OnMinMaxChanged();
-                }
-                OnPropertyChanged("MyMax");
-            }
+            set { SetBound(ref _MyMax, Math.Max(Math.Min(value, upperLimit), _MyMin), "MyMax"); }
         }
 
-        private void OnMinMaxChanged()
+        private void SetBound(ref int bound, int newValue, string propertyName)
         {
-            EventHandler<EventArgs> handler = MinMaxChanged;
-            if (handler != null)
-                handler(this, EventArgs.Empty);
+            if (bound != newValue)
+            {
+                bound = newValue;
+                MinMaxChanged?.Invoke(this, EventArgs.Empty);
+            }
+            // Also raised for a clamped value, so a bound typed out of range is shown corrected.
+            OnPropertyChanged(propertyName);
         }
     }
 }

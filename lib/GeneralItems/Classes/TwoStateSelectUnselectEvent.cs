@@ -18,10 +18,6 @@ namespace GeneralItems.Classes
         [field: NonSerialized]
         public event EventHandler<EventArgs> SelectionStateChanged;
 
-        public TwoStateSelectUnselectEvent()
-        {
-        }
-
         public string MyName
         {
             get { return _MyName; }

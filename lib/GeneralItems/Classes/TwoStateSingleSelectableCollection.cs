@@ -36,7 +36,7 @@ namespace GeneralItems.Classes
         public TwoStateSingleSelectableCollection(Dispatcher dispatcher, params object[] locks)
         {
             this.dispatcher = dispatcher;
-            this.locks = locks ?? new object[0];
+            this.locks = locks;
             _MyItems = new ObservableCollection<TwoStateSelectUnselectEvent>();
         }
 
@@ -48,13 +48,7 @@ namespace GeneralItems.Classes
         public TwoStateSelectUnselectEvent MySelectedItem
         {
             get { return _MySelectedItem; }
-            set
-            {
-                if (value != null)
-                    value.IsSelected = true;
-                else if (_MySelectedItem != null)
-                    _MySelectedItem.IsSelected = false;
-            }
+            set { value.IsSelected = true; }
         }
 
         /// <summary>

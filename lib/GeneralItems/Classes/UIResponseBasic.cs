@@ -14,13 +14,7 @@ namespace GeneralItems.Classes
         /// </summary>
         public static void DisplayModalMessage(WPFMessageBoxViewModel message)
         {
-            Application application = Application.Current;
-            if (application == null)
-            {
-                ErrorFileStream.Write(message.MyCaption + ": " + message.MyMessage);
-                return;
-            }
-            application.Dispatcher.BeginInvoke(new Action(() => DisplayModalMessageSameThread(message)));
+            Application.Current.Dispatcher.BeginInvoke(new Action(() => DisplayModalMessageSameThread(message)));
         }
 
         /// <summary>
@@ -29,7 +23,7 @@ namespace GeneralItems.Classes
         /// </summary>
         public static void DisplayModalMessageSameThread(WPFMessageBoxViewModel message)
         {
-            Window owner = Application.Current != null ? Application.Current.MainWindow : null;
+            Window owner = Application.Current.MainWindow;
             if (owner != null && owner.IsVisible)
                 MessageBox.Show(owner, message.MyMessage, message.MyCaption, message.MyButton);
             else

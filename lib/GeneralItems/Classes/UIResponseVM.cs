@@ -14,27 +14,16 @@ namespace GeneralItems.Classes
     {
         private Window busyWindow;
 
-        public UIResponseVM()
-        {
-            MyBusyProgressMessage = new BlockingProgressBasedDisplayViewModel();
-        }
-
-        public BlockingProgressBasedDisplayViewModel MyBusyProgressMessage { get; private set; }
+        public BlockingProgressBasedDisplayViewModel MyBusyProgressMessage { get; } = new BlockingProgressBasedDisplayViewModel();
 
         public void DisplayModalBusyProgressWindow()
         {
-            Application application = Application.Current;
-            if (application == null)
-                return;
-            application.Dispatcher.BeginInvoke(new Action(ShowBusyWindow));
+            Application.Current.Dispatcher.BeginInvoke(new Action(ShowBusyWindow));
         }
 
         public void CloseModalBusyProgressWindow()
         {
-            Application application = Application.Current;
-            if (application == null)
-                return;
-            application.Dispatcher.BeginInvoke(new Action(CloseBusyWindow));
+            Application.Current.Dispatcher.BeginInvoke(new Action(CloseBusyWindow));
         }
 
         private void ShowBusyWindow()
@@ -67,17 +56,13 @@ namespace GeneralItems.Classes
 
         private void BusyWindow_Closed(object sender, EventArgs e)
         {
-            if (busyWindow == sender)
-                busyWindow = null;
+            busyWindow = null;
         }
 
         private void CloseBusyWindow()
         {
-            if (busyWindow == null)
-                return;
-            Window closing = busyWindow;
-            busyWindow = null;
-            closing.Close();
+            if (busyWindow != null)
+                busyWindow.Close();
         }
     }
 }

@@ -1,5 +1,3 @@
-using System.ComponentModel;
-
 namespace GeneralItems.Enums
 {
     /// <summary>
@@ -8,20 +6,13 @@ namespace GeneralItems.Enums
     /// </summary>
     public enum FFTUnitType
     {
-        [Description("dB")]
         FFTValue = 0,
-        [Description("dB")]
         decibel = FFTValue,
-        [Description("dB")]
         Decibels = FFTValue,
-        [Description("dB")]
         DB = FFTValue,
 
-        [Description("RMS")]
         Amplitude = 1,
-        [Description("RMS")]
         RMS = Amplitude,
-        [Description("RMS")]
         Ampere = Amplitude
     }
 }

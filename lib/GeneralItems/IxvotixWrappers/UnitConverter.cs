@@ -15,16 +15,15 @@ namespace GeneralItems.IxvotixWrappers
         /// </summary>
         public static void ConvertNSByRef(ref double[] source, FFTUnitType unit, ref double[] destination, double maxValue)
         {
-            double[] data = source;
-            if (destination == null || destination.Length != data.Length)
-                destination = new double[data.Length];
+            if (destination == null || destination.Length != source.Length)
+                destination = new double[source.Length];
             if (unit == FFTUnitType.DB)
             {
-                for (int i = 0; i < data.Length; i++)
-                    destination[i] = 20 * Math.Log10(data[i] / maxValue);
+                for (int i = 0; i < source.Length; i++)
+                    destination[i] = 20 * Math.Log10(source[i] / maxValue);
             }
             else
-                Array.Copy(data, destination, data.Length);
+                Array.Copy(source, destination, source.Length);
         }
 
         /// <summary>
@@ -33,27 +32,26 @@ namespace GeneralItems.IxvotixWrappers
         /// </summary>
         public static void ConvertMITNSByRef(ref double[] source, HarmonicsUnitType unit, ref double[] destination)
         {
-            double[] data = source;
-            if (destination == null || destination.Length != data.Length)
-                destination = new double[data.Length];
-            if (data.Length == 0)
+            if (destination == null || destination.Length != source.Length)
+                destination = new double[source.Length];
+            if (source.Length == 0)
                 return;
-            double fundamental = data[0];
-            for (int i = 0; i < data.Length; i++)
+            double fundamental = source[0];
+            for (int i = 0; i < source.Length; i++)
             {
                 switch (unit)
                 {
                     case HarmonicsUnitType.Percentage:
-                        destination[i] = 100 * data[i] / fundamental;
+                        destination[i] = 100 * source[i] / fundamental;
                         break;
                     case HarmonicsUnitType.Decimal:
-                        destination[i] = data[i] / fundamental;
+                        destination[i] = source[i] / fundamental;
                         break;
                     case HarmonicsUnitType.dBp:
-                        destination[i] = 20 * Math.Log10(data[i] / fundamental);
+                        destination[i] = 20 * Math.Log10(source[i] / fundamental);
                         break;
                     default:
-                        destination[i] = data[i];
+                        destination[i] = source[i];
                         break;
                 }
             }

@@ -40,7 +40,7 @@ namespace Themes.Managers
             _Instance = new ThemeManager();
         }
 
-        public ThemeManager()
+        private ThemeManager()
         {
             SetScreenColors();
         }
@@ -59,11 +59,16 @@ namespace Themes.Managers
 
         private void SetScreenColors()
         {
-            BackBrush = MakeBrush(DrawingColor.Black);
-            TextBrush = MakeBrush(DrawingColor.White);
-            GridLinesColor = DrawingColor.DimGray;
-            CursorColor = DrawingColor.White;
-            TriggerColor = DrawingColor.Orange;
+            SetColors(DrawingColor.Black, DrawingColor.White, DrawingColor.DimGray, DrawingColor.White, DrawingColor.Orange);
+        }
+
+        private void SetColors(DrawingColor back, DrawingColor text, DrawingColor gridLines, DrawingColor cursor, DrawingColor trigger)
+        {
+            BackBrush = MakeBrush(back);
+            TextBrush = MakeBrush(text);
+            GridLinesColor = gridLines;
+            CursorColor = cursor;
+            TriggerColor = trigger;
         }
 
         /// <summary>
@@ -72,11 +77,7 @@ namespace Themes.Managers
         /// </summary>
         public void SetPrintTheme()
         {
-            BackBrush = MakeBrush(DrawingColor.White);
-            TextBrush = MakeBrush(DrawingColor.Black);
-            GridLinesColor = DrawingColor.LightGray;
-            CursorColor = DrawingColor.Black;
-            TriggerColor = DrawingColor.Black;
+            SetColors(DrawingColor.White, DrawingColor.Black, DrawingColor.LightGray, DrawingColor.Black, DrawingColor.Black);
             myAppResources.SetPrintTheme();
         }
 
@@ -117,17 +118,14 @@ namespace Themes.Managers
         }
 
         /// <summary>
-        /// Frees every index before the channels of a new connection take theirs.
+        /// Takes back every colour handed out, at a disconnect or before the connected channels
+        /// take their colours again (the callers use both names).
         /// </summary>
         public void FreeAllIndices()
         {
             indices.FreeAll();
         }
 
-        /// <summary>
-        /// Takes back every colour handed out, at a disconnect or before the connected channels
-        /// take their colours again.
-        /// </summary>
         public void ClearAssignedAll()
         {
             indices.FreeAll();
