@@ -42,29 +42,8 @@ namespace norleZo
             System.Drawing.Bitmap image = VisualSaverAndPrinter.Instance.ConcatenateBitmaps(
                 new List<ContatenateImagesInfo> { new ContatenateImagesInfo { Name = file, Left = 0, Top = 0 } });
             using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(image))
-                DrawHostedControls(area, area, g);
+                SharedOnlineAndViewer.Views.HostedPlots.Draw(area, g);
             return image;
-        }
-
-        private static void DrawHostedControls(DependencyObject element, FrameworkElement area, System.Drawing.Graphics g)
-        {
-            System.Windows.Forms.Integration.WindowsFormsHost host = element as System.Windows.Forms.Integration.WindowsFormsHost;
-            if (host != null)
-            {
-                System.Windows.Forms.Control control = host.Child;
-                if (control != null && host.IsVisible && control.Width > 0 && control.Height > 0)
-                {
-                    Point at = host.TranslatePoint(new Point(0, 0), area);
-                    using (System.Drawing.Bitmap part = new System.Drawing.Bitmap(control.Width, control.Height))
-                    {
-                        control.DrawToBitmap(part, new System.Drawing.Rectangle(0, 0, control.Width, control.Height));
-                        g.DrawImage(part, new System.Drawing.Rectangle((int)at.X, (int)at.Y, (int)host.ActualWidth, (int)host.ActualHeight));
-                    }
-                }
-                return;
-            }
-            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(element); i++)
-                DrawHostedControls(System.Windows.Media.VisualTreeHelper.GetChild(element, i), area, g);
         }
 
         /// <summary>
