@@ -69,7 +69,7 @@ namespace WindowsServiceHost.Tests
 
             public DeviceDetails Probe(int number)
             {
-                return Proxy.GetDeviceList().Single(x => x.Settings.SrNo == "INTi2_A1/SIM-000" + number);
+                return Proxy.GetDeviceList().Single(x => x.Settings.SrNo.EndsWith("/SIM-000" + number));
             }
 
             public void Dispose()
@@ -89,8 +89,10 @@ namespace WindowsServiceHost.Tests
             {
                 DeviceDetails[] list = a.Proxy.GetDeviceList();
 
-                Assert.Equal(new[] { "INTi2_A1/SIM-0001", "INTi2_A1/SIM-0002", "INTi2_A1/SIM-0003" }, list.Select(x => x.Settings.SrNo));
-                Assert.All(list, x => Assert.Equal(DeviceType.INTi2_A1, x.Settings.Type));
+                Assert.Equal(new[] { "INTi2_A1/SIM-0001", "INTi2_A1/SIM-0002", "INTi2_A1/SIM-0003", "INT_DAQ/SIM-0004", "INT_Bridge/SIM-0005", "PEController/SIM-0006" },
+                    list.Select(x => x.Settings.SrNo));
+                Assert.Equal(new[] { DeviceType.INTi2_A1, DeviceType.INTi2_A1, DeviceType.INTi2_A1, DeviceType.INTDAQ_A1, DeviceType.INTBridge_A1, DeviceType.PEController },
+                    list.Select(x => x.Settings.Type).ToArray());
                 Assert.All(list, x => Assert.Null(x.PIDOfLockingProcess));
                 Assert.Equal(DeviceModeType.Device, list[0].Settings.Mode);
             }

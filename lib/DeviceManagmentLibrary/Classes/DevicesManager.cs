@@ -147,10 +147,10 @@ namespace DeviceManagmentLibrary.Classes
                         FirmwareVersion = probe.Identifier.FirmwareVersion,
                         HardwareVersion = probe.Identifier.HardwareVersion,
                         Mode = probe.IsInBootLoader ? DeviceModeType.BootLoader : DeviceModeType.Device,
-                        Name = "INTi2 A1",
+                        Name = TypeOf(probe).ToString(),
                         Path = probe.Identifier.Path,
                         SrNo = probe.Identifier.SrNo,
-                        Type = DeviceType.INTi2_A1
+                        Type = TypeOf(probe)
                     }
                 };
                 DeviceDetails known = Find(entry);
@@ -168,6 +168,24 @@ namespace DeviceManagmentLibrary.Classes
                 isChanged = true;
             table = attached;
             return isChanged;
+        }
+
+        /// <summary>
+        /// The type the clients know a probe by, from the driver's type.
+        /// </summary>
+        static DeviceType TypeOf(SimulatedProbe probe)
+        {
+            switch (probe.Identifier.Type)
+            {
+                case SolutionWideEnums.Device.DeviceType.INTEGRATED_DAQ__VERSION_A1P0:
+                    return DeviceType.INTDAQ_A1;
+                case SolutionWideEnums.Device.DeviceType.INTEGRATED_BRIDGE__VERSION_A1P0:
+                    return DeviceType.INTBridge_A1;
+                case SolutionWideEnums.Device.DeviceType.PE_CONTROLLER__VERSION_A1P0:
+                    return DeviceType.PEController;
+                default:
+                    return DeviceType.INTi2_A1;
+            }
         }
 
         /// <summary>

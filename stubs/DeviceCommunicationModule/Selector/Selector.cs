@@ -2,6 +2,7 @@
 using DeviceCommunicationModule.HelperClasses;
 using DeviceCommunicationModule.HelperInterfaces;
 using DeviceCommunicationModule.Simulation;
+using SolutionWideEnums.Device;
 
 namespace DeviceCommunicationModule.Selector
 {
@@ -12,6 +13,8 @@ namespace DeviceCommunicationModule.Selector
         /// </summary>
         public static ICommunicator GetDeviceCommunicator(IDeviceIdentifier identifier, IInputProvider inputProvider, DeviceDataWithIndexBase data)
         {
+            if (identifier.Type == DeviceType.INTEGRATED_BRIDGE__VERSION_A1P0)
+                return new SimulatedBridgeCommunicator(identifier, data);
             return new SimulatedCommunicator(identifier, data);
         }
     }

@@ -1,5 +1,6 @@
-// Stand-in for the driver library's INTi2 A1 communicator: a simulated probe that, once started, produces a 50 Hz sine
-// per input (a third of a turn apart) at the configured rate, in real time.
+// Stand-in for the driver library's communicators of the INTi2 A1, INT DAQ and PE Controller (and the base of the INT
+// Bridge's): a simulated probe that, once started, produces a 50 Hz sine per input (a third of a turn apart) at the
+// configured rate, in real time.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -16,7 +17,6 @@ namespace DeviceCommunicationModule.Simulation
     public class SimulatedCommunicator : IINTi2_A1_Communicator
     {
         const double SignalHz = 50;
-        const double Amplitude = 1;
         const int BytesPerSample = 2;
         // A read never hands over more than one ring of samples; older ones would be overwritten unread.
         const int MaxSamplesPerRead = 1 << 20;
@@ -46,6 +46,14 @@ namespace DeviceCommunicationModule.Simulation
 
         public event EventHandler<DataMissedInfoAtReadEventArgs> DataMissedEvent;
 
+        /// <summary>
+        /// The sine's peak, in the probe's raw units.
+        /// </summary>
+        protected virtual double Amplitude
+        {
+            get { return 1; }
+        }
+
         public string MySrNo { get; set; }
         public int NoOfInputs { get; set; }
         public int MyReadBytesCount { get; set; }
@@ -67,7 +75,7 @@ namespace DeviceCommunicationModule.Simulation
             // The inputs' samples go into the rings handed to the constructor.
         }
 
-        public bool Configure(decimal samplePeriod, out string error, object extra)
+        public virtual bool Configure(decimal samplePeriod, out string error, object extra)
         {
             rate = (double)(1 / samplePeriod);
             error = string.Empty;

@@ -1,4 +1,5 @@
-// Stand-in for the probes attached over USB as the driver library finds them: a fixed set of simulated INTi2 A1 probes.
+// Stand-in for the probes attached over USB as the driver library finds them: a fixed set of simulated probes, three
+// INTi2 A1 and one each of the INT DAQ, INT Bridge and PE Controller.
 using System.Collections.Generic;
 using System.Linq;
 using DeviceCommunicationModule.HelperClasses;
@@ -13,17 +14,29 @@ namespace DeviceCommunicationModule.Simulation
     }
 
     /// <summary>
-    /// Two probes running their firmware and one waiting in its boot loader for a firmware image.
-    /// Identities never change; a firmware update brings a probe out of its boot loader.
+    /// Two INTi2 A1 probes running their firmware and one waiting in its boot loader for a firmware
+    /// image, then an INT DAQ, an INT Bridge and a PE Controller running theirs. Identities never
+    /// change; a firmware update brings a probe out of its boot loader.
     /// </summary>
     public static class SimulatedProbes
     {
         public const string FirmwareImageVersion = "1.0";
 
         static readonly object probesLock = new object();
-        static readonly List<SimulatedProbe> probes = new List<SimulatedProbe> { Create(1, false), Create(2, false), Create(3, true) };
+        static readonly List<SimulatedProbe> probes = new List<SimulatedProbe>
+        {
+            Create(1, DeviceType.INTEGRATED_INTERFACE_II__VERSION_A1P0, "INTi2_A1", false),
+            Create(2, DeviceType.INTEGRATED_INTERFACE_II__VERSION_A1P0, "INTi2_A1", false),
+            Create(3, DeviceType.INTEGRATED_INTERFACE_II__VERSION_A1P0, "INTi2_A1", true),
+            Create(4, DeviceType.INTEGRATED_DAQ__VERSION_A1P0, "INT_DAQ", false),
+            Create(5, DeviceType.INTEGRATED_BRIDGE__VERSION_A1P0, "INT_Bridge", false),
+            Create(6, DeviceType.PE_CONTROLLER__VERSION_A1P0, "PEController", false)
+        };
 
-        static SimulatedProbe Create(int number, bool isInBootLoader)
+        /// <summary>
+        /// The model leads the serial number, as the program takes a probe's model from it.
+        /// </summary>
+        static SimulatedProbe Create(int number, DeviceType type, string model, bool isInBootLoader)
         {
             return new SimulatedProbe
             {
@@ -32,9 +45,9 @@ namespace DeviceCommunicationModule.Simulation
                     BootLoaderVersion = "1.0",
                     FirmwareVersion = isInBootLoader ? string.Empty : FirmwareImageVersion,
                     HardwareVersion = "A1",
-                    Path = "SIM/INTi2_A1/" + number,
-                    SrNo = "INTi2_A1/SIM-000" + number,
-                    Type = DeviceType.INTEGRATED_INTERFACE_II__VERSION_A1P0
+                    Path = "SIM/" + model + "/" + number,
+                    SrNo = model + "/SIM-000" + number,
+                    Type = type
                 },
                 IsInBootLoader = isInBootLoader
             };

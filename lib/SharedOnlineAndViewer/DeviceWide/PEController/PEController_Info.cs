@@ -7,7 +7,7 @@ namespace SharedOnlineAndViewer.DeviceWide.PEController
     public class PEController_Info : DevInfo
     {
         public PEController_Info()
-            : base(DeviceType.Piezo, 2, 125000m, 1000m, 10, 0.001, 0.01)
+            : base(DeviceType.Piezo, 2, 1000000m, 1000m, 10, 0.001, 0.01)
         {
         }
     }
