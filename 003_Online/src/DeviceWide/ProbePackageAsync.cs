@@ -1,0 +1,148 @@
+using System;
+using System.Collections.ObjectModel;
+using System.Reflection;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
+using DeviceCommunicationModule.HelperClasses;
+using DeviceCommunicationModule.Selector;
+using GeneralItems.Classes;
+using Online.ApplicationWide;
+using Online.DevicesManager;
+using Online.Inputs;
+using SharedOnlineAndViewer.DeviceWide;
+
+namespace Online.DeviceWide
+{
+    /// <summary>
+    /// A probe whose inputs are all of one kind and that has no operations of its own (the INT-DAQ,
+    /// the INT-Bridge and the PE controller): one input per input of the probe, read through the
+    /// communicator the driver library opens at the probe's path.
+    /// </summary>
+    [Serializable]
+    public abstract class ProbePackageAsync : DevPackage
+    {
+        protected ProbePackageAsync(AppResources myAppResources, DeviceDetails representation,
+            SolutionWideEnums.Device.DeviceType type, string shortName, DevInfo info, string settingsPrefix)
+        {
+            this.myAppResources = myAppResources;
+
+            ReleventDeviceInfo = representation;
+
+            this.MyPath = representation.Settings.Path;
+
+            MyName = GeneralItems.Enums.EnumHandler.GetEnumDescription(type);
+
+            MyShortName = shortName;
+
+            MyDevResources = new DevResources();
+            MyDevResources.MyDeviceName = MyName;
+            MyDevResources.MyDevPackage = this;
+            MyInfo = info;
+            MyDevResources.MyInfo = MyInfo;
+
+            MyDataAndIndexers = new ProbeDataAndIndexers(MyInfo);
+            MyDevResources.MyDataAndIndexers = MyDataAndIndexers;
+
+            MyInputs = new ObservableCollection<Input>();
+
+            MyDevResources.MyInputs = MyInputs;
+            MyType = type;
+
+            MyDeviceIdentifier = new DeviceIdentifier()
+            {
+                BootLoaderVersion = representation.Settings.BootLoaderVersion,
+                FirmwareVersion = representation.Settings.FirmwareVersion,
+                HardwareVersion = representation.Settings.HardwareVersion,
+                Path = representation.Settings.Path,
+                SrNo = representation.Settings.SrNo,
+                Type = type
+            };
+
+            MyCommunicator = Selector.GetDeviceCommunicator(MyDeviceIdentifier, this, MyDataAndIndexers);
+
+            MyDevResources.MyCommunicator = MyCommunicator;
+            ID = representation.Settings.SrNo;
+
+            for (int i = 0; i < MyInfo.NoOfInputs; i++)
+                MyInputs.Add(NewInput(myAppResources, i));
+
+            for (int i = 0; i < MyInputs.Count; i++)
+                MyInputs[i].IsActivated = true;
+            IsActivated = true;
+
+            Initialize();
+
+            InitializeSerializationSetter(settingsPrefix);
+        }
+
+        protected abstract Input NewInput(AppResources myAppResources, int inputNo);
+
+        public override bool Configure(out string error, decimal samplingRate = -1)
+        {
+            error = string.Empty;
+            if (!CheckStatus())
+            {
+                IsRequiredInCurrentRun = false;
+                return true;
+            }
+
+            IsRequiredInCurrentRun = base.Configure(out error, samplingRate);
+
+            if (IsRequiredInCurrentRun)
+                AppResources.MyMainViewModel.AllConnectableDevices.Add(this);
+
+            return IsRequiredInCurrentRun;
+        }
+
+        void InitializeSerializationSetter(string settingsPrefix)
+        {
+            string _sr = MyCommunicator.MySrNo;
+            for (int i = _sr.Length - 1; i > -1; i--)
+            {
+                if (!Char.IsLetterOrDigit(_sr[i]))
+                    _sr = _sr.Remove(i, 1);
+            }
+
+            nameForSettingsLoad += settingsPrefix + _sr;
+        }
+
+        public override object DeSerialize(Type t, IFormatter f)
+        {
+            IFormatter _formatter = new BinaryFormatter();
+            try
+            {
+                ProbePackageAsync _obj = (ProbePackageAsync)base.DeSerialize(GetType(), _formatter);
+
+                if (_obj != null)
+                {
+                    IsActivated = _obj.IsActivated;
+                    for (int i = 0; i < MyInputs.Count; i++)
+                        MyInputs[i].DeSerialize(_obj.MyInputs[i]);
+
+                    OffsetTracker = _obj.offsetTracker;
+                    MyCommunicator.OffsetTrack = _obj.offsetTracker;
+                }
+                else
+                {
+                    IsActivated = true;
+                    for (int i = 0; i < MyInputs.Count; i++)
+                        MyInputs[i].DeSerialize(null);
+                }
+            }
+            catch (Exception exc)
+            {
+                ErrorFileStream.Write(this.GetType().Name, MethodBase.GetCurrentMethod().Name, exc);
+            }
+
+            return null;
+        }
+    }
+
+    public class ProbeDataAndIndexers : DevDataAndIndexrers
+    {
+        public ProbeDataAndIndexers(DevInfo info)
+        {
+            this.InputsData = new double[info.NoOfInputs][];
+        }
+    }
+}
