@@ -4,15 +4,11 @@ using Enums.Device;
 namespace DeviceManagmentLibrary.Classes
 {
     /// <summary>
-    /// One probe as the service reports it: its settings, whether it can be handed out, and the
-    /// process that holds it.
+    /// One probe as the service reports it: its settings and the process that holds it.
     /// </summary>
     [DataContract]
     public class DeviceDetails
     {
-        [DataMember]
-        public bool IsNotAvailableForAllocation { get; set; }
-
         [DataMember]
         public int? PIDOfLockingProcess { get; set; }
 
@@ -34,9 +30,6 @@ namespace DeviceManagmentLibrary.Classes
 
         [DataMember]
         public DeviceModeType Mode { get; set; }
-
-        [DataMember]
-        public string Name { get; set; }
 
         [DataMember]
         public string Path { get; set; }

@@ -64,8 +64,6 @@ namespace DeviceManagmentLibrary.Classes
                     string error = null;
                     if (entry == null)
                         error = "Device " + requested.Settings.SrNo + " is no longer attached";
-                    else if (entry.IsNotAvailableForAllocation)
-                        error = "Device " + entry.Settings.SrNo + " is not available";
                     else if (entry.PIDOfLockingProcess != null && entry.PIDOfLockingProcess != PID)
                         error = "Device " + entry.Settings.SrNo + " is in use by another application";
                     if (error != null)
@@ -147,14 +145,13 @@ namespace DeviceManagmentLibrary.Classes
                         FirmwareVersion = probe.Identifier.FirmwareVersion,
                         HardwareVersion = probe.Identifier.HardwareVersion,
                         Mode = probe.IsInBootLoader ? DeviceModeType.BootLoader : DeviceModeType.Device,
-                        Name = TypeOf(probe).ToString(),
                         Path = probe.Identifier.Path,
                         SrNo = probe.Identifier.SrNo,
                         Type = TypeOf(probe)
                     }
                 };
                 DeviceDetails known = Find(entry);
-                if (known != null && known.Settings.Mode == entry.Settings.Mode && known.Settings.FirmwareVersion == entry.Settings.FirmwareVersion)
+                if (known != null && known.Settings.FirmwareVersion == entry.Settings.FirmwareVersion)
                     entry = known;
                 else
                 {

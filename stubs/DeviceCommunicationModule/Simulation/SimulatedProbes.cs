@@ -1,7 +1,6 @@
 // Stand-in for the probes attached over USB as the driver library finds them: a fixed set of simulated probes, three
 // INTi2 A1 and one each of the INT DAQ, INT Bridge and PE Controller.
 using System.Collections.Generic;
-using System.Linq;
 using DeviceCommunicationModule.HelperClasses;
 using SolutionWideEnums.Device;
 
@@ -10,7 +9,14 @@ namespace DeviceCommunicationModule.Simulation
     public class SimulatedProbe
     {
         public DeviceIdentifier Identifier;
-        public bool IsInBootLoader;
+
+        /// <summary>
+        /// A probe in its boot loader runs no firmware.
+        /// </summary>
+        public bool IsInBootLoader
+        {
+            get { return string.IsNullOrEmpty(Identifier.FirmwareVersion); }
+        }
     }
 
     /// <summary>
@@ -20,9 +26,8 @@ namespace DeviceCommunicationModule.Simulation
     /// </summary>
     public static class SimulatedProbes
     {
-        public const string FirmwareImageVersion = "1.0";
+        const string FirmwareImageVersion = "1.0";
 
-        static readonly object probesLock = new object();
         static readonly List<SimulatedProbe> probes = new List<SimulatedProbe>
         {
             Create(1, DeviceType.INTEGRATED_INTERFACE_II__VERSION_A1P0, "INTi2_A1", false),
@@ -48,32 +53,16 @@ namespace DeviceCommunicationModule.Simulation
                     Path = "SIM/" + model + "/" + number,
                     SrNo = model + "/SIM-000" + number,
                     Type = type
-                },
-                IsInBootLoader = isInBootLoader
+                }
             };
         }
 
         /// <summary>
-        /// A copy of the attached probes, as a USB scan would report them now.
+        /// The attached probes, as a USB scan would report them.
         /// </summary>
         public static List<SimulatedProbe> GetAttached()
         {
-            lock (probesLock)
-            {
-                return probes.Select(p => new SimulatedProbe
-                {
-                    Identifier = new DeviceIdentifier
-                    {
-                        BootLoaderVersion = p.Identifier.BootLoaderVersion,
-                        FirmwareVersion = p.Identifier.FirmwareVersion,
-                        HardwareVersion = p.Identifier.HardwareVersion,
-                        Path = p.Identifier.Path,
-                        SrNo = p.Identifier.SrNo,
-                        Type = p.Identifier.Type
-                    },
-                    IsInBootLoader = p.IsInBootLoader
-                }).ToList();
-            }
+            return probes;
         }
 
         /// <summary>
@@ -81,19 +70,15 @@ namespace DeviceCommunicationModule.Simulation
         /// </summary>
         public static bool UpdateFirmware(string path, out string error)
         {
-            lock (probesLock)
+            SimulatedProbe probe = probes.Find(p => p.Identifier.Path == path);
+            if (probe == null)
             {
-                SimulatedProbe probe = probes.Find(p => p.Identifier.Path == path);
-                if (probe == null)
-                {
-                    error = "No probe is attached at " + path;
-                    return false;
-                }
-                probe.IsInBootLoader = false;
-                probe.Identifier.FirmwareVersion = FirmwareImageVersion;
-                error = string.Empty;
-                return true;
+                error = "No probe is attached at " + path;
+                return false;
             }
+            probe.Identifier.FirmwareVersion = FirmwareImageVersion;
+            error = string.Empty;
+            return true;
         }
     }
 }
