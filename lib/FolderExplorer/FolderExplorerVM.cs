@@ -46,7 +46,9 @@ namespace FolderExplorer
         internal void Select(FolderItem folder)
         {
             SelectedPath = folder.FullPath;
-            SelectionChanged?.Invoke(this, EventArgs.Empty);
+            EventHandler ev = SelectionChanged;
+            if (ev != null)
+                ev(this, EventArgs.Empty);
         }
     }
 }

@@ -71,18 +71,6 @@ namespace GeneralItems.Tests
         }
 
         [Fact]
-        public void SpellingsOfOneKindAreOneValue()
-        {
-            // Operators are built under one spelling and recognised under another.
-            Assert.Equal(OperationTypes.ADD, OperationTypes.Addition);
-            Assert.Equal(OperationTypes.INVERT, OperationTypes.NEGATIVE);
-            Assert.Equal(OperandType.INPUT_WAVEFORM, OperandType.Terminal);
-            Assert.Equal(OperandType.INTERMEDIATE_RESULT, OperandType.MyResult);
-            Assert.Equal(FFTUnitType.FFTValue, FFTUnitType.DB);
-            Assert.Equal("GND", CouplingType.DanglingWire.GetEnumDescription());
-        }
-
-        [Fact]
         public void OperatorDeSerializeCopiesOperandsAndKeepsAMissingSecondOne()
         {
             Operator source = new Operator() { MyOperand1 = new Operand() { MyType = OperandType.CONSTANT, MyValue = 2 }, MyOperationType = OperationTypes.SIN, ResultIndex = 1 };

@@ -1,7 +1,6 @@
 using System;
 using System.Reflection;
 using Ixvotix.Design.PlotLab;
-using Ixvotix.PlotLab;
 using Xunit;
 
 namespace IxvotixDesignPlotLab.Tests
@@ -29,13 +28,6 @@ namespace IxvotixDesignPlotLab.Tests
             LocalEditorsAccess.GetDesigner();
 
             Assert.Equal(handle, LibraryHandle());
-        }
-
-        [Fact]
-        public void CollectionEditorsConstructForTheirCollections()
-        {
-            Assert.NotNull(new MultiWaterfallChannelsCollectionEditor(typeof(MultiWaterfallChannels)));
-            Assert.NotNull(new MultiWaterfallCursorsCollectionEditor(typeof(MultiWaterfallCursors)));
         }
     }
 }

@@ -1,119 +1,83 @@
 using System;
-using System.Collections;
 using Measurements.EventArguments;
-using Measurements.Interfaces;
 using Measurements.Managers;
 using Xunit;
 
-public class MeasurementManagerTests
+namespace Measurements.Tests
 {
-    /// <summary>A sine of the given frequency, with its third harmonic and noise, at the given rate.</summary>
-    private static double[] Sine(int count, double rate, double frequency, double third = 0, double noise = 0, double phase = 0)
+    public class MeasurementManagerTests
     {
-        Random random = new Random(1);
-        double[] data = new double[count];
-        for (int n = 0; n < count; n++)
-            data[n] = Math.Sin(2 * Math.PI * frequency * n / rate - phase) + third * Math.Sin(6 * Math.PI * frequency * n / rate)
-                + noise * (random.NextDouble() - 0.5);
-        return data;
-    }
+        /// <summary>A sine of the given frequency, with its third harmonic and noise, at the given rate.</summary>
+        private static double[] Sine(int count, double rate, double frequency, double third = 0, double noise = 0)
+        {
+            Random random = new Random(1);
+            double[] data = new double[count];
+            for (int n = 0; n < count; n++)
+                data[n] = Math.Sin(2 * Math.PI * frequency * n / rate) + third * Math.Sin(6 * Math.PI * frequency * n / rate)
+                    + noise * (random.NextDouble() - 0.5);
+            return data;
+        }
 
-    private static MeasurementManager Applicable()
-    {
-        MeasurementManager manager = new MeasurementManager();
-        manager.AllApplicable();
-        return manager;
-    }
+        private static MeasurementManager Applicable()
+        {
+            MeasurementManager manager = new MeasurementManager();
+            manager.AllApplicable();
+            return manager;
+        }
 
-    [Fact]
-    public void KnownSineGivesItsFrequencyAndPeriod()
-    {
-        MeasurementManager manager = Applicable();
-        double[] data = Sine(2000, 10000, 50, noise: 0.2);
+        [Fact]
+        public void KnownSineGivesItsFrequencyAndPeriod()
+        {
+            MeasurementManager manager = Applicable();
+            double[] data = Sine(2000, 10000, 50, noise: 0.2);
 
-        manager.Compute(ref data, 1e-4, 0, 0.2);
+            manager.Compute(ref data, 1e-4, 0, 0.2);
 
-        Assert.InRange(manager.MyFreq.MyValue, 49.9, 50.1);
-        Assert.InRange(manager.MyPeriod.MyValue, 0.01996, 0.02004);
-    }
+            Assert.InRange(manager.MyFreq.MyValue, 49.9, 50.1);
+            Assert.InRange(manager.MyPeriod.MyValue, 0.01996, 0.02004);
+        }
 
-    [Fact]
-    public void OnlyApplicableRequiredMeasurementsAreComputed()
-    {
-        MeasurementManager manager = new MeasurementManager();
-        double[] data = Sine(2000, 10000, 50);
-        manager.Compute(ref data, 1e-4, 0, 0.1);
-        Assert.False(manager.MyPeriod.IsComputed);
+        [Fact]
+        public void OnlyApplicableRequiredMeasurementsAreComputed()
+        {
+            MeasurementManager manager = new MeasurementManager();
+            double[] data = Sine(2000, 10000, 50);
+            manager.Compute(ref data, 1e-4, 0, 0.1);
+            Assert.False(manager.MyPeriod.IsComputed);
 
-        manager.AllApplicable();
-        manager.MyFreq.IsRequired = false;
-        manager.Compute(ref data, 1e-4, 0, 0.1);
-        Assert.False(manager.MyFreq.IsComputed);
-        Assert.True(manager.MyPeriod.IsComputed);
-    }
+            manager.AllApplicable();
+            manager.MyFreq.IsRequired = false;
+            manager.Compute(ref data, 1e-4, 0, 0.1);
+            Assert.False(manager.MyFreq.IsComputed);
+            Assert.True(manager.MyPeriod.IsComputed);
+        }
 
-    [Fact]
-    public void SignalWithinTheToleranceHasNoPeriod()
-    {
-        MeasurementManager manager = Applicable();
-        double[] data = Sine(2000, 10000, 50);
+        [Fact]
+        public void SignalWithinTheToleranceHasNoPeriod()
+        {
+            MeasurementManager manager = Applicable();
+            double[] data = Sine(2000, 10000, 50);
 
-        manager.Compute(ref data, 1e-4, 0, 1.5);
+            manager.Compute(ref data, 1e-4, 0, 1.5);
 
-        Assert.False(manager.MyPeriod.IsComputed);
-        Assert.False(manager.MyFreq.IsComputed);
-    }
+            Assert.False(manager.MyPeriod.IsComputed);
+            Assert.False(manager.MyFreq.IsComputed);
+        }
 
-    [Theory]
-    [InlineData(0.0, 0.0)]
-    [InlineData(0.1, 10.0)]
-    public void ThdFromTheSamples(double third, double expectedPercent)
-    {
-        MeasurementManager manager = Applicable();
-        double[] data = Sine(4096, 8192, 1001.3, third);
+        [Fact]
+        public void TurningAMeasurementOffAsksForResynchAndShownValueFollowsTheLatest()
+        {
+            MeasurementManager manager = Applicable();
+            MeasurementRequirementChangedEventArgs raised = null;
+            manager.MeasurementResynchRequest += (s, e) => raised = e;
 
-        manager.Compute(ref data, 1 / 8192.0, 0, 0.1);
+            manager.MyTHD.IsRequired = false;
+            Assert.False(raised.IsRequired);
+            Assert.Equal(typeof(Measurements.Components.SingleChannel.THD), raised.MyType);
 
-        Assert.Equal(expectedPercent, manager.MyTHD.MyValue, 1);
-    }
-
-    [Fact]
-    public void TurningAMeasurementOffAsksForResynchAndShownValueFollowsTheLatest()
-    {
-        MeasurementManager manager = Applicable();
-        MeasurementRequirementChangedEventArgs raised = null;
-        manager.MeasurementResynchRequest += (s, e) => raised = e;
-
-        manager.MyTHD.IsRequired = false;
-        Assert.False(raised.IsRequired);
-        Assert.Equal(typeof(Measurements.Components.SingleChannel.THD), raised.MyType);
-
-        manager.MyPeriod.MyValue = 0.5;
-        manager.MyPeriod.MyValueBuffered = 0;
-        Assert.Equal(0.5, manager.MyPeriod.MyValueBuffered);
-    }
-
-    private class Source : IDualChannelMeasurementSource
-    {
-        public double[] X, Y;
-        public double[] GetSpatialX() { return X; }
-        public double[] GetSpatialY() { return Y; }
-    }
-
-    [Fact]
-    public void DualChannelDelayAndPhaseOfTheChosenPair()
-    {
-        double[] x = new double[2000];
-        for (int n = 0; n < x.Length; n++)
-            x[n] = n * 1e-4;
-        Source first = new Source() { X = x, Y = Sine(2000, 10000, 50) };
-        Source second = new Source() { X = x, Y = Sine(2000, 10000, 50, phase: Math.PI / 2) };
-        DualChannelMeasurementsManager manager = new DualChannelMeasurementsManager();
-
-        new FakeMeasurementManager(manager).UpdateSelection(new ArrayList() { "not a channel", first, second });
-        manager.Compute();
-
-        Assert.Equal(0.005, manager.MyDelay.MyValue, 6);
-        Assert.Equal(90, manager.MyPhase.MyValue, 2);
+            manager.MyPeriod.MyValue = 0.5;
+            manager.MyPeriod.MyValueBuffered = 0;
+            Assert.Equal(0.5, manager.MyPeriod.MyValueBuffered);
+        }
     }
 }

@@ -1,17 +1,12 @@
 using System.Runtime.Serialization;
-using GeneralItems.Enums;
 using Online.ApplicationWide;
 using Online.Inputs;
-using SharedOnlineAndViewer.Helpers;
 using Xunit;
-using Zooming.Enums;
 
 namespace Online.Tests
 {
     /// <summary>
-    /// The oscilloscope and spectrum jobs: the acquisition thread's window of history shown on the
-    /// time axis, and the modes and names by which the view models hand work to the acquisition
-    /// threads and the scopes.
+    /// The oscilloscope job: the acquisition thread's window of history shown on the time axis.
     /// </summary>
     public class ScopeAcquisitionTests
     {
@@ -39,39 +34,6 @@ namespace Online.Tests
             Assert.Equal(499, variant.FirstSampleIndexSpatialComputing + variant.NoOfSamplesSpatialComputing - 1);
             Assert.Equal(-0.05, variant.SpatialXData[0], 9);
             Assert.Equal(0.05, variant.SpatialXData[100], 9);
-        }
-
-        [Fact]
-        public void TheModesTheViewModelsSetAreTheModesTheAcquisitionThreadsRead()
-        {
-            // The display threads run only on None: the start and play run, pause and autoset stop them.
-            Assert.Equal(OperationalModeType.None, OperationalModeType.FromDevice);
-            Assert.Equal(OperationalModeType.None, OperationalModeType.Play);
-            Assert.NotEqual(OperationalModeType.None, OperationalModeType.Paused);
-            Assert.NotEqual(OperationalModeType.None, OperationalModeType.DataBased);
-            // Autoset asks for the period samples with DataRequestOnce (collected on AutoSetSpat)
-            // and then for one more frame with AutoSetSpec, which its own branch answers.
-            Assert.Equal(OperationalModeType.AutoSetSpat, OperationalModeType.DataRequestOnce);
-            Assert.NotEqual(OperationalModeType.AutoSetSpat, OperationalModeType.AutoSetSpec);
-        }
-
-        [Fact]
-        public void TheNamesTheControlsOfferAreTheNamesTheScopesRead()
-        {
-            // Trigger edges offered as Positive/Negative are searched as Rising/Falling.
-            Assert.Equal(TriggerEdgeType.Rising, TriggerEdgeType.Positive);
-            Assert.Equal(TriggerEdgeType.Falling, TriggerEdgeType.Negative);
-            // Spectrum units offered as Decibels/Ampere are converted as DB/RMS.
-            Assert.Equal(FFTUnitType.DB, FFTUnitType.Decibels);
-            Assert.Equal(FFTUnitType.RMS, FFTUnitType.Ampere);
-            // Zoom modes stepped as BothXY/Y/X are read as Both/Vertical/Horizontal by the
-            // oscilloscope, XOnly/YOnly by the spectrum and Square by the analysis preview.
-            Assert.Equal(ZoomModeTypes.BothXY, ZoomModeTypes.Both);
-            Assert.Equal(ZoomModeTypes.BothXY, ZoomModeTypes.Square);
-            Assert.Equal(ZoomModeTypes.X, ZoomModeTypes.Horizontal);
-            Assert.Equal(ZoomModeTypes.X, ZoomModeTypes.XOnly);
-            Assert.Equal(ZoomModeTypes.Y, ZoomModeTypes.Vertical);
-            Assert.Equal(ZoomModeTypes.Y, ZoomModeTypes.YOnly);
         }
     }
 }

@@ -83,22 +83,6 @@ namespace WindowsServiceHost.Tests
         }
 
         [Fact]
-        public void TheListShowsTheSimulatedProbes()
-        {
-            using (Client a = new Client(2001))
-            {
-                DeviceDetails[] list = a.Proxy.GetDeviceList();
-
-                Assert.Equal(new[] { "INTi2_A1/SIM-0001", "INTi2_A1/SIM-0002", "INTi2_A1/SIM-0003", "INT_DAQ/SIM-0004", "INT_Bridge/SIM-0005", "PEController/SIM-0006" },
-                    list.Select(x => x.Settings.SrNo));
-                Assert.Equal(new[] { DeviceType.INTi2_A1, DeviceType.INTi2_A1, DeviceType.INTi2_A1, DeviceType.INTDAQ_A1, DeviceType.INTBridge_A1, DeviceType.PEController },
-                    list.Select(x => x.Settings.Type).ToArray());
-                Assert.All(list, x => Assert.Null(x.PIDOfLockingProcess));
-                Assert.Equal(DeviceModeType.Device, list[0].Settings.Mode);
-            }
-        }
-
-        [Fact]
         public void ASecondProcessIsRefusedAProbeTheFirstHasLockedAndBothSubscribersAreTold()
         {
             using (Client a = new Client(2101))

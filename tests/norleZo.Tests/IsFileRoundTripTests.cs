@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using norleZo.Player;
 using SharedOnlineAndViewer.Helpers;
 using Xunit;
@@ -7,7 +8,7 @@ using Xunit;
 namespace norleZo.Tests
 {
     /// <summary>
-    /// Issue 9: a ".is" file written by Online's logging code is read back by the viewer's loader.
+    /// A ".is" file written by Online's logging code is read back by the viewer's loader.
     /// </summary>
     public class IsFileRoundTripTests : IDisposable
     {
@@ -64,6 +65,21 @@ namespace norleZo.Tests
             Assert.Equal("Illegal Format", loader.OpenFile(foreign).Error);
             Assert.Equal("Invalid File Length", loader.OpenFile(cut).Error);
             Assert.Empty(loader.Sources);
+        }
+
+        /// <summary>
+        /// A channel longer than the overview's 1000 points is drawn from every stride-th sample,
+        /// starting at its first.
+        /// </summary>
+        [Fact]
+        public void OverviewStartsAtTheChannelsFirstSample()
+        {
+            var samples = new double[1001];
+            samples[0] = samples[2] = 1;
+            var loader = new FileLoader();
+            loader.OpenFile(OnlineLog.WriteIs(dir, ("A", DeviceType.INTi2_A1, 1000m, samples)));
+
+            Assert.Equal(new double[] { 100, 100, 0 }, loader.Sources[0].DataDiagram.Take(3));
         }
 
         /// <summary>

@@ -231,10 +231,10 @@ namespace norleZo.Inputs
 
             for (int i = 0; i < reducedNoOfSamples; i ++)
             {
-                // Before each read, the stride minus one doubles are skipped, so this takes every
+                // After each read, the stride minus one doubles are skipped, so this takes every
                 // stride-th sample.
-                if (reducedSampleSize > 1) reader.BaseStream.Seek((reducedSampleSize - 1) * 8, SeekOrigin.Current);
                 myData[i] = reader.ReadDouble();
+                if (reducedSampleSize > 1) reader.BaseStream.Seek((reducedSampleSize - 1) * 8, SeekOrigin.Current);
             }
 
             DataDiagram = myData;

@@ -205,8 +205,9 @@ namespace DeviceManagmentLibrary.Classes
                         }
                         catch (Exception)
                         {
+                            IDeviceNotificationCallback current;
                             lock (tableLock)
-                                if (subscribers.TryGetValue(target.Key, out IDeviceNotificationCallback current) && current == target.Value)
+                                if (subscribers.TryGetValue(target.Key, out current) && current == target.Value)
                                     subscribers.Remove(target.Key);
                         }
                     }

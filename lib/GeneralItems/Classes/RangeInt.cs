@@ -46,7 +46,9 @@ namespace GeneralItems.Classes
             if (bound != newValue)
             {
                 bound = newValue;
-                MinMaxChanged?.Invoke(this, EventArgs.Empty);
+                EventHandler<EventArgs> ev = MinMaxChanged;
+                if (ev != null)
+                    ev(this, EventArgs.Empty);
             }
             // Also raised for a clamped value, so a bound typed out of range is shown corrected.
             OnPropertyChanged(propertyName);

@@ -14,7 +14,11 @@ namespace GeneralItems.Classes
     {
         private Window busyWindow;
 
-        public BlockingProgressBasedDisplayViewModel MyBusyProgressMessage { get; } = new BlockingProgressBasedDisplayViewModel();
+        private readonly BlockingProgressBasedDisplayViewModel _MyBusyProgressMessage = new BlockingProgressBasedDisplayViewModel();
+        public BlockingProgressBasedDisplayViewModel MyBusyProgressMessage
+        {
+            get { return _MyBusyProgressMessage; }
+        }
 
         public void DisplayModalBusyProgressWindow()
         {

@@ -23,7 +23,7 @@ namespace PowerAnalysis.Helpers
         /// </summary>
         public int Phase { get; set; }
 
-        public double[] Data { get; set; } = new double[0];
+        public double[] Data { get; set; }
 
         public double SampleInterval { get; set; }
     }
@@ -33,6 +33,10 @@ namespace PowerAnalysis.Helpers
     /// </summary>
     public class PowerComputerDataModel
     {
-        public List<PowerSignal> PhaseInfo { get; } = new List<PowerSignal>();
+        private readonly List<PowerSignal> _PhaseInfo = new List<PowerSignal>();
+        public List<PowerSignal> PhaseInfo
+        {
+            get { return _PhaseInfo; }
+        }
     }
 }

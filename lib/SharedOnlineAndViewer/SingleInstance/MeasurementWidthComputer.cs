@@ -1,16 +1,12 @@
-using GeneralItems.Classes;
-
 namespace SharedOnlineAndViewer.SingleInstance
 {
     /// <summary>
-    /// Holds the longest measurement text; the measurement views size their columns to it, so a
-    /// change in its length is all that needs telling.
+    /// Told the longest measurement text by the measurement managers. No view sizes its columns
+    /// to it, so nothing is kept.
     /// </summary>
-    public class MeasurementWidthComputer : BindableBase
+    public class MeasurementWidthComputer
     {
         private static MeasurementWidthComputer _Instance;
-
-        private string _MyWidthCalculatorText = string.Empty;
 
         private MeasurementWidthComputer()
         {
@@ -26,23 +22,8 @@ namespace SharedOnlineAndViewer.SingleInstance
             }
         }
 
-        public string MyWidthCalculatorText
-        {
-            get { return _MyWidthCalculatorText; }
-        }
-
-        /// <summary>
-        /// Takes the longest text; only a change of length is passed on.
-        /// </summary>
         public void NewSizeGetter(string text)
         {
-            if (text == null)
-                text = string.Empty;
-            if (_MyWidthCalculatorText.Length != text.Length)
-            {
-                _MyWidthCalculatorText = text;
-                OnPropertyChanged("MyWidthCalculatorText");
-            }
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Windows.Media;
 using Themes.Interfaces;
 using DrawingColor = System.Drawing.Color;
@@ -23,7 +24,11 @@ namespace Themes.Managers
             DrawingColor.SpringGreen, DrawingColor.DeepSkyBlue, DrawingColor.Coral, DrawingColor.Khaki
         };
 
-        private readonly ColorIndexPool indices = new ColorIndexPool();
+        /// <summary>
+        /// Which colour indices are handed out. A free index is the lowest one not taken, so freed
+        /// colours are handed out again first.
+        /// </summary>
+        private readonly List<bool> taken = new List<bool>();
 
         /// <summary>
         /// Recolours the program's views for printing and back.
@@ -96,7 +101,15 @@ namespace Themes.Managers
         /// </summary>
         public void GetColor(out SolidColorBrush brush, out DrawingColor colorForWF, int index)
         {
-            indices.Take(index);
+            if (index >= 0)
+            {
+                lock (taken)
+                {
+                    while (taken.Count <= index)
+                        taken.Add(false);
+                    taken[index] = true;
+                }
+            }
             colorForWF = ChannelColor(index);
             brush = MakeBrush(colorForWF);
         }
@@ -106,7 +119,17 @@ namespace Themes.Managers
         /// </summary>
         public int GetFreeColor(out SolidColorBrush brush, out DrawingColor colorForWF, out int index)
         {
-            index = indices.TakeFree();
+            lock (taken)
+            {
+                index = taken.IndexOf(false);
+                if (index < 0)
+                {
+                    index = taken.Count;
+                    taken.Add(true);
+                }
+                else
+                    taken[index] = true;
+            }
             colorForWF = ChannelColor(index);
             brush = MakeBrush(colorForWF);
             return index;
@@ -114,7 +137,11 @@ namespace Themes.Managers
 
         public void FreeIndex(int index)
         {
-            indices.Free(index);
+            lock (taken)
+            {
+                if (index >= 0 && index < taken.Count)
+                    taken[index] = false;
+            }
         }
 
         /// <summary>
@@ -123,12 +150,15 @@ namespace Themes.Managers
         /// </summary>
         public void FreeAllIndices()
         {
-            indices.FreeAll();
+            lock (taken)
+            {
+                taken.Clear();
+            }
         }
 
         public void ClearAssignedAll()
         {
-            indices.FreeAll();
+            FreeAllIndices();
         }
 
         private static DrawingColor ChannelColor(int index)

@@ -57,9 +57,12 @@ namespace Zooming.Helpers
 
                 bool wasZoomable = IsZoomable;
                 _SelectedZoomMode = value;
-                ZoomModeChanged?.Invoke(this, EventArgs.Empty);
-                if (wasZoomable != IsZoomable)
-                    IsZoomableChanged?.Invoke(this, EventArgs.Empty);
+                EventHandler<EventArgs> ev = ZoomModeChanged;
+                if (ev != null)
+                    ev(this, EventArgs.Empty);
+                ev = IsZoomableChanged;
+                if (wasZoomable != IsZoomable && ev != null)
+                    ev(this, EventArgs.Empty);
             }
         }
 
