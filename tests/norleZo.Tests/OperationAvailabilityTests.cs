@@ -14,6 +14,7 @@ namespace norleZo.Tests
     /// be applied again only when every input it names is in the file, by device, serial number
     /// and channel, whatever objects the identifiers are.
     /// </summary>
+    [Collection("Static operation prerequisites")]
     public class OperationAvailabilityTests
     {
         public OperationAvailabilityTests()

@@ -12,6 +12,7 @@ namespace norleZo.Tests
     /// User-defined operations saved in a file's trailer are restored by DeSerialize, which keeps an
     /// entry only if its expression still validates against its operators and inputs.
     /// </summary>
+    [Collection("Static operation prerequisites")]
     public class OperationRestoreTests
     {
         public OperationRestoreTests()
