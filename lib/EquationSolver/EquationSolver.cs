@@ -391,7 +391,14 @@ namespace EquationSolver
                 Operand left = Emit(node.Left);
                 Operand right = node.Right == null ? null : Emit(node.Right);
                 if (left.MyType == OperandType.CONSTANT && (right == null || right.MyType == OperandType.CONSTANT))
+                {
+                    // A function of constants still gets a step, as a restored operation is checked
+                    // against the functions its steps use. The programs work a function on arrays
+                    // only, so the step reads the first input into a slot that nothing reads.
+                    if (right == null)
+                        steps.Add(new Operator() { MyOperationType = node.Type, MyOperand1 = new Operand() { MyType = OperandType.INPUT, MyValue = 0 }, ResultIndex = slotCount + 1 });
                     return new Operand() { MyType = OperandType.CONSTANT, MyValue = Evaluate(node.Type, left.MyValue, right == null ? 0 : right.MyValue) };
+                }
 
                 Free(left);
                 Free(right);

@@ -54,6 +54,18 @@ namespace Online.Tests
         }
 
         [Fact]
+        public void OperationUsingAFunctionOfAConstantIsRestoredValid()
+        {
+            HistoryOperationViewModel saved = Saved("CH1*SQRT(2)", new List<string>() { "CH1" }, new List<string>() { "CH 1" });
+
+            HistoryOperationViewModel restored = new HistoryOperationViewModel();
+            Assert.True(restored.DeSerialize(saved));
+            Assert.Equal("CH 1*SQRT(2)", restored.InputsResolvedExpression);
+            // The input is still multiplied by the root worked out.
+            Assert.Equal(System.Math.Sqrt(2), restored.MyOperationsCollection[restored.MyOperationsCollection.Count - 1].MyOperand2.MyValue, 12);
+        }
+
+        [Fact]
         public void RestoredOperationReadingAnUnmappedInputIsRefused()
         {
             HistoryOperationViewModel saved = Saved("CH1+CH2", new List<string>() { "CH1", "CH2" }, new List<string>() { "CH1", "CH2" });

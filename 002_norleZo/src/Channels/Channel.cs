@@ -1018,6 +1018,8 @@ namespace norleZo.Channels
 
         public double[] GetSpatialX()
         {
+            if (this is Input)
+                return (this as Input).MyHABIV.SpatialXData;
             return SpatialDataX;
         }
 

@@ -1341,6 +1341,8 @@ namespace Online.Channels
 
         public double[] GetSpatialX()
         {
+            if (this is Inputs.Input)
+                return (this as Inputs.Input).MyHABIV.SpatialXData;
             return SpatialDataX;
         }
 

@@ -3,12 +3,16 @@ using System.Collections.ObjectModel;
 using System.Reflection;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using DeviceCommunicationModule.EventArguments;
 using DeviceCommunicationModule.HelperClasses;
+using DeviceCommunicationModule.HelperInterfaces.Devices;
 using DeviceCommunicationModule.Selector;
 using GeneralItems.Classes;
 using Online.ApplicationWide;
+using Online.DeviceWide.PEController;
 using Online.DevicesManager;
 using Online.Inputs;
+using Online.Singleton;
 using SharedOnlineAndViewer.DeviceWide;
 
 namespace Online.DeviceWide
@@ -40,7 +44,7 @@ namespace Online.DeviceWide
             MyInfo = info;
             MyDevResources.MyInfo = MyInfo;
 
-            MyDataAndIndexers = new ProbeDataAndIndexers(MyInfo);
+            MyDataAndIndexers = new PEController_DataAndIndexers(MyInfo);
             MyDevResources.MyDataAndIndexers = MyDataAndIndexers;
 
             MyInputs = new ObservableCollection<Input>();
@@ -63,6 +67,8 @@ namespace Online.DeviceWide
             MyDevResources.MyCommunicator = MyCommunicator;
             ID = representation.Settings.SrNo;
 
+            (MyCommunicator as IINTi2_A1_Communicator).DataMissedEvent += new EventHandler<DataMissedInfoAtReadEventArgs>(communicator_DataMissedEvent);
+
             for (int i = 0; i < MyInfo.NoOfInputs; i++)
                 MyInputs.Add(NewInput(myAppResources, i));
 
@@ -76,6 +82,17 @@ namespace Online.DeviceWide
         }
 
         protected abstract Input NewInput(AppResources myAppResources, int inputNo);
+
+        void communicator_DataMissedEvent(object sender, DataMissedInfoAtReadEventArgs e)
+        {
+            DataPacketsInfo.Instance.DataMissed = true;
+            AppFlagsAndLocks.IsSpatialInputActiveRefreshed = true;
+            AppFlagsAndLocks.IsAnalysisInputActiveRefreshed = true;
+            AppFlagsAndLocks.IsAutoSetInputActiveRefreshed = true;
+            String _Message = String.Format("Data for {0} ms skipped due to CPU usage limitations", ((e.data.missedBytesCount) * DoubleBufferedDataPeriod * 1000).ToString("F3"));
+
+            AppResources.MyMainViewModel.MyStatusBar.MyMessage = _Message;
+        }
 
         public override bool Configure(out string error, decimal samplingRate = -1)
         {
@@ -135,14 +152,6 @@ namespace Online.DeviceWide
             }
 
             return null;
-        }
-    }
-
-    public class ProbeDataAndIndexers : DevDataAndIndexrers
-    {
-        public ProbeDataAndIndexers(DevInfo info)
-        {
-            this.InputsData = new double[info.NoOfInputs][];
         }
     }
 }

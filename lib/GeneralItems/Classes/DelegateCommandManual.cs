@@ -1,16 +1,21 @@
 using System;
+using System.Threading;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace GeneralItems.Classes
 {
     /// <summary>
     /// A command whose CanExecute is re-queried only when the owner calls OnCanExecuteChanged.
-    /// Without a canExecute predicate the command can always execute.
+    /// Without a canExecute predicate the command can always execute. CanExecuteChanged goes to
+    /// the dispatcher of the thread that made the command (the UI thread), queued without waiting
+    /// when raised from another thread; made on a thread without one, it is raised on the caller's.
     /// </summary>
     public class DelegateCommandManual<T> : ICommand
     {
         private readonly Action<T> execute;
         private readonly Predicate<T> canExecute;
+        private readonly Dispatcher dispatcher;
 
         public event EventHandler CanExecuteChanged;
 
@@ -23,6 +28,7 @@ namespace GeneralItems.Classes
         {
             this.execute = execute;
             this.canExecute = canExecute;
+            dispatcher = Dispatcher.FromThread(Thread.CurrentThread);
         }
 
         public bool CanExecute(object parameter)
@@ -39,7 +45,12 @@ namespace GeneralItems.Classes
         {
             EventHandler handler = CanExecuteChanged;
             if (handler != null)
-                handler(this, EventArgs.Empty);
+            {
+                if (dispatcher != null && Dispatcher.FromThread(Thread.CurrentThread) != dispatcher)
+                    dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => handler(this, EventArgs.Empty)));
+                else
+                    handler(this, EventArgs.Empty);
+            }
         }
     }
 }

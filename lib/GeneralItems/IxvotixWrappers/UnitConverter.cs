@@ -11,7 +11,8 @@ namespace GeneralItems.IxvotixWrappers
     {
         /// <summary>
         /// Spectrum: decibels relative to maxValue (the spectrum's maximum, shown as 0 dB), or
-        /// the magnitudes unchanged for the amplitude unit.
+        /// for the amplitude (RMS) unit the peak amplitudes the spectrum computer gives, over
+        /// root two (the DC bin unchanged).
         /// </summary>
         public static void ConvertNSByRef(ref double[] source, FFTUnitType unit, ref double[] destination, double maxValue)
         {
@@ -23,7 +24,10 @@ namespace GeneralItems.IxvotixWrappers
                     destination[i] = 20 * Math.Log10(source[i] / maxValue);
             }
             else
-                Array.Copy(source, destination, source.Length);
+            {
+                for (int i = 0; i < source.Length; i++)
+                    destination[i] = i == 0 ? source[i] : source[i] / Math.Sqrt(2);
+            }
         }
 
         /// <summary>
