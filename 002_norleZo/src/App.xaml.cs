@@ -11,7 +11,10 @@ using norleZo.ApplicationWide;
 using norleZo.Singleton;
 
 using SharedOnlineAndViewer.SingleInstance;
+using SharedOnlineAndViewer.SplashScreen;
 using SharedOnlineAndViewer.ViewControllers;
+
+using Target.SplashScreenAndStyle;
 
 using Themes.Managers;
 
@@ -20,7 +23,8 @@ namespace norleZo
     /// <summary>
     /// The viewer's start: the data folder and error log, the shared instances, the main view
     /// model with its saved state (which starts the display threads), and the main window. A file
-    /// path given as the first argument (Online passes its demo file so) is opened.
+    /// path given as the first argument (Online passes its demo file so) is opened. The splash
+    /// shows the progress messages meanwhile and closes once the main window shows.
     /// </summary>
     public partial class App : Application
     {
@@ -28,6 +32,11 @@ namespace norleZo
         {
             try
             {
+                Splasher.Splash = new SplashScreenWindow();
+                Splasher.ShowSplash();
+
+                MessageListener.Instance.ReceiveMessage("Loading Resources . . .  . . .  . . .");
+
                 AppStrings.FileLocations = Path.Combine(Path.GetPathRoot(Environment.SystemDirectory), "norleZo");
 
                 // A folder that cannot be made leaves the error log unopened; the start goes on.
@@ -62,6 +71,8 @@ namespace norleZo
                 if (!AppResources.MyMainViewModel.isStartedCorrectly)
                     Environment.Exit(1);
 
+                MessageListener.Instance.ReceiveMessage("Restoring Previous States . . .  . . .  . . .");
+
                 AppResources.MyMainViewModel.DeSerialize();
 
                 // Made after the view model, which it keeps.
@@ -80,6 +91,10 @@ namespace norleZo
             {
                 ErrorFileStream.Write(this.GetType().Name, MethodBase.GetCurrentMethod().Name, ex);
             }
+
+            // Last, so that after a failed start the splash, the only window, closing ends the
+            // program.
+            Splasher.CloseSplash();
         }
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)

@@ -1475,6 +1475,10 @@ namespace norleZo.Channels
         #region Cursors
         [NonSerialized]
         private ChannelCurorResults spatialCursorResults;
+        public ChannelCurorResults SpatialCursorResults
+        {
+            get { return spatialCursorResults; }
+        }
 
         /// <summary>
         /// Turns the two cursor times into fractional sample indexes of the drawn view: with X

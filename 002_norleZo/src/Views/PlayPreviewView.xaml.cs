@@ -19,15 +19,20 @@ namespace norleZo.Views
 
         void scopeView_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            // A context that is not an IScopeContainer leaves MyScope as it was.
+            // A context that is neither an IScopeContainer nor the analysis manager (whose preview
+            // plot is shown) leaves MyScope as it was.
             if(scopeView.DataContext is SharedOnlineAndViewer.Interfaces.IScopeContainer)
                 scopeView.MyScope = (scopeView.DataContext as SharedOnlineAndViewer.Interfaces.IScopeContainer).MyScope;
+            else if (scopeView.DataContext is SharedOnlineAndViewer.Interfaces.IHarmonicAndSpectrumScopeContainer)
+                scopeView.MyScope = (scopeView.DataContext as SharedOnlineAndViewer.Interfaces.IHarmonicAndSpectrumScopeContainer).MyPreviewScope;
         }
 
         void Main_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (scopeView.DataContext is SharedOnlineAndViewer.Interfaces.IScopeContainer)
                 scopeView.MyScope = (scopeView.DataContext as SharedOnlineAndViewer.Interfaces.IScopeContainer).MyScope;
+            else if (scopeView.DataContext is SharedOnlineAndViewer.Interfaces.IHarmonicAndSpectrumScopeContainer)
+                scopeView.MyScope = (scopeView.DataContext as SharedOnlineAndViewer.Interfaces.IHarmonicAndSpectrumScopeContainer).MyPreviewScope;
         }
     }
 }
