@@ -86,6 +86,7 @@ namespace Online.Helpers
                 OnPropertyChanged("MyDevices");
             }
         }
+        [NonSerialized]
         ObservableCollection<DeviceDetails> _MyUnavailableDevices = new ObservableCollection<DeviceDetails>();
         public ObservableCollection<DeviceDetails> MyUnavailableDevices
         {
@@ -96,6 +97,7 @@ namespace Online.Helpers
                 OnPropertyChanged("MyUnavailableDevices");
             }
         }
+        [NonSerialized]
         ObservableCollection<DeviceDetails> _MyBusyDevices = new ObservableCollection<DeviceDetails>();
         public ObservableCollection<DeviceDetails> MyBusyDevices
         {
@@ -105,6 +107,7 @@ namespace Online.Helpers
                 _MyBusyDevices = value;
             }
         }
+        [NonSerialized]
         ObservableCollection<DeviceDetails> _MyBootLoaderDevices = new ObservableCollection<DeviceDetails>();
         public ObservableCollection<DeviceDetails> MyBootLoaderDevices
         {
