@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using GeneralItems.Classes;
 using Measurements.Components.DualChannel;
@@ -35,12 +36,19 @@ namespace Measurements.Managers
         public List<Measurement> MyMeasurements { get; private set; }
 
         /// <summary>
-        /// The channels compared; null when fewer are chosen.
+        /// The first two items that are measurement sources are compared, in their order; a
+        /// source not found is null.
         /// </summary>
-        public void SetSources(IDualChannelMeasurementSource first, IDualChannelMeasurementSource second)
+        public void SetSources(IEnumerable items)
         {
-            firstSource = first;
-            secondSource = second;
+            List<IDualChannelMeasurementSource> sources = new List<IDualChannelMeasurementSource>();
+            foreach (object item in items)
+            {
+                if (item is IDualChannelMeasurementSource && sources.Count < 2)
+                    sources.Add(item as IDualChannelMeasurementSource);
+            }
+            firstSource = sources.Count > 0 ? sources[0] : null;
+            secondSource = sources.Count > 1 ? sources[1] : null;
         }
 
         public void Compute()

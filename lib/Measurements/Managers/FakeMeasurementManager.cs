@@ -1,6 +1,4 @@
 using System.Collections;
-using System.Collections.Generic;
-using Measurements.Interfaces;
 
 namespace Measurements.Managers
 {
@@ -22,11 +20,7 @@ namespace Measurements.Managers
         /// </summary>
         public void UpdateSelection(IList selectedItems)
         {
-            List<IDualChannelMeasurementSource> sources = new List<IDualChannelMeasurementSource>();
-            for (int i = 0; i < selectedItems.Count && sources.Count < 2; i++)
-                if (selectedItems[i] is IDualChannelMeasurementSource)
-                    sources.Add(selectedItems[i] as IDualChannelMeasurementSource);
-            manager.SetSources(sources.Count > 0 ? sources[0] : null, sources.Count > 1 ? sources[1] : null);
+            manager.SetSources(selectedItems);
         }
     }
 }

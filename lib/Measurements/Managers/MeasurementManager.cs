@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using FourierTransformLibrary;
-using FourierTransformLibrary.WindowFunctions;
 using Measurements.Components.SingleChannel;
 using Measurements.Components.SingleChannel.BaseClass;
 using Measurements.EventArguments;
@@ -17,16 +15,6 @@ namespace Measurements.Managers
     [Serializable]
     public class MeasurementManager : IDisposable
     {
-        /// <summary>Highest harmonic taken into the distortion figures.</summary>
-        private const int Harmonics = 50;
-
-        [NonSerialized]
-        private SpectrumBasedEvaluator evaluator;
-        [NonSerialized]
-        private double evaluatorInterval;
-        [NonSerialized]
-        private int evaluatorSize;
-
         /// <summary>Raised when a measurement is turned on or off.</summary>
         [field: NonSerialized]
         public event EventHandler<MeasurementRequirementChangedEventArgs> MeasurementResynchRequest;
@@ -82,7 +70,8 @@ namespace Measurements.Managers
         }
 
         /// <summary>
-        /// Computes the wanted measurements from the samples; the others are left not computed.
+        /// Computes the frequency and period, where wanted, from the samples; the others are left
+        /// not computed (the programs take the distortion figures from the harmonic analysis).
         /// </summary>
         /// <param name="data">Samples, taken at equal intervals.</param>
         /// <param name="xInterval">Seconds between samples.</param>
@@ -105,28 +94,6 @@ namespace Measurements.Managers
                         MyFreq.MyValue = 1 / period;
                 }
             }
-
-            if (MyTHD.IsWanted || MyTHDN.IsWanted || MySINAD.IsWanted || MySNR.IsWanted)
-            {
-                if (evaluator == null || evaluatorInterval != xInterval || evaluatorSize != data.Length)
-                {
-                    evaluator = new SpectrumBasedEvaluator(WindowFunctionTypes.Blackman, 1, data.Length, Harmonics, 1 / xInterval);
-                    evaluatorInterval = xInterval;
-                    evaluatorSize = data.Length;
-                }
-                evaluator.Compute(data, true, false);
-                if (evaluator.FundamentalFrequency > 0)
-                {
-                    if (MyTHD.IsWanted)
-                        MyTHD.MyValue = evaluator.THD;
-                    if (MyTHDN.IsWanted)
-                        MyTHDN.MyValue = evaluator.THDPN;
-                    if (MySINAD.IsWanted)
-                        MySINAD.MyValue = evaluator.SINAD;
-                    if (MySNR.IsWanted)
-                        MySNR.MyValue = evaluator.SNR;
-                }
-            }
         }
 
         /// <summary>
@@ -145,7 +112,6 @@ namespace Measurements.Managers
             for (int i = 0; i < MyMeasurements.Count; i++)
                 MyMeasurements[i].RequirementChanged -= Measurement_RequirementChanged;
             Container = null;
-            evaluator = null;
         }
 
         private void Measurement_RequirementChanged(object sender, EventArgs e)

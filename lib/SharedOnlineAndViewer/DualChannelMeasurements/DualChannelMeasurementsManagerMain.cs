@@ -17,18 +17,12 @@ namespace SharedOnlineAndViewer.DualChannelMeasurements
         /// </summary>
         public void Connect<T>(IEnumerable<T> channels)
         {
-            List<IDualChannelMeasurementSource> sources = new List<IDualChannelMeasurementSource>();
-            foreach (T channel in channels)
-            {
-                if (channel is IDualChannelMeasurementSource && sources.Count < 2)
-                    sources.Add(channel as IDualChannelMeasurementSource);
-            }
-            SetSources(sources.Count > 0 ? sources[0] : null, sources.Count > 1 ? sources[1] : null);
+            SetSources(channels);
         }
 
         public void Disconnect()
         {
-            SetSources(null, null);
+            SetSources(new object[0]);
         }
 
         /// <summary>
