@@ -155,6 +155,8 @@ namespace EquationSolver
         {
             tokens = new List<Token>();
             message = null;
+            inputs = inputs.ConvertAll(Normalize);
+            functions = functions.ConvertAll(Normalize);
             int position = 0;
             while (position < expression.Length)
             {
@@ -170,13 +172,13 @@ namespace EquationSolver
                 Token best = null;
                 for (int i = 0; i < inputs.Count; i++)
                 {
-                    string name = Normalize(inputs[i]);
+                    string name = inputs[i];
                     if (name.Length > 0 && string.CompareOrdinal(expression, position, name, 0, name.Length) == 0 && (best == null || name.Length > best.Text.Length))
                         best = new Token() { Kind = TokenKind.Input, Text = name, Index = i };
                 }
                 for (int i = 0; i < functions.Count; i++)
                 {
-                    string name = Normalize(functions[i]);
+                    string name = functions[i];
                     if (name.Length > 0 && string.CompareOrdinal(expression, position, name, 0, name.Length) == 0 && (best == null || name.Length > best.Text.Length))
                         best = new Token() { Kind = TokenKind.Function, Text = name, Index = i };
                 }
