@@ -3,13 +3,11 @@ using SharedOnlineAndViewer.Helpers;
 namespace SharedOnlineAndViewer.ViewControllers
 {
     /// <summary>
-    /// Holds the main plotter settings of the running program.
+    /// The single instance the programs hand their main plotter settings to.
     /// </summary>
     public class MainContentVC
     {
         private static MainContentVC _Instance;
-
-        private MainPlotterSettingsViewModel _MyMainPlotterControls;
 
         private MainContentVC()
         {
@@ -30,9 +28,11 @@ namespace SharedOnlineAndViewer.ViewControllers
             _Instance = new MainContentVC();
         }
 
+        /// <summary>
+        /// Nothing reads the settings back, so none are kept.
+        /// </summary>
         public void SetMainPlotterControls(MainPlotterSettingsViewModel mainPlotterControls)
         {
-            _MyMainPlotterControls = mainPlotterControls;
         }
     }
 }

@@ -1,18 +1,23 @@
 using System.Reflection;
 using System.Windows;
+using System.Windows.Controls;
 
 namespace SharedOnlineAndViewer.Views
 {
     /// <summary>
-    /// Names the running program and its version.
+    /// Names the running program and its version. It is built in code, so a program can derive
+    /// its own about window from it (markup loads only into its own type).
     /// </summary>
-    public partial class AboutWindow : Window
+    public class AboutWindow : Window
     {
         public AboutWindow()
         {
-            InitializeComponent();
+            Title = "About";
+            SizeToContent = SizeToContent.WidthAndHeight;
+            ResizeMode = ResizeMode.NoResize;
+            WindowStartupLocation = WindowStartupLocation.CenterOwner;
             AssemblyName program = Assembly.GetEntryAssembly().GetName();
-            versionText.Text = program.Name + " " + program.Version;
+            Content = new TextBlock { Margin = new Thickness(20), Text = program.Name + " " + program.Version };
         }
     }
 }

@@ -8,15 +8,10 @@ namespace SharedOnlineAndViewer.Views
     /// </summary>
     public partial class ScopeView2 : UserControl
     {
-        private Scope _MyScope;
         public Scope MyScope
         {
-            get { return _MyScope; }
-            set
-            {
-                _MyScope = value;
-                host.Child = value;
-            }
+            get { return host.Child as Scope; }
+            set { host.Child = value; }
         }
 
         public ScopeView2()
