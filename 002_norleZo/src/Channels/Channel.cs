@@ -1202,9 +1202,7 @@ namespace norleZo.Channels
         {
             try
             {
-                double[] theXData = SpatialDataX;
-                if (this is Input)
-                    theXData = (this as Input).MyHABIV.SpatialXData;
+                double[] theXData = GetSpatialX();
 
                 double[] theYData = mySpatialYCoupledData;
 
