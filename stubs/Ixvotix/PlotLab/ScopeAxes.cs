@@ -110,24 +110,23 @@ namespace Ixvotix.PlotLab
         public AdditionalScopeYAxis Axis { get; } = new AdditionalScopeYAxis();
     }
 
-    public class ScopeXAxesCollection : Collection<ScopeXAxesCollectionItem>
+    /// <summary>A collection of a scope's parts; Add() appends a new part and returns it.</summary>
+    public class ScopeItems<T> : Collection<T> where T : new()
     {
-        public ScopeXAxesCollectionItem Add()
+        public T Add()
         {
-            ScopeXAxesCollectionItem item = new ScopeXAxesCollectionItem();
+            T item = new T();
             Add(item);
             return item;
         }
     }
 
-    public class ScopeYAxesCollection : Collection<ScopeYAxesCollectionItem>
+    public class ScopeXAxesCollection : ScopeItems<ScopeXAxesCollectionItem>
     {
-        public ScopeYAxesCollectionItem Add()
-        {
-            ScopeYAxesCollectionItem item = new ScopeYAxesCollectionItem();
-            Add(item);
-            return item;
-        }
+    }
+
+    public class ScopeYAxesCollection : ScopeItems<ScopeYAxesCollectionItem>
+    {
     }
 
     /// <summary>The main X axis; channels and cursors with X axis index N above 0 use AdditionalAxes[N - 1].</summary>

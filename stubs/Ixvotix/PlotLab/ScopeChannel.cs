@@ -1,6 +1,5 @@
 // Stand-in for the plotting controls' scope channels and their data (Ixvotix.PlotLab).
 // The data is taken and dropped; nothing is drawn from it.
-using System.Collections.ObjectModel;
 using System.Drawing;
 
 namespace Ixvotix.PlotLab
@@ -33,13 +32,7 @@ namespace Ixvotix.PlotLab
         public int YAxisIndex { get; set; }
     }
 
-    public class ScopeChannels : Collection<ScopeChannel>
+    public class ScopeChannels : ScopeItems<ScopeChannel>
     {
-        public ScopeChannel Add()
-        {
-            ScopeChannel channel = new ScopeChannel();
-            Add(channel);
-            return channel;
-        }
     }
 }

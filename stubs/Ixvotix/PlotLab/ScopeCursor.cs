@@ -1,5 +1,4 @@
 // Stand-in for the plotting controls' scope cursors (Ixvotix.PlotLab).
-using System.Collections.ObjectModel;
 using System.Drawing;
 
 namespace Ixvotix.PlotLab
@@ -23,15 +22,8 @@ namespace Ixvotix.PlotLab
         public int YAxisIndex { get; set; }
     }
 
-    public class ScopeCursors : Collection<ScopeCursor>
+    public class ScopeCursors : ScopeItems<ScopeCursor>
     {
-        public ScopeCursor Add()
-        {
-            ScopeCursor cursor = new ScopeCursor();
-            Add(cursor);
-            return cursor;
-        }
-
         /// <summary>Appends count new cursors.</summary>
         public void Add(int count)
         {
