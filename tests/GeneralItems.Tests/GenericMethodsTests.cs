@@ -60,12 +60,15 @@ namespace GeneralItems.Tests
         }
 
         [Fact]
-        public void SpectrumDecibelsAreRelativeToTheMaximumAndHarmonicsToTheFundamental()
+        public void SpectrumDecibelsAreRelativeToTheMaximumRmsIsThePeakOverRootTwoAndHarmonicsRelativeToTheFundamental()
         {
             double[] source = { 10, 1 };
             double[] converted = new double[0];
             UnitConverter.ConvertNSByRef(ref source, FFTUnitType.DB, ref converted, 10);
             Assert.Equal(new double[] { 0, -20 }, converted);
+            // The spectrum computer hands peak amplitudes; the DC bin is left as it is.
+            UnitConverter.ConvertNSByRef(ref source, FFTUnitType.RMS, ref converted, 10);
+            Assert.Equal(new double[] { 10, 1 / System.Math.Sqrt(2) }, converted);
             UnitConverter.ConvertMITNSByRef(ref source, HarmonicsUnitType.Percentage, ref converted);
             Assert.Equal(new double[] { 100, 10 }, converted);
         }

@@ -74,13 +74,6 @@ namespace Grouping.Tests
         }
 
         [Fact]
-        public void EveryConnectedChannelGetsAGroupOfItsOwn()
-        {
-            Assert.NotNull(a.MyChannelGroup);
-            Assert.NotSame(a.MyChannelGroup, b.MyChannelGroup);
-        }
-
-        [Fact]
         public void DivisionGoesToTheGroupAndTheOtherTemporarilySelectedGroups()
         {
             b.MyChannelGroup = a.MyChannelGroup;

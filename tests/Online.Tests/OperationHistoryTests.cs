@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.Serialization;
 using GeneralItems.Classes.Operations;
 using Online.ApplicationWide;
 using Online.Operations;
@@ -16,9 +17,9 @@ namespace Online.Tests
     {
         public OperationHistoryTests()
         {
-            // The lists OperationsManager.InitializeOperationPrerequisites fills.
-            AppConstants.MyPermittedFuncs = new List<string>() { "SIN", "ABS", "COS", "INVERT", "TAN", "LOG10", "LOGE", "CUBE", "SQR", "SQRT" };
-            AppConstants.MyPermittedSymbols = new List<string>() { "+", "-", "/", "*", "^", ")", "(" };
+            // The permitted lists are filled by OperationsManager at start; its constructor needs
+            // the running application, so the method is run on a bare instance.
+            ((OperationsManager)FormatterServices.GetUninitializedObject(typeof(OperationsManager))).InitializeOperationPrerequisites();
         }
 
         /// <summary>

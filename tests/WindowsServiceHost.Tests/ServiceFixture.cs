@@ -21,7 +21,7 @@ namespace WindowsServiceHost.Tests
                 ConfigurationFile = Path.Combine(dir, "WindowsServiceHost.exe.config")
             });
             hosted = (HostedService)domain.CreateInstanceAndUnwrap(typeof(HostedService).Assembly.FullName, typeof(HostedService).FullName);
-            hosted.Start();
+            hosted.Begin();
 
             // The first look at the probes fills the service's table; later tests then see only their own changes.
             LocalServiceClient client = DevicesManagerTests.Connect(new LocalServiceClientSubscriber());
@@ -31,30 +31,18 @@ namespace WindowsServiceHost.Tests
 
         public void Dispose()
         {
-            hosted.Stop();
+            hosted.End();
             AppDomain.Unload(domain);
         }
     }
 
-    public class HostedService : MarshalByRefObject
+    /// <summary>
+    /// The service, started and stopped as the service control manager does (a service is already
+    /// marshalled by reference, so the test's domain drives it in the service's domain).
+    /// </summary>
+    public class HostedService : syvoZoProbeMonitoringService
     {
-        class Service : syvoZoProbeMonitoringService
-        {
-            public void Begin() { OnStart(new string[0]); }
-            public void End() { OnStop(); }
-        }
-
-        Service service;
-
-        public void Start()
-        {
-            service = new Service();
-            service.Begin();
-        }
-
-        public void Stop()
-        {
-            service.End();
-        }
+        public void Begin() { OnStart(new string[0]); }
+        public void End() { OnStop(); }
     }
 }

@@ -11,35 +11,21 @@ namespace Zooming.Tests
 {
     public class ZoomOperationsCollectionTests
     {
-        class View : IZoomContainer
+        /// <summary>
+        /// Every view is the main view model itself; the steps undone are kept in one list.
+        /// </summary>
+        class MainViewModel : IMainViewModelItemsGetter, IZoomContainer
         {
-            public readonly List<ZoomInternalOperation> Undone;
-
-            public View(List<ZoomInternalOperation> undone)
-            {
-                Undone = undone;
-            }
+            public readonly List<ZoomInternalOperation> Undone = new List<ZoomInternalOperation>();
 
             public void UndoZoom(ZoomInternalOperation historyItem)
             {
                 Undone.Add(historyItem);
             }
-        }
 
-        class MainViewModel : IMainViewModelItemsGetter
-        {
-            public readonly List<ZoomInternalOperation> Undone = new List<ZoomInternalOperation>();
-
-            public MainViewModel()
-            {
-                MySharedSpatialScopeGetter = new View(Undone);
-                MySharedSpectralScopeGetter = new View(Undone);
-                MyAnalaysisManagerGetter = new View(Undone);
-            }
-
-            public object MySharedSpatialScopeGetter { get; }
-            public object MySharedSpectralScopeGetter { get; }
-            public object MyAnalaysisManagerGetter { get; }
+            public object MySharedSpatialScopeGetter { get { return this; } }
+            public object MySharedSpectralScopeGetter { get { return this; } }
+            public object MyAnalaysisManagerGetter { get { return this; } }
         }
 
         readonly MainViewModel mainViewModel = new MainViewModel();

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using FolderExplorer;
@@ -11,20 +10,8 @@ namespace norleZo.Tests
     /// Opening a file by the folder browser: picking a folder in the tree lists its recordings,
     /// whose paths the connect command then opens.
     /// </summary>
-    public class FolderBrowserTests : IDisposable
+    public class FolderBrowserTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "nzt_" + Guid.NewGuid().ToString("N"));
-
-        public FolderBrowserTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         [Fact]
         public void PickingAFolderListsItsRecordings()
         {

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using norleZo.Player;
@@ -10,20 +9,8 @@ namespace norleZo.Tests
     /// <summary>
     /// A ".is" file written by Online's logging code is read back by the viewer's loader.
     /// </summary>
-    public class IsFileRoundTripTests : IDisposable
+    public class IsFileRoundTripTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "nzt_" + Guid.NewGuid().ToString("N"));
-
-        public IsFileRoundTripTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         [Fact]
         public void ViewerReadsWhatOnlineLogged()
         {

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using norleZo.Player;
 using norleZo.Trigger;
@@ -11,20 +10,8 @@ namespace norleZo.Tests
     /// The oscilloscope trigger: a backward search from EndSample for the last edge of the chosen
     /// type, with LevelLow/LevelHigh as hysteresis.
     /// </summary>
-    public class TriggerSearchTests : IDisposable
+    public class TriggerSearchTests : TempFolderTests
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), "nzt_" + Guid.NewGuid().ToString("N"));
-
-        public TriggerSearchTests()
-        {
-            Directory.CreateDirectory(dir);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
-        }
-
         private long TriggerAt(FileLoader loader, TriggerEdgeType edge)
         {
             var t = new TriggerStructure
