@@ -140,11 +140,11 @@ namespace norleZo.Autoset
                     decimal sampleRate = mainViewModel.MyInputManager.MyInputs[i].Info.SampleRateDecimal;
                     decimal totalSamplesRequired = minimumRequiredTime * sampleRate;
                     // Example: at 100000 samples per unit, 1.0 × 100000 / 2000 gives 50.
-                    int maxIncrementToExtrapolate = (int)(totalSamplesRequired / 2000); //To make sure that at least a 2000 samples are availale for measurements in case we extrapolate 
+                    int maxIncrementToExtrapolate = Math.Max(1, (int)(totalSamplesRequired / 2000)); //To make sure that at least a 2000 samples are availale for measurements in case we extrapolate 
                     int noOfIntervalsChanged = 1;
                     // Intervals grow by a factor of 3 up to the maximum, and the maximum is always
                     // added last. With 50 this gives 1, 3, 9, 27, 50. Below 2000 samples per unit
-                    // the maximum is 0, so the list is just [0].
+                    // the maximum is 1, so the list is just [1].
                     while (noOfIntervalsChanged < maxIncrementToExtrapolate)
                     {
                         intervalsToCheck.Add(noOfIntervalsChanged);
@@ -194,13 +194,13 @@ namespace norleZo.Autoset
                     if (ch.AutoSetOscilloscope(out min, out max))
                     {
                         // The trigger level changes only when the trigger channel is an Input.
-                        // With AC coupling it goes to the midpoint of min and max, for example -2
-                        // and 6 give 2. With any other coupling it goes to 0.
+                        // With AC coupling it goes to 0. With any other coupling it goes to the
+                        // midpoint of min and max, for example -2 and 6 give 2.
                         if (ch == AppResources.MyMainViewModel.MyTriggerManager.MySelectedChannel)
                         {
                             if (AppResources.MyMainViewModel.MyTriggerManager.MySelectedChannel is Input)
                             {
-                                if (ch.MyBufferedCouplingType == CouplingType.AC)
+                                if (ch.MyBufferedCouplingType != CouplingType.AC)
                                     AppResources.MyMainViewModel.MyTriggerManager.MyTriggerLevel.MyValue = (min + max) / 2;
                                 else
                                     AppResources.MyMainViewModel.MyTriggerManager.MyTriggerLevel.MyValue = 0;
