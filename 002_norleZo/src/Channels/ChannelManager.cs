@@ -86,9 +86,11 @@ namespace norleZo.Channels
         {
             try
             {
-                // Clearing does not reset SelectedChannel or SelectedChannelAnalysis, so they can
-                // still refer to channels that are no longer in the list.
+                // Clearing also resets SelectedChannel and SelectedChannelAnalysis, so they do not
+                // refer to channels that are no longer in the list.
                 ConnectedChannels.Clear();
+                SelectedChannel = null;
+                SelectedChannelAnalysis = null;
             }
             catch (Exception ex)
             {
@@ -145,7 +147,9 @@ namespace norleZo.Channels
                 if (ConnectedChannels.Contains(channel))
                     ConnectedChannels.Remove(channel);
                 // The selection is refilled only when it is null and at least one channel remains.
-                // Removing the selected channel itself does not clear it here.
+                // Removing the selected channel itself clears it first.
+                if (SelectedChannelAnalysis == channel)
+                    SelectedChannelAnalysis = null;
                 if (SelectedChannelAnalysis == null && ConnectedChannels.Count > 0)
                     SelectedChannelAnalysis = ConnectedChannels[0];
             }
