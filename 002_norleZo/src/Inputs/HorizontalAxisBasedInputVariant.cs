@@ -199,6 +199,7 @@ namespace norleZo.Inputs
             DoubleSamplingRate = info.SampleRateDouble;
             DoubleSamplingPeriod = (double)DecimalSamplingPeriod;
             DelayAbsolute =(decimal)info.Offset;
+            DoubleDelay = info.Offset;
             DataRateMultiplier = 1;                         // Will be evaluated in Inputs Variants Manager 
             NoOfSamples = info.NoOfSamples;
             IsSpectrumPossible = info.IsSpectrumPossible;
@@ -222,7 +223,7 @@ namespace norleZo.Inputs
             // before the result becomes decimal. Example: 1/2 gives 0.
             MultiplierFromRef =  DataRateMultiplier / refModel.DataRateMultiplier;
             IndexShiftSelf = DelayRef * DecimalSamplingRate;
-            IndexShiftRef = DelayRef * DecimalSamplingRate;
+            IndexShiftRef = DelayRef * refModel.DecimalSamplingRate;
         }
 
 
