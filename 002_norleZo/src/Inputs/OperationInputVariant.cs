@@ -146,9 +146,9 @@ namespace norleZo.Inputs
         /// <returns></returns>
         private void EvaluateSpatialIfMultipleVariants()
         {
-            // isCurrentSpatialComputable was set to false just before this method is called, so
-            // this block does not run when reached from ComputeSpatialEvaluation.
-            if (isCurrentSpatialComputable)
+            // Computable unless a dependent input fails to supply Y data for the merged markers.
+            isCurrentSpatialComputable = true;
+            if (inputVariantsCollection.Count > 1)
             {
                 double[][] xDatas = new double[inputVariantsCollection.Count][];
                 decimal[] dataRates = new decimal[inputVariantsCollection.Count];
