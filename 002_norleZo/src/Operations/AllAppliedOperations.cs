@@ -89,6 +89,8 @@ namespace norleZo.Operations
         public HistoryOperationViewModel RemoveOperationFromCollection(Operation operation)
         {
             PresentOperations.Remove(operation);
+            if (SelectedOperation == operation)
+                SelectedOperation = null;
             HistoryOperationViewModel outputOperation = operation.HistoryIdentifier;
             try
             {
