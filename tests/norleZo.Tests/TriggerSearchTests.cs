@@ -38,6 +38,18 @@ namespace norleZo.Tests
         }
 
         [Fact]
+        public void ARisingRampTriggersWhereItCrossesTheLevel()
+        {
+            // -1 up to 30, a ramp crossing 0 at 50, 1 from 70: the smoothed search runs.
+            var samples = new double[100];
+            for (int i = 0; i < samples.Length; i++) samples[i] = i < 30 ? -1 : i > 70 ? 1 : (i - 50) / 20.0;
+            var loader = new FileLoader();
+            Assert.True(loader.OpenFile(OnlineLog.WriteIs(dir, ("A", DeviceType.INTi2_A1, 1000m, samples))).IsValid);
+
+            Assert.InRange(TriggerAt(loader, TriggerEdgeType.Rising), 49, 51);
+        }
+
+        [Fact]
         public void RefusesAWindowOutsideTheChannel()
         {
             var loader = new FileLoader();

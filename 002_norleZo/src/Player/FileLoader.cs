@@ -33,6 +33,8 @@ namespace norleZo.Player
             {
                 if (FileReader != null)
                     CloseFile();
+                else
+                    Sources = new List<SourceInfo>();
                 // FileShare.None keeps other writers and readers out while the file is open.
                 // CloseLoadedFile releases it.
                 FileReader = new BinaryReader(File.Open(fileName, FileMode.Open, FileAccess.Read, FileShare.None));
@@ -249,10 +251,9 @@ namespace norleZo.Player
                     {
                         if (info != null)
                         {
-                            // The bounds check covers only startSample + length. With
-                            // extrapolation above 1 the last source index read is startSample +
-                            // (length - 1) * extrapolation, which is not checked here.
-                            if (startSample >= 0 && startSample + length <= info.NoOfSamples)
+                            // The last source index read is startSample + (length - 1) *
+                            // extrapolation, so that must lie within the channel.
+                            if (startSample >= 0 && startSample + (long)(length - 1) * extrapolation < info.NoOfSamples)
                             {
                                 if (extrapolation == 1)
                                         while (i < length)
@@ -295,7 +296,7 @@ namespace norleZo.Player
                     {
                         if (info != null)
                         {
-                            if (startSample >= 0 && startSample + length <= info.NoOfSamples)
+                            if (startSample >= 0 && startSample + (long)(length - 1) * extrapolation < info.NoOfSamples)
                             {
                                 // Seeks to the byte position of startSample within this channel's
                                 // block of 8-byte doubles.
@@ -506,7 +507,7 @@ namespace norleZo.Player
                                     {
                                         if (runningavg >= data.Level)
                                         {
-                                            start1 = i * data.Extrapolation;
+                                            start1 = start2 = i * data.Extrapolation;
                                             setFirst = true;
                                             break;
                                         }
@@ -514,8 +515,8 @@ namespace norleZo.Player
                                 }
                                 // For a rising edge, uses the midpoint of the upward crossing
                                 // (start1) and the later downward crossing (start2). The loop
-                                // breaks right after start1 is set, so start2 stays 0 here and the
-                                // added offset is start1 / 2.
+                                // breaks right after start1 is set, so start2 keeps the same value
+                                // here and the added offset is start1.
                                 offset += (long)((start1 + start2) / 2);
                             }
                             data.IsPossible = true;
@@ -645,9 +646,8 @@ namespace norleZo.Player
                                         runningavg += allItems[i + j] + allItems[i - j];
                                     }
                                     runningavg /= count;
-                                    // On this path, a rising edge is placed at the first smoothed
-                                    // value at or above Level. The in-memory path uses a midpoint
-                                    // instead.
+                                    // On this path, as on the in-memory path, a rising edge is
+                                    // placed at the first smoothed value at or above Level.
                                     if (runningavg >= data.Level)
                                     {
                                         offset += i * data.Extrapolation;
@@ -771,7 +771,7 @@ namespace norleZo.Player
         long FindReverseFlowIndexOfValueGreaterThanOrEqualTo(long length, double value, double valueRef, out long ref2Point, int extrapolation)
         {
             long temp = -1;
-            bool setFirst = false;
+            bool setFirst = true;
             ref2Point = -1;
             try
             {
@@ -823,7 +823,7 @@ namespace norleZo.Player
         long FindReverseFlowIndexOfValueSmallerThanOrEqualTo(long length, double value, double valueRef, out long ref2Point, int extrapolation)
         {
             long temp = -1;
-            bool setFirst = false;
+            bool setFirst = true;
             ref2Point = -1;
             var moveBackCount = (extrapolation + 1) * -8;
             try
