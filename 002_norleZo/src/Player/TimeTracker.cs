@@ -303,6 +303,7 @@ namespace norleZo.Player
         /// </summary>
         public void Pause()
         {
+            this.PauseTime = this.CurrentTime;
             this.StopAutotime();
             this.isPaused = true;
         }
