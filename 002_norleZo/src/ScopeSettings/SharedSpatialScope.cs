@@ -329,9 +329,9 @@ namespace norleZo.ScopeSettings
             decimal msFiveTwo = (decimal)Math.Pow(10, digits);
             decimal msTwo = (msFiveTwo * 2);
             decimal msFive = (msFiveTwo * 5);
-            if (msTwo < minSeconds)
+            if (msFive < minSeconds)
                 one2FiveIndex = 2;
-            else if (msFive < minSeconds)
+            else if (msTwo < minSeconds)
                 one2FiveIndex = 1;
             else
                 one2FiveIndex = 0;
