@@ -497,14 +497,14 @@ namespace norleZo.ScopeSettings
             if (scientificString[index + 1] == '-')
                 powerOfTen *= -1;
             // For min = 2500 the exponent is 3, so one = 1000, two = 2000 and five = 5000. Since
-            // two < min, the index is 2 and the next ladder value is taken from the multiplier at
-            // index 3.
+            // two < min < five, the index is 1 and the next ladder value is taken from the
+            // multiplier at index 2.
             decimal one = (decimal)Math.Pow(10, powerOfTen);
             decimal two = one * 2;
             decimal five = one * 5;
-            if (two < min)
+            if (five < min)
                 one2FiveIndex = 2;
-            else if (five < min)
+            else if (two < min)
                 one2FiveIndex = 1;
             else
                 one2FiveIndex = 0;
