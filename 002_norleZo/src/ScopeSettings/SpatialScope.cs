@@ -294,11 +294,12 @@ namespace norleZo.ScopeSettings
             double min = Math.Pow(10.0, power);
             double two = min * 2;
             double five = min * 5;
-            // This picks where in the 1-2-5 pattern the list starts. For 0.03, two (0.02) is below
-            // it, so the index is 2. For 0.015, only five is above it, so the index is 1.
-            if (two < smallestDivision)
+            // This picks where in the 1-2-5 pattern the list continues after the power of ten. For
+            // 0.03, two (0.02) is below it and five (0.05) is not, so the index is 1; for 0.06 both
+            // are below it, so the index is 2.
+            if (five < smallestDivision)
                 one2FiveIndex = 2;
-            else if (five < smallestDivision)
+            else if (two < smallestDivision)
                 one2FiveIndex = 1;
             else
                 one2FiveIndex = 0;
