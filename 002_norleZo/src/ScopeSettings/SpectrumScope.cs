@@ -340,10 +340,11 @@ namespace norleZo.ScopeSettings
 			double division20 = divisionMin * 2;
 			double division50 = divisionMin * 5;
 			// This picks where the 1-2-5 sequence starts so that the first step is not far below
-			// the minimum. For 0.034, 0.02 is below it, so the index is 2; 0.05 is not below it.
-			if (division20 < smallestDivision)
+			// the minimum. For 0.034, 0.02 is below it and 0.05 is not, so the index is 1; for 0.06
+			// both are below it, so the index is 2.
+			if (division50 < smallestDivision)
 				one2FiveIndex = 2;
-			else if (division50 < smallestDivision)
+			else if (division20 < smallestDivision)
 				one2FiveIndex = 1;
 			else
 				one2FiveIndex = 0;
@@ -767,7 +768,7 @@ namespace norleZo.ScopeSettings
 					if (MyConvertedResults.Length != tempSource.Length)
 						MyConvertedResults = new double[tempSource.Length];
 
-					UnitConverter.ConvertNSByRef(ref MyResults, MySharedSpectrumScope.MyUnit, ref MyConvertedResults, MyMaxValue);
+					UnitConverter.ConvertNSByRef(ref tempSource, MySharedSpectrumScope.MyUnit, ref MyConvertedResults, MyMaxValue);
 
 					GenericMethods.GetMinMaxValues(MyConvertedResults, ref _MyConvertedMinValue, ref _MyConvertedMaxValue);
 				}
