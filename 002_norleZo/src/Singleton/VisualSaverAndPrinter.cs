@@ -348,9 +348,10 @@ namespace norleZo.Singleton
                     FilterIndex = dlg.FilterIndex;
                     try
                     {
-                        // Bitmap.Save(string) picks the encoder by the file extension, so the
-                        // filter choice sets the output format.
-                        bmp.Save(dlg.FileName);
+                        // The encoder is picked from the selected filter, so the filter choice
+                        // sets the output format.
+                        ImageFormat[] formats = { ImageFormat.Bmp, ImageFormat.Gif, ImageFormat.Jpeg, ImageFormat.Png, ImageFormat.Tiff, ImageFormat.Wmf };
+                        bmp.Save(dlg.FileName, formats[dlg.FilterIndex - 1]);
                     }
                     catch (Exception sse)
                     {
@@ -373,18 +374,21 @@ namespace norleZo.Singleton
 
                 var isDone = false;
 
-                // Any save error moves on to the next number, so an error that happens on every
-                // path keeps this loop running.
+                // A save error on an existing file moves on to the next number; an error on a
+                // new file is passed on.
                 while (!isDone)
                 {
+                    path = root + itr.ToString() + extension;
+                    bool existed = File.Exists(path);
                     try
                     {
-                        path = root + itr.ToString() + extension;
                         bmp.Save(path);
                         isDone = true;
                     }
                     catch (Exception)
                     {
+                        if (!existed)
+                            throw;
                         itr++;
                     }
 
@@ -469,9 +473,10 @@ namespace norleZo.Singleton
 
                 while (true)
                 {
+                    outputFile = file + "(" + itr.ToString() + ")" + Extension;
+                    bool existed = File.Exists(outputFile);
                     try
                     {
-                        outputFile = file + "(" + itr.ToString() + ")" + Extension;
                         using (Stream stm = File.Create(outputFile))
                         {
                             imgEncoder.Save(stm);
@@ -480,6 +485,8 @@ namespace norleZo.Singleton
                     }
                     catch (Exception)
                     {
+                        if (!existed)
+                            throw;
                         itr++;
                     }
                 }
@@ -497,7 +504,7 @@ namespace norleZo.Singleton
         /// <summary>
         /// Overlays the image files, each at its Left/Top offset, on one transparent canvas. The
         /// canvas is the largest offset plus size: a 100x50 image at Left 30 gives a width of 130.
-        /// The source Bitmaps are not disposed.
+        /// The source Bitmaps are disposed once drawn, so their files are not left locked.
         /// </summary>
         public Bitmap ConcatenateBitmaps(List<ContatenateImagesInfo> concatenatedFiles)
         {
@@ -531,18 +538,31 @@ namespace norleZo.Singleton
                 for (int i = 0; i < images.Count; i++)
                     graphicsOverlay.DrawImage(images[i], concatenatedFiles[i].Left, concatenatedFiles[i].Top);
             }
+            foreach (System.Drawing.Image image in images)
+                image.Dispose();
 
             return overlayBmp;
         }
 
 
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
         public BitmapSource ToBitmapSource(System.Drawing.Bitmap source)
         {
             try
             {
-                // GetHbitmap creates a GDI handle that this code never releases; it returns null
-                // when the conversion fails with Win32Exception.
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(source.GetHbitmap(), IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(source.Width, source.Height));
+                // GetHbitmap creates a GDI handle that is released after conversion; it returns
+                // null when the conversion fails with Win32Exception.
+                IntPtr hBitmap = source.GetHbitmap();
+                try
+                {
+                    return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, System.Windows.Int32Rect.Empty, BitmapSizeOptions.FromWidthAndHeight(source.Width, source.Height));
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
             }
             catch (System.ComponentModel.Win32Exception)
             {
