@@ -64,6 +64,12 @@ namespace Online
             // taken as the application's main window.
             Application.Current.MainWindow=AppResources.MyMainWindow;
 
+			if(AppResources.MyMainWindow==null)
+			{
+				Application.Current.Shutdown(1);
+				return;
+			}
+
 			AppResources.MyMainWindow.Show();
 		}
 
@@ -197,7 +203,7 @@ namespace Online
 			catch(Exception ex)
 			{
 				// Any failure is only logged; the splash still closes below, and its Closed
-				// handler then shows whatever main window was stored.
+				// handler then shows whatever main window was stored, or shuts down if none was.
 				ErrorFileStream.Write(this.GetType().Name, MethodBase.GetCurrentMethod().Name, ex);
 			}
 
