@@ -813,8 +813,7 @@ namespace Online.Channels
                             Task.Run(() =>
                             {
                                 // The values are copied into locals for the worker closure. The
-                                // actual candidate checked in UpdateNameRunInBack2 is the field
-                                // tempName, which a later rename may overwrite.
+                                // candidate checked in UpdateNameRunInBack2 is this copied name.
                                 string tempName2 = name;
                                 bool isInternal2 = isInternal;
                                 UpdateNameRunOnAsync(tempName2, isInternal2);
@@ -856,9 +855,9 @@ namespace Online.Channels
                 {
                     isProper = true;
 
-                    // The proper name is built from tempName rather than the parameter, so the
-                    // most recent request wins when renames overlap.
-                    tempProperName = tempName.Trim().ToUpper();
+                    // The proper name is built from the same parameter that is stored as the
+                    // display name, so both always match.
+                    tempProperName = name.Trim().ToUpper();
                     for (int i = 0; i < Constants.EmptyStrings.Length; i++)
                         tempProperName = tempProperName.Replace(Constants.EmptyStrings[i], string.Empty);
 
@@ -1683,9 +1682,9 @@ namespace Online.Channels
             else
             {
                 // With no results, max -1 and min equal to the sampling rate mark an empty,
-                // inverted band. The cast assumes the channel is an Input.
+                // inverted band. Operations use the sampling rate of their first input.
                 MySpectralMaxAfterAutoSet = -1;
-                MySpectralMinAfterAutoSet = (int)(this as Online.Inputs.Input).MyHABIV.DecimalSamplingRate;
+                MySpectralMinAfterAutoSet = (int)(IsInput ? (this as Online.Inputs.Input).MyHABIV : (this as Online.Operations.Operation).AllInputs[0].MyHABIV).DecimalSamplingRate;
             }
         }
 
