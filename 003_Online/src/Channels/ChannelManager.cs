@@ -104,9 +104,12 @@ namespace Online.Channels
         {
             // Any exception from the clear is written to the error file and swallowed. A failed
             // disconnect can therefore leave channels in the list without the caller knowing.
+            // The selections are cleared with the list, so they do not refer to removed channels.
             try
             {
                 ConnectedChannels.Clear();
+                SelectedChannel = null;
+                SelectedChannelAnalysis = null;
             }
             catch (Exception e)
             {
@@ -186,8 +189,12 @@ namespace Online.Channels
                 ConnectedChannels.Remove(channel);
             }
 
-            // If the analysis selection is null, it falls back to the first remaining channel.
-            // This code does not clear the selection when the selected channel itself is removed.
+            // If the analysis selection is null or was the removed channel, it falls back to the
+            // first remaining channel.
+            if (SelectedChannelAnalysis == channel)
+            {
+                SelectedChannelAnalysis = null;
+            }
             if (SelectedChannelAnalysis == null)
             {
                 if (ConnectedChannels.Count > 0)
@@ -390,8 +397,8 @@ namespace Online.Channels
 
             List<ChannelGroup> changedGroups = new List<ChannelGroup>();
 
-            // Only channels that have a spectral scope are visited, but the command executed is
-            // the spatial scope's IncreasePositionCommand.
+            // Only channels that have a spectral scope are visited, and the command executed is
+            // the spectral scope's IncreasePositionCommand.
             for (var counter = 0; counter < ConnectedChannels.Count; counter++)
             {
                 if (ConnectedChannels[counter].MySpectralScope != null)
@@ -399,7 +406,7 @@ namespace Online.Channels
                     if (!changedGroups.Contains(ConnectedChannels[counter].MyChannelGroup))
                     {
                         changedGroups.Add(ConnectedChannels[counter].MyChannelGroup);
-                        ConnectedChannels[counter].MySpatialScope.IncreasePositionCommand.Execute(null);
+                        ConnectedChannels[counter].MySpectralScope.IncreasePositionCommand.Execute(null);
                     }
                 }
             }
@@ -413,8 +420,8 @@ namespace Online.Channels
 
             List<ChannelGroup> changedGroups = new List<ChannelGroup>();
 
-            // Only channels that have a spectral scope are visited, but the command executed is
-            // the spatial scope's DecreasePositionCommand.
+            // Only channels that have a spectral scope are visited, and the command executed is
+            // the spectral scope's DecreasePositionCommand.
             for (var counter = 0; counter < ConnectedChannels.Count; counter++)
             {
                 if (ConnectedChannels[counter].MySpectralScope != null)
@@ -422,7 +429,7 @@ namespace Online.Channels
                     if (!changedGroups.Contains(ConnectedChannels[counter].MyChannelGroup))
                     {
                         changedGroups.Add(ConnectedChannels[counter].MyChannelGroup);
-                        ConnectedChannels[counter].MySpatialScope.DecreasePositionCommand.Execute(null);
+                        ConnectedChannels[counter].MySpectralScope.DecreasePositionCommand.Execute(null);
                     }
                 }
             }
@@ -538,9 +545,13 @@ namespace Online.Channels
 
             Application.Current.Dispatcher.Invoke(delegate
             {
-                ConnectedChannels[0].MySpectralScope.MySharedSpectrumScope.MyScope.Hold = false;
-                ConnectedChannels[0].MySpectralScope.MySharedSpectrumScope.MyScope.Refresh();
-                ConnectedChannels[0].MySpectralScope.MySharedSpectrumScope.MyScope.Hold = true;
+                var spectralChannel = ConnectedChannels.FirstOrDefault(c => c.MySpectralScope != null);
+                if (spectralChannel != null)
+                {
+                    spectralChannel.MySpectralScope.MySharedSpectrumScope.MyScope.Hold = false;
+                    spectralChannel.MySpectralScope.MySharedSpectrumScope.MyScope.Refresh();
+                    spectralChannel.MySpectralScope.MySharedSpectrumScope.MyScope.Hold = true;
+                }
             });
         }
         #endregion //Same Method for All Channels
