@@ -614,7 +614,7 @@ namespace Online.DeviceWide
 
                         if (bestResult <= 0 || currentMax<= MyInfo.MinSamplingRate)
                         {
-                            if (previousBest < Math.Abs(bestResult) || currentMax < MyInfo.MinSamplingRate)
+                            if ((previousBest < Math.Abs(bestResult) || currentMax < MyInfo.MinSamplingRate) && previousBest != decimal.MaxValue)
                                 MyDataRateMultiplier = (uint)(i - 1);
                             else
                                 MyDataRateMultiplier = (uint)i;
