@@ -174,9 +174,9 @@ namespace Online.Helpers
                 decimal maxRateInMs = SelectedInput.MyHABIV.DecimalSamplingRate;
                 // Example: a sampling rate of 100000 gives 50000, and 50000 / 2000 gives a maximum
                 // extrapolation of 25, so the tried list is 1, 5, 25. A rate below 4000 gives a
-                // maximum of 0, so the list is 1 then 0.
+                // maximum of 1, so the list is 1.
                 decimal minRateInTimeSpan = 0.5M * maxRateInMs;
-                int maxExtrapolation = (int)(minRateInTimeSpan / 2000M);
+                int maxExtrapolation = Math.Max(1, (int)(minRateInTimeSpan / 2000M));
                 int startExtrapolation = 0;
                 // 6000 holds three blocks of 2000 samples, one block for each period estimate.
                 MaxAutoSetIndex = 6000;
@@ -341,11 +341,11 @@ namespace Online.Helpers
                     if (myOneChannelItem.AutoSetOscilloscope(out myMin, out myMax))
                     {
                         // Only the trigger input chosen by FindExtrapolation sets the trigger
-                        // level. AC coupling uses the midpoint of min and max; any other coupling
-                        // uses 0.
+                        // level. AC coupling uses 0; any other coupling uses the midpoint of min
+                        // and max.
                         if (myOneChannelItem == SelectedInputForTrigger)
                         {
-                            if (SelectedInputForTrigger.MyBufferedCouplingType == CouplingType.AC)
+                            if (SelectedInputForTrigger.MyBufferedCouplingType != CouplingType.AC)
                                 AppResources.MyMainViewModel.MyTriggerManager.MyTriggerLevel.MyValue = ((myMin + myMax) / 2);
                             else
                                 AppResources.MyMainViewModel.MyTriggerManager.MyTriggerLevel.MyValue = 0;
