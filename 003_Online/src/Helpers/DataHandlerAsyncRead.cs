@@ -319,6 +319,7 @@ namespace Online.Helpers
                 }
                 catch (Exception e)
                 {
+                    AppFlagsAndLocks.IsSpatialInputPending = false;
                     ErrorFileStream.Write(GetType().Name, MethodBase.GetCurrentMethod().Name, e);
                 }
             }
@@ -411,6 +412,8 @@ namespace Online.Helpers
                 }
                 catch (Exception e)
                 {
+                    sw.Reset();
+                    AppFlagsAndLocks.IsSpectralInputPending = false;
                     ErrorFileStream.Write(GetType().Name, MethodBase.GetCurrentMethod().Name, e);
                 }
             }
