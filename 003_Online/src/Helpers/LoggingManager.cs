@@ -253,11 +253,12 @@ namespace Online.Helpers
         }
 
         /// <summary>
-        /// The order matters. IsStopped is set first while log is still true, so EndLogging runs
-        /// and queues the normal finish; the buffered header is then disposed with true.
+        /// The order matters. log is cleared before IsStopped is set, so EndLogging does not
+        /// queue the normal finish; the buffered header is then disposed with true.
         /// </summary>
         private void TerminateLoggingPremature()
         {
+            log = false;
             IsStopped = true;
             IsErrorInLogging = false;
             bufferedHeader.Dispose(true);
