@@ -34,14 +34,12 @@ namespace Online.Inputs
         public void RunPass1(HorizontalAxisBasedInputVariant refModel)
         {
             DelayRef = DelayAbsolute - refModel.DelayAbsolute;
-            // Integer division runs before the cast, so a multiplier of 3 over a reference of 2
-            // gives 1, not 1.5; the ratio is exact only when the reference multiplier divides this
-            // one.
-            MultiplierFromRef = (decimal)(DataRateMultiplier / refModel.DataRateMultiplier);
-            // IndexShiftSelf and IndexShiftRef both use this channel's own rate, so the two are
-            // always equal.
+            // The division runs in decimal, so a multiplier of 3 over a reference of 2 gives 1.5.
+            MultiplierFromRef = (decimal)DataRateMultiplier / refModel.DataRateMultiplier;
+            // IndexShiftSelf uses this channel's own rate; IndexShiftRef uses the reference
+            // channel's rate, since it is subtracted from reference indices.
             IndexShiftSelf = DelayRef * DecimalSamplingRate;
-            IndexShiftRef = DelayRef * DecimalSamplingRate;
+            IndexShiftRef = DelayRef * refModel.DecimalSamplingRate;
         }
 
         public void RunPass2_ForRef(decimal indexShiftRefMax)
@@ -216,15 +214,15 @@ namespace Online.Inputs
             // Until the history has wrapped, counting starts from entry zero; after that it starts
             // from the oldest retained entry.
             long historyIndexAtStart = historyIndex < AppConstants.SpatialHistorySize ? additionalInHistorySamplesFromStart : historyIndex - AppConstants.SpatialHistorySize + additionalInHistorySamplesFromStart;
-            // Subtracting DelayRef puts the times on the reference channel's time base so channels
-            // can be compared.
-            scanTimeA = historyIndexAtStart / DataRateAfterSpatialExtrapolation - DelayRef;
+            // Adding DelayRef puts the times on the reference channel's time base so channels can
+            // be compared; it undoes the (time - DelayRef) * rate that gives the indices.
+            scanTimeA = historyIndexAtStart / DataRateAfterSpatialExtrapolation + DelayRef;
 
             long additionalInHistorySamplesFromEnd = (long)Math.Ceiling(triggerTimeFromEnd * DataRateAfterSpatialExtrapolation);
             long historyIndexAtEnd = historyIndex - additionalInHistorySamplesFromEnd;
-            scanTimeB = historyIndexAtEnd / DataRateAfterSpatialExtrapolation - DelayRef;
+            scanTimeB = historyIndexAtEnd / DataRateAfterSpatialExtrapolation + DelayRef;
 
-            receivedTimeLimit = historyIndex / DataRateAfterSpatialExtrapolation - DelayRef;
+            receivedTimeLimit = historyIndex / DataRateAfterSpatialExtrapolation + DelayRef;
         }
 
         public void PrepareSpatialXData_AcquirePass(decimal startTime, bool enoughSamples, decimal receivedTimeLimit, decimal timeSpanBy2)
