@@ -123,23 +123,26 @@ namespace Online.Inputs
         internal HorizontalAxisBasedInputVariant GetVariant(Input tempInput)
         {
             HorizontalAxisBasedInputVariant variant = null;
-            for (int i = 0; i < allVariants.Count; i++)
+            lock (allVariants)
             {
-                // The first variant with the same rate and delay is reused, so channels that match
-                // share one axis and one history.
-                if (allVariants[i].IsEqual(tempInput))
+                for (int i = 0; i < allVariants.Count; i++)
                 {
-                    variant = allVariants[i];
-                    break;
+                    // The first variant with the same rate and delay is reused, so channels that match
+                    // share one axis and one history.
+                    if (allVariants[i].IsEqual(tempInput))
+                    {
+                        variant = allVariants[i];
+                        break;
+                    }
                 }
-            }
-            if (variant == null)
-            {
-                variant = new HorizontalAxisBasedInputVariant(tempInput);
-                // The axis is attached asynchronously when called off the UI thread, so Axis may
-                // still be null right after this returns.
-                SupplyVariantAnAxisForSpectrumRunInBack(variant);
-                allVariants.Add(variant);
+                if (variant == null)
+                {
+                    variant = new HorizontalAxisBasedInputVariant(tempInput);
+                    // The axis is attached asynchronously when called off the UI thread, so Axis may
+                    // still be null right after this returns.
+                    SupplyVariantAnAxisForSpectrumRunInBack(variant);
+                    allVariants.Add(variant);
+                }
             }
             return variant;
         }
@@ -240,7 +243,8 @@ namespace Online.Inputs
             while (true)
             {
                 suppliedIndex++;
-                HorizontalAxisBasedInputVariant existingVariant = allVariants.Find(x => x.AxisIndex == suppliedIndex);
+                HorizontalAxisBasedInputVariant existingVariant;
+                lock (allVariants) existingVariant = allVariants.Find(x => x.AxisIndex == suppliedIndex);
                 if (existingVariant == null)
                     break;
             }
