@@ -45,7 +45,7 @@ namespace Online.Inputs
             // A delay expressed in samples at this channel's buffered rate. Example: 0.002 s at
             // 1000 Hz is 2 samples.
             IndexShiftSelf = DelayRef * DataRate;
-            IndexShiftRef = DelayRef * DataRate;
+            IndexShiftRef = DelayRef * refInput.DataRate;
         }
 
         public void RunModelPass2_ForRef(decimal indexShiftRefMax)
@@ -155,8 +155,14 @@ namespace Online.Inputs
             lock (Synchronization.LockChanges)
             {
                 AppResources.DisableBoth("UpdateDataMultiplierSynched");
-                UpdateDataMultiplierRunInBack();
-                AppResources.EnableBoth("UpdateDataMultiplierSynched");
+                try
+                {
+                    UpdateDataMultiplierRunInBack();
+                }
+                finally
+                {
+                    AppResources.EnableBoth("UpdateDataMultiplierSynched");
+                }
             }
         }
 
@@ -592,7 +598,7 @@ namespace Online.Inputs
                                 // index, then into a time using the extrapolated rate and the
                                 // delay.
                                 decimal tempExactTriggerIndex = (decimal)exactTriggerLocation - startIndex + maxSpatialRefIndex;
-                                defaultValue = tempExactTriggerIndex / _MyHABIV.DataRateAfterSpatialExtrapolation - _MyHABIV.DelayRef;
+                                defaultValue = tempExactTriggerIndex / _MyHABIV.DataRateAfterSpatialExtrapolation + _MyHABIV.DelayRef;
                                 // The trigger time is never later than minScanTimeB, which is also
                                 // the value returned when nothing triggers.
                                 if (defaultValue > minScanTimeB)
@@ -647,7 +653,7 @@ namespace Online.Inputs
                                 double exactTriggerLocation = ((SpatialHistory[cnt + 1 & mask] == SpatialHistory[cnt & mask] ? 0.5 : (myLevel - SpatialHistory[cnt & mask]) / (SpatialHistory[cnt + 1 & mask] - SpatialHistory[cnt & mask])) + AboveTriggerLevelIdx);
 
                                 decimal tempExactTriggerIndex = (decimal)exactTriggerLocation - startIndex + maxSpatialRefIndex;
-                                defaultValue = tempExactTriggerIndex / _MyHABIV.DataRateAfterSpatialExtrapolation - _MyHABIV.DelayRef;
+                                defaultValue = tempExactTriggerIndex / _MyHABIV.DataRateAfterSpatialExtrapolation + _MyHABIV.DelayRef;
                                 if (defaultValue > minScanTimeB)
                                     defaultValue = minScanTimeB;
                             }
