@@ -232,8 +232,9 @@ namespace Online.Inputs
                     isCurrentSpatialComputable = false;
                     if (EvaluateSpatialIfNoVariant() ||
                         EvaluateSpatialIfSingleVariant()) return isCurrentSpatialComputable;
-                    // Only reached with two or more variants. It still relies on
-                    // isCurrentSpatialComputable, which was just set to false.
+                    // Only reached with two or more variants. It relies on
+                    // isCurrentSpatialComputable, so it is set to true before merging.
+                    isCurrentSpatialComputable = true;
                     EvaluateSpatialIfMultipleVariants();
                 
                   
@@ -383,8 +384,8 @@ namespace Online.Inputs
 
             ReVerifySpatialUsers();
 
-            // True when no operations remain registered. LeaveVariant checks DependentInputs
-            // instead, and this method never removes dependent inputs.
+            // True when no operations remain registered. LeaveVariant uses this result, and
+            // this method never removes dependent inputs.
             return registeredUsers.Count == 0;
         }
 
@@ -527,9 +528,9 @@ namespace Online.Inputs
             {
                 OperationInputVariant variant = sender.MyInputVariant;
 
-                variant.UnregisterObject(sender);
+                bool noUsersLeft = variant.UnregisterObject(sender);
 
-                if (variant.DependentInputs.Count == 0)
+                if (noUsersLeft)
                 {
                     allVariants.Remove(variant);
                 }
