@@ -23,9 +23,10 @@ namespace Online.Logging
         public void SetInput(Input input)
         {
             MyInput = input;
-            // Ratio of the device rate to the logging rate, e.g. 1000 / 100 gives 10; a logging
-            // rate above the device rate truncates to 0 and the division below throws.
-            MyBufferedExtrapolation = (int)(input.MyHABIV.DoubleSamplingRate / input.MySelectedLoggingSampleRate);
+            // Ratio of the device rate to the logging rate, e.g. 1000 / 100 gives 10, rounded since
+            // 125000 / (125000 / 15) comes out just under 15; a logging rate above the device rate
+            // is held at 1, so logging runs at the device rate.
+            MyBufferedExtrapolation = System.Math.Max(1, (int)System.Math.Round(input.MyHABIV.DoubleSamplingRate / input.MySelectedLoggingSampleRate));
             MyRecordingLength = input.MyRecordingLength;
             DataRateForMain = input.MyHABIV.DecimalSamplingRate;
             DataRateForLogging = DataRateForMain / MyBufferedExtrapolation;
