@@ -891,7 +891,7 @@ namespace Online
 
         private void InitializeResources()
         {
-            AppResources resources = new AppResources();
+            myAppResources = new AppResources();
         }
 
 
