@@ -78,6 +78,7 @@ namespace Online.Operations
              // The operation leaves the present list before it is copied and disposed, so bindings
              // never show a disposed entry.
              PresentOperations.Remove(operation);
+             if (SelectedOperation == operation) SelectedOperation = null;
 
              HistoryOperationViewModel newHistoryOperation = operation.HistoryIdentifier;
 
