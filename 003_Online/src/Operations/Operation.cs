@@ -106,8 +106,8 @@ namespace Online.Operations
         /// <summary>
         /// Marks every application input as needed or not needed by this operation. Each needed
         /// input gets an AnalysisData buffer of detailsSize, and the others drop to an empty
-        /// buffer, so memory follows the current expression. resultArray is then pointed at the
-        /// first input's buffer, which assumes at least one input is mapped.
+        /// buffer, so memory follows the current expression. resultArray gets a buffer of its own
+        /// of detailsSize.
         /// </summary>
         public void AllocateAnalyzerSpaceToInputs(ref double[] resultArray, int detailsSize)
         {
@@ -128,9 +128,8 @@ namespace Online.Operations
                         AppResources.MyMainViewModel.MyInputs[i].AnalysisData = new double[0];
                 }
             }
-            // The result shares storage with AllInputs[0].AnalysisData. Writes to the result
-            // therefore also land in that input's buffer.
-            resultArray = AllInputs[0].AnalysisData;
+            // The result gets its own buffer, so writes to it never land in an input's buffer.
+            resultArray = new double[detailsSize];
         }
 
         /// <summary>
