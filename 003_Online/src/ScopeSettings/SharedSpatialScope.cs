@@ -565,8 +565,8 @@ namespace Online.ScopeSettings
             // The period is doubled, printed in invariant scientific notation with one decimal,
             // and the exponent is read back to get the power of ten at or below it. Example:
             // 0.0003 becomes 0.0006, printed "6.0E-004"; the text after the sign is "004", the '-'
-            // makes it -4, so the result is 0.0001, and because 0.0002 is below 0.0006 the out
-            // index is 2.
+            // makes it -4, so the result is 0.0001, and because 0.0005 (five times it) is below
+            // 0.0006 the out index is 2.
             decimal minDataPeriolTemporary = minDataPeriod * 2;
             string ss = minDataPeriolTemporary.ToString("E1", System.Globalization.CultureInfo.InvariantCulture);
             int index = ss.IndexOf('E');
@@ -581,8 +581,8 @@ namespace Online.ScopeSettings
             decimal smallestDivisionX5 = smallestDivision * 5;
             // The out index only tells the caller where to start in the multiplier table; the
             // returned value itself is always the bare power of ten, never scaled by two or five.
-            if (smallestDivisionX2 < minDataPeriolTemporary) one2FiveIndex = 2;
-            else if (smallestDivisionX5 < minDataPeriolTemporary) one2FiveIndex = 1;
+            if (smallestDivisionX5 < minDataPeriolTemporary) one2FiveIndex = 2;
+            else if (smallestDivisionX2 < minDataPeriolTemporary) one2FiveIndex = 1;
             else one2FiveIndex = 0;
 
             return (double)smallestDivision;
@@ -1587,7 +1587,9 @@ namespace Online.ScopeSettings
             try
             {
                 double diff = beforePausePosition - MyPosition.MyValue;
-                myXAxis.Min.Value = diff - HalfTimeSpan_Double;
+                minXValue = diff - HalfTimeSpan_Double;
+                maxXValue = TimeSpan_Double;
+                myXAxis.Min.Value = minXValue;
                 myXAxis.Min.DataValue = myXAxis.Min.Value;
                 // The axis Max is in span mode, so this value is the width of the window, not its
                 // right edge.
