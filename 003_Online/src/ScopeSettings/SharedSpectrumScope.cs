@@ -534,8 +534,8 @@ namespace Online.ScopeSettings
         /// Picks the smallest division step as the power of ten at the magnitude of
         /// maxPresentDataRateDecimal / AppConstants.CoarseSize, read from its "E1" text. For
         /// example, 1234 formats as "1.2E+003", so the exponent is 3 and the step is 1000. The out
-        /// index is where the multiplier walk in UpdateDataRate begins: 2 when twice the step is
-        /// still below the unrounded value, 1 when five times it is, otherwise 0.
+        /// index is where the multiplier walk in UpdateDataRate begins: 2 when five times the step
+        /// is still below the unrounded value, 1 when twice it is, otherwise 0.
         /// </summary>
         private double GetSmallestDivision(out int one2FiveIndex)
         {
@@ -552,9 +552,9 @@ namespace Online.ScopeSettings
             decimal rounded2Val = roundedVal * 2;
             decimal rounded5Val = roundedVal * 5;
 
-            if (rounded2Val < unroundedVal)
+            if (rounded5Val < unroundedVal)
                 one2FiveIndex = 2;
-            else if (rounded5Val < unroundedVal)
+            else if (rounded2Val < unroundedVal)
                 one2FiveIndex = 1;
             else one2FiveIndex = 0;
 
