@@ -328,7 +328,7 @@ namespace Online.Singleton
                     FilterIndex = SFD.FilterIndex;
                     try
                     {
-                        bmp.Save(SFD.FileName);
+                        bmp.Save(SFD.FileName, GetImageFormat(SFD.FileName));
                     }
                     catch (Exception ex)
                     {
@@ -353,14 +353,16 @@ namespace Online.Singleton
                 bool isSaved = false;
                 while (!isSaved)
                 {
+                    temppath = path + num.ToString() + Extension;
+                    bool existed = File.Exists(temppath);
                     try
                     {
-                        temppath = path + num.ToString() + Extension;
                         bmp.Save(temppath);
                         isSaved = true;
                     }
                     catch (Exception)
                     {
+                        if (!existed) throw;
                         num++;
                     }
                 }
@@ -434,21 +436,23 @@ namespace Online.Singleton
                 
                 // Writes file + "(v)" + Extension, e.g. "plot" and ".png" give "plot(0).png".
                 // File.Create overwrites, so (0) is reused whenever it can be opened; v only rises
-                // when creation or encoding fails.
+                // when an existing file cannot be opened.
                 int v = 0;
                 string tempfile;
                 while (true)
                 {
+                    tempfile = file + "(" + v.ToString() + ")" + Extension;
+                    FileStream f_;
                     try
                     {
-                        tempfile = file + "(" + v.ToString() + ")" + Extension;
-                        using (var f_ = File.Create(tempfile))
-                        {
-                            enc.Save(f_);
-                        }
-                        break;
+                        f_ = File.Create(tempfile);
                     }
-                    catch (Exception ) { v++; }
+                    catch (Exception ) { if (!File.Exists(tempfile)) throw; v++; continue; }
+                    using (f_)
+                    {
+                        enc.Save(f_);
+                    }
+                    break;
                 }
 
                 return tempfile;
@@ -491,6 +495,8 @@ namespace Online.Singleton
                 for (int i = 0; i < l.Count; i++)
                     g.DrawImage(l[i], concatenatedFiles[i].Left, concatenatedFiles[i].Top);
             }
+            foreach (System.Drawing.Image img in l)
+                img.Dispose();
             return bitmap;
         }
 
@@ -502,13 +508,39 @@ namespace Online.Singleton
         {
             try
             {
-                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                    source.GetHbitmap(),
-                    IntPtr.Zero,
-                    Int32Rect.Empty,
-                    BitmapSizeOptions.FromWidthAndHeight(source.Width, source.Height));
+                IntPtr hBitmap = source.GetHbitmap();
+                try
+                {
+                    return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                        hBitmap,
+                        IntPtr.Zero,
+                        Int32Rect.Empty,
+                        BitmapSizeOptions.FromWidthAndHeight(source.Width, source.Height));
+                }
+                finally
+                {
+                    DeleteObject(hBitmap);
+                }
             }
             catch (Win32Exception) { return null; }
+        }
+
+        [System.Runtime.InteropServices.DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
+
+        private static System.Drawing.Imaging.ImageFormat GetImageFormat(string fileName)
+        {
+            switch (Path.GetExtension(fileName).ToLowerInvariant())
+            {
+                case ".bmp": return System.Drawing.Imaging.ImageFormat.Bmp;
+                case ".gif": return System.Drawing.Imaging.ImageFormat.Gif;
+                case ".jpg":
+                case ".jpeg": return System.Drawing.Imaging.ImageFormat.Jpeg;
+                case ".tif":
+                case ".tiff": return System.Drawing.Imaging.ImageFormat.Tiff;
+                case ".wmf": return System.Drawing.Imaging.ImageFormat.Wmf;
+                default: return System.Drawing.Imaging.ImageFormat.Png;
+            }
         }
     }
 }
