@@ -192,7 +192,7 @@ namespace Online.ViewControllers
         }
         
         /// <summary>
-        /// Groups before offIndex are compacted, and groups after it are expanded.
+        /// Groups before offIndex are compacted, and groups from offIndex on are expanded.
         /// </summary>
         private void ConfigureBtnsGroup(int offIndex)
         {
@@ -202,7 +202,7 @@ namespace Online.ViewControllers
                     btnGroups[i][j].Compact();                
             }
 
-            for (int i = offIndex + 1; i < btnGroups.Count; i++)
+            for (int i = offIndex; i < btnGroups.Count; i++)
             {
                 for (int j = 0; j < btnGroups[i].Count; j++)
                     btnGroups[i][j].Massive();                
