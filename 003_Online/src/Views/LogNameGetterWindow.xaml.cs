@@ -65,7 +65,7 @@ namespace Online.Views
 				{
 					// Any file already holding the new name is deleted first, because File.Move
 					// does not overwrite.
-					if (File.Exists(path)) File.Delete(path);
+					if (File.Exists(path) && !string.Equals(path, initialPath, StringComparison.OrdinalIgnoreCase)) File.Delete(path);
 					File.Move(initialPath, path);
 				}
 			}
@@ -83,7 +83,7 @@ namespace Online.Views
 					var csvinitialPath = this.location + "//" + this.initialName + this.extraExtension;
 					if (csvpath != csvinitialPath)
 					{
-						if (File.Exists(csvpath)) File.Delete(csvpath);
+						if (File.Exists(csvpath) && !string.Equals(csvpath, csvinitialPath, StringComparison.OrdinalIgnoreCase)) File.Delete(csvpath);
 						File.Move(csvinitialPath, csvpath);
 					}
 				}
