@@ -31,32 +31,26 @@ namespace WindowsServiceHost
         /// <param name="args"></param>
         protected override void OnStart(string[] args)
         {
-            // Any failure to open the host is swallowed, so the service reports as started even
+            // A failure to open the host is passed on, so the service does not report as started
             // when no endpoint is listening.
+            // Closing a leftover host is wrapped separately so that a failure to close it does
+            // not prevent a new host from being created and opened.
             try
             {
-                // Closing a leftover host is wrapped separately so that a failure to close it does
-                // not prevent a new host from being created and opened.
-                try
+                if (host != null)
                 {
-                    if (host != null)
-                    {
-                        host.Close();
-                        host = null;
-                    }
+                    host.Close();
+                    host = null;
                 }
-                catch
-                {
-                }
-                // The host is rebuilt rather than reopened because a closed ServiceHost cannot be
-                // opened again; a fresh instance takes its endpoints from the application
-                // configuration for DevicesManager.
-                this.host = new ServiceHost(typeof(DeviceManagmentLibrary.Classes.DevicesManager));
-                this.host.Open();
             }
             catch
             {
             }
+            // The host is rebuilt rather than reopened because a closed ServiceHost cannot be
+            // opened again; a fresh instance takes its endpoints from the application
+            // configuration for DevicesManager.
+            this.host = new ServiceHost(typeof(DeviceManagmentLibrary.Classes.DevicesManager));
+            this.host.Open();
         }
 
         /// <summary>

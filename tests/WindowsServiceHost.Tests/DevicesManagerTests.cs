@@ -149,5 +149,24 @@ namespace WindowsServiceHost.Tests
                 Assert.False(b.Proxy.ForceFirmwareUpdateForDevice(absent, b.PID).IsNotFaulted);
             }
         }
+
+        /// <summary>
+        /// A service whose endpoint cannot open, here because the running one holds the port, fails
+        /// its start instead of reporting that it runs.
+        /// </summary>
+        [Fact]
+        public void AServiceThatCannotOpenItsEndpointFailsToStart()
+        {
+            AppDomain domain;
+            HostedService second = ServiceFixture.Create(out domain);
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => second.Begin());
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
     }
 }

@@ -14,19 +14,24 @@ namespace WindowsServiceHost.Tests
 
         public ServiceFixture()
         {
-            string dir = AppDomain.CurrentDomain.BaseDirectory;
-            domain = AppDomain.CreateDomain("service", null, new AppDomainSetup
-            {
-                ApplicationBase = dir,
-                ConfigurationFile = Path.Combine(dir, "WindowsServiceHost.exe.config")
-            });
-            hosted = (HostedService)domain.CreateInstanceAndUnwrap(typeof(HostedService).Assembly.FullName, typeof(HostedService).FullName);
+            hosted = Create(out domain);
             hosted.Begin();
 
             // The first look at the probes fills the service's table; later tests then see only their own changes.
             LocalServiceClient client = DevicesManagerTests.Connect(new LocalServiceClientSubscriber());
             client.GetDeviceList();
             client.Abort();
+        }
+
+        internal static HostedService Create(out AppDomain domain)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            domain = AppDomain.CreateDomain("service", null, new AppDomainSetup
+            {
+                ApplicationBase = dir,
+                ConfigurationFile = Path.Combine(dir, "WindowsServiceHost.exe.config")
+            });
+            return (HostedService)domain.CreateInstanceAndUnwrap(typeof(HostedService).Assembly.FullName, typeof(HostedService).FullName);
         }
 
         public void Dispose()
