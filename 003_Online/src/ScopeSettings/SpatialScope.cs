@@ -525,13 +525,14 @@ namespace Online.ScopeSettings
             double num3 = Math.Pow(10.0, num2);
             double num4 = num3 * 2.0;
             double num5 = num3 * 5.0;
-            // For 0.034, 2 × 0.01 = 0.02 is below the minimum, so the index is 2. The return value
-            // is always the decade itself, not the 1-2-5 step.
-            if (num4 < this.smallestDivision)
+            // For 0.034, 2 × 0.01 = 0.02 is below the minimum and 5 × 0.01 = 0.05 is not, so the
+            // index is 1; for 0.06 it is 2. The return value is always the decade itself, not the
+            // 1-2-5 step.
+            if (num5 < this.smallestDivision)
             {
                 one2FiveIndex = 2;
             }
-            else if (num5 < this.smallestDivision)
+            else if (num4 < this.smallestDivision)
             {
                 one2FiveIndex = 1;
             }
