@@ -296,9 +296,9 @@ namespace Online.ScopeSettings
 
             // Picks a starting index in the 1-2-5 step multipliers from how far the smallest
             // division is above the base.
-            if (baseDevision2 < smallestDivision)
+            if (baseDevision5 < smallestDivision)
                 one2FiveIndex = 2;
-            else if (baseDevision5 < smallestDivision)
+            else if (baseDevision2 < smallestDivision)
                 one2FiveIndex = 1;
             else
                 one2FiveIndex = 0;
@@ -674,7 +674,7 @@ namespace Online.ScopeSettings
                     // only when it differs.
                     if (MyConvertedResults.Length != resultsToDisplay.Length)
                         MyConvertedResults = new double[resultsToDisplay.Length];
-                    UnitConverter.ConvertNSByRef(ref MyResults, MySharedSpectrumScope.MyUnit, ref MyConvertedResults, MyMaxValue);
+                    UnitConverter.ConvertNSByRef(ref resultsToDisplay, MySharedSpectrumScope.MyUnit, ref MyConvertedResults, MyMaxValue);
                     GenericMethods.GetMinMaxValues(MyConvertedResults, ref _MyConvertedMinValue, ref _MyConvertedMaxValue, 4);
                 }
                 DisplayDataRunInBack();
