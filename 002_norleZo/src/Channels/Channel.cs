@@ -662,7 +662,7 @@ namespace norleZo.Channels
                 {
                     isProper = true;
 
-                    tempProperName = tempName.Trim().ToUpper();
+                    tempProperName = name.Trim().ToUpper();
                     for (int i = 0; i < Constants.EmptyStrings.Length; i++)
                         tempProperName = tempProperName.Replace(Constants.EmptyStrings[i], string.Empty);
 
