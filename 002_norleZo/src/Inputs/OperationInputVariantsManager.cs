@@ -35,10 +35,9 @@ namespace norleZo.Inputs
             if (sender.MyInputVariant != null)
             {
                 OperationInputVariant myVariant = sender.MyInputVariant;
-                myVariant.UnregisterObject(sender);
-                // Removal depends on DependentInputs, and UnregisterObject never empties that
-                // list.
-                if (myVariant.DependentInputs.Count == 0)
+                bool noUsersLeft = myVariant.UnregisterObject(sender);
+                // The variant goes once no operation uses it any more.
+                if (noUsersLeft)
                 {
                     allVariants.Remove(myVariant);
                 }
