@@ -742,7 +742,7 @@ namespace norleZo
         #region AppResources
         void InitializeResources()
         {
-            AppResources engResources = new AppResources();
+            myAppResources = new AppResources();
         }
         #endregion AppResources
 
