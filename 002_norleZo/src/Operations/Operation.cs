@@ -1302,17 +1302,17 @@ namespace norleZo.Operations
         protected override void UpdateMinandMax()
         {
             // Start values for the loop. With no inputs they pass through unchanged.
-            double min = double.MinValue;
-            double max = double.MaxValue;
+            double largestMax = double.MinValue;
+            double smallestMin = double.MaxValue;
             for (int i = 0; i < AllInputs.Count; i++)
             {
-                if (AllInputs[i].MyUsedMaxLimit > min)
-                    min = AllInputs[i].MyUsedMaxLimit;
-                if (AllInputs[i].MyUsedMinLimit < max)
-                    max = AllInputs[i].MyUsedMinLimit;
+                if (AllInputs[i].MyUsedMaxLimit > largestMax)
+                    largestMax = AllInputs[i].MyUsedMaxLimit;
+                if (AllInputs[i].MyUsedMinLimit < smallestMin)
+                    smallestMin = AllInputs[i].MyUsedMinLimit;
             }
-            MyUsedMaxLimit = min * min;
-            MyUsedMinLimit = max;
+            MyUsedMaxLimit = largestMax * largestMax;
+            MyUsedMinLimit = smallestMin;
             OnMinMaxLimitChanged();
             base.UpdateMinandMax();
         }

@@ -1143,17 +1143,17 @@ namespace Online.Operations
         /// </summary>
         protected override void UpdateMinandMax()
         {
-            double MinLimit = double.MinValue;
-            double MinUsedLimit = double.MaxValue;
+            double largestMax = double.MinValue;
+            double smallestMin = double.MaxValue;
             for (int i = 0; i < AllInputs.Count; i++)
             {
-                if (AllInputs[i].MyUsedMaxLimit > MinLimit)
-                    MinLimit = AllInputs[i].MyUsedMaxLimit;
-                if (AllInputs[i].MyUsedMinLimit < MinUsedLimit)
-                    MinUsedLimit = AllInputs[i].MyUsedMinLimit;
+                if (AllInputs[i].MyUsedMaxLimit > largestMax)
+                    largestMax = AllInputs[i].MyUsedMaxLimit;
+                if (AllInputs[i].MyUsedMinLimit < smallestMin)
+                    smallestMin = AllInputs[i].MyUsedMinLimit;
             }
-            MyUsedMaxLimit = MinLimit * MinLimit;
-            MyUsedMinLimit = MinUsedLimit;
+            MyUsedMaxLimit = largestMax * largestMax;
+            MyUsedMinLimit = smallestMin;
             // Listeners are notified before the base update runs.
             OnMinMaxLimitChanged();
             base.UpdateMinandMax();
