@@ -57,7 +57,7 @@ namespace EquationSolver
         /// expression comes back with functions as &lt;On&gt; (n their place in the list of
         /// functions) and inputs as &lt;In&gt;.
         /// </summary>
-        public static bool SolveNewWrapper1(ref string expression, ref List<Operator> operations, List<string> functions, List<string> symbols, List<string> inputs, ref bool[] dependencies, ref string message)
+        public static bool Solve(ref string expression, ref List<Operator> operations, List<string> functions, List<string> symbols, List<string> inputs, ref bool[] dependencies, ref string message)
         {
             Node root;
             List<Token> tokens;

@@ -39,7 +39,7 @@ namespace EquationSolver.Tests
             steps = new List<Operator>();
             dependencies = new bool[0];
             message = null;
-            return Solver.SolveNewWrapper1(ref resolved, ref steps, Functions, Symbols, Inputs, ref dependencies, ref message);
+            return Solver.Solve(ref resolved, ref steps, Functions, Symbols, Inputs, ref dependencies, ref message);
         }
 
         [Fact]

@@ -31,7 +31,7 @@ namespace Online.Tests
             List<Operator> steps = new List<Operator>();
             bool[] dependencies = new bool[0];
             string message = null;
-            Assert.True(Solver.SolveNewWrapper1(ref expression, ref steps, AppConstants.MyPermittedFuncs, AppConstants.MyPermittedSymbols, inputNames, ref dependencies, ref message), message);
+            Assert.True(Solver.Solve(ref expression, ref steps, AppConstants.MyPermittedFuncs, AppConstants.MyPermittedSymbols, inputNames, ref dependencies, ref message), message);
 
             HistoryOperationViewModel saved = new HistoryOperationViewModel();
             for (int i = 0; i < inputNames.Count; i++)

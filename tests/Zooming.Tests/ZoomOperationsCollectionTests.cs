@@ -70,7 +70,7 @@ namespace Zooming.Tests
             history.GetNewPreviewAnalysisOperation();
 
             history.ClearSpectralHistory();
-            history.UndoAllPreviewAnalysisOperations();
+            history.ClearPreviewAnalysisHistory();
             history.ResetAllZoom(0).Wait();
             history.ResetAllZoom(1).Wait();
             Assert.Equal(new[] { spatial }, mainViewModel.Undone);

@@ -663,8 +663,8 @@ namespace norleZo.Channels
                     isProper = true;
 
                     tempProperName = name.Trim().ToUpper();
-                    for (int i = 0; i < Constants.EmptyStrings.Length; i++)
-                        tempProperName = tempProperName.Replace(Constants.EmptyStrings[i], string.Empty);
+                    for (int i = 0; i < Constants.WhiteSpaceStrings.Length; i++)
+                        tempProperName = tempProperName.Replace(Constants.WhiteSpaceStrings[i], string.Empty);
 
                     if (AppConstants.MyPermittedFuncs != null && AppConstants.MyPermittedFuncs.Contains(tempProperName))
                     {
@@ -715,8 +715,8 @@ namespace norleZo.Channels
                     isProper = true;
 
                     tempProperName = name.Trim().ToUpper();
-                    for (int i = 0; i < Constants.EmptyStrings.Length; i++)
-                        tempProperName = tempProperName.Replace(Constants.EmptyStrings[i], string.Empty);
+                    for (int i = 0; i < Constants.WhiteSpaceStrings.Length; i++)
+                        tempProperName = tempProperName.Replace(Constants.WhiteSpaceStrings[i], string.Empty);
                 }
 
                 if (isProper)

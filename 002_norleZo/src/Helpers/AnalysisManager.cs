@@ -1282,7 +1282,7 @@ namespace norleZo.Helpers
                 minXDiff = 4;
                 ZoomToLocationBothXYRunOnUI(startMinSample, startMaxSample, startMinValue, startMaxValue);
                 // Zoom history from an earlier dataset no longer applies, so it is cleared.
-                AppResources.MyMainViewModel.ZoomingHistory.UndoAllPreviewAnalysisOperations();
+                AppResources.MyMainViewModel.ZoomingHistory.ClearPreviewAnalysisHistory();
             }
             catch (Exception e)
             {

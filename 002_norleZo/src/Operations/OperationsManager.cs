@@ -402,7 +402,7 @@ namespace norleZo.Operations
                             // message is what the user sees when it fails.
                             bool[] dependecies = new bool[] { };
                             string msg = null;
-                            if (EquationSolver.EquationSolver.SolveNewWrapper1(ref resolvedEquation, ref resolvedOperations,
+                            if (EquationSolver.EquationSolver.Solve(ref resolvedEquation, ref resolvedOperations,
                                                             AppConstants.MyPermittedFuncs,
                                                             AppConstants.MyPermittedSymbols, functionCollection,
                                                             ref dependecies, ref msg))

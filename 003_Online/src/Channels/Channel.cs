@@ -858,8 +858,8 @@ namespace Online.Channels
                     // The proper name is built from the same parameter that is stored as the
                     // display name, so both always match.
                     tempProperName = name.Trim().ToUpper();
-                    for (int i = 0; i < Constants.EmptyStrings.Length; i++)
-                        tempProperName = tempProperName.Replace(Constants.EmptyStrings[i], string.Empty);
+                    for (int i = 0; i < Constants.WhiteSpaceStrings.Length; i++)
+                        tempProperName = tempProperName.Replace(Constants.WhiteSpaceStrings[i], string.Empty);
 
                     if (AppConstants.MyPermittedFuncs.Contains(tempProperName))
                     {
@@ -920,8 +920,8 @@ namespace Online.Channels
                     isProper = true;
 
                     tempProperName = name.Trim().ToUpper();
-                    for (int i = 0; i < Constants.EmptyStrings.Length; i++)
-                        tempProperName = tempProperName.Replace(Constants.EmptyStrings[i], string.Empty);
+                    for (int i = 0; i < Constants.WhiteSpaceStrings.Length; i++)
+                        tempProperName = tempProperName.Replace(Constants.WhiteSpaceStrings[i], string.Empty);
                 }
 
                 if (isProper)
@@ -975,8 +975,8 @@ namespace Online.Channels
                 if (tempName.Length > 0 && char.IsLetter(tempName[0]) && tempName.Length < 15)
                 {
                     tempProperName = tempName.Trim().ToUpper();
-                    for (int i = 0; i < Constants.EmptyStrings.Length; i++)
-                        tempProperName = tempProperName.Replace(Constants.EmptyStrings[i], string.Empty);
+                    for (int i = 0; i < Constants.WhiteSpaceStrings.Length; i++)
+                        tempProperName = tempProperName.Replace(Constants.WhiteSpaceStrings[i], string.Empty);
 
                     if (MyProperName != null && MyProperName != string.Empty && MyProperName == tempProperName)
                         isProper = true;
@@ -1011,8 +1011,8 @@ namespace Online.Channels
                 isProper = true;
 
                 tempProperName = tempName.Trim().ToUpper();
-                for (int i = 0; i < Constants.EmptyStrings.Length; i++)
-                    tempProperName = tempProperName.Replace(Constants.EmptyStrings[i], string.Empty);
+                for (int i = 0; i < Constants.WhiteSpaceStrings.Length; i++)
+                    tempProperName = tempProperName.Replace(Constants.WhiteSpaceStrings[i], string.Empty);
             }
 
             if (isProper)

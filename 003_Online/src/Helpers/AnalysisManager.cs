@@ -1366,7 +1366,7 @@ namespace Online.Helpers
 
                 // A new block clears earlier preview zoom steps, because their ranges refer to the
                 // old data.
-                AppResources.MyMainViewModel.ZoomingHistory.UndoAllPreviewAnalysisOperations();
+                AppResources.MyMainViewModel.ZoomingHistory.ClearPreviewAnalysisHistory();
             }
             catch (Exception e)
             {

@@ -173,7 +173,7 @@ namespace Online.Operations
 
                     // Returns false on an invalid expression and then supplies the reason in
                     // outputMessage, which is shown to the user instead of adding anything.
-                    if (EquationSolver.EquationSolver.SolveNewWrapper1(ref resolvedEquation, ref resolvedOperations, AppConstants.MyPermittedFuncs, AppConstants.MyPermittedSymbols, inputNames, ref dependecies, ref outputMessage))
+                    if (EquationSolver.EquationSolver.Solve(ref resolvedEquation, ref resolvedOperations, AppConstants.MyPermittedFuncs, AppConstants.MyPermittedSymbols, inputNames, ref dependecies, ref outputMessage))
                     {
                         // Invoke is synchronous, so the channel is added on the UI thread while
                         // this worker still holds LockChanges; the UI is re-enabled only after the

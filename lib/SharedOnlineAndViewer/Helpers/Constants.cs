@@ -5,6 +5,6 @@ namespace SharedOnlineAndViewer.Helpers
         /// <summary>
         /// Strings taken out of a channel name to make its proper name; "CH 1" becomes "CH1".
         /// </summary>
-        public static readonly string[] EmptyStrings = { " ", "\t" };
+        public static readonly string[] WhiteSpaceStrings = { " ", "\t" };
     }
 }

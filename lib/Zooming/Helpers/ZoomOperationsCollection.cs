@@ -289,7 +289,7 @@ namespace Zooming.Helpers
         /// <summary>
         /// Drops the preview's steps without undoing them: a new data block has its own view.
         /// </summary>
-        public void UndoAllPreviewAnalysisOperations()
+        public void ClearPreviewAnalysisHistory()
         {
             lock (history)
             {
