@@ -98,7 +98,7 @@ namespace Online.Helpers
         {
             lock (BasicFlagsAndLocks.LockChanges)
             {
-                var or = AppInfo.BufferedMode;
+                var previousMode = AppInfo.BufferedMode;
                 AppInfo.BufferedMode = OperationalModeType.ContinuewiseScrollPauseLH;
                 AppResources.DisableBoth("AutoSetRunOnAsync");
 
@@ -151,7 +151,7 @@ namespace Online.Helpers
                 }
                 AppResources.MyMainViewModel.MyUIResponseVM.CloseModalBusyProgressWindow();
 
-                AppInfo.BufferedMode = or;
+                AppInfo.BufferedMode = previousMode;
                 AppResources.EnableBoth("AutoSetRunOnAsync");
             }
         }
@@ -177,7 +177,7 @@ namespace Online.Helpers
                 // maximum of 1, so the list is 1.
                 decimal minRateInTimeSpan = 0.5M * maxRateInMs;
                 int maxExtrapolation = Math.Max(1, (int)(minRateInTimeSpan / 2000M));
-                int startExtrapolation = 0;
+                int blockStart = 0;
                 // 6000 holds three blocks of 2000 samples, one block for each period estimate.
                 MaxAutoSetIndex = 6000;
                 double per1, per2, per3;
@@ -224,10 +224,10 @@ namespace Online.Helpers
                         continue;
                     per1 = myMeasurementManager.MyPeriod.MyValue;
 
-                    startExtrapolation = 2000;
+                    blockStart = 2000;
 
                     for (int k = 0; k < 2000; k++)
-                        data[k] = AutoSetData[k + startExtrapolation];
+                        data[k] = AutoSetData[k + blockStart];
 
                     myMeasurementManager.Compute(ref data, (double)((decimal)CurrentExtrapolation / maxRateInMs),
                         0D, SelectedInput.MyTriggerTolerance);
@@ -235,10 +235,10 @@ namespace Online.Helpers
                         continue;
                     per2 = myMeasurementManager.MyPeriod.MyValue;
 
-                    startExtrapolation = 4000;
+                    blockStart = 4000;
 
                     for (int k = 0; k < 2000; k++)
-                        data[k] = AutoSetData[k + startExtrapolation];
+                        data[k] = AutoSetData[k + blockStart];
 
                     myMeasurementManager.Compute(ref data, (double)((decimal)CurrentExtrapolation / maxRateInMs),
                         0D, SelectedInput.MyTriggerTolerance);
@@ -281,7 +281,7 @@ namespace Online.Helpers
         /// </summary>
         private int FindNoOfOnOscilloscopes()
         {
-            int sampleCounter = 0;
+            int groupCounter = 0;
             List<ChannelGroup> myAvailableChannelsGroups = new List<ChannelGroup>();
             for (int i = 0; i < AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels.Count; i++)
             {
@@ -292,15 +292,15 @@ namespace Online.Helpers
                 if (!myAvailableChannelsGroups.Contains(myOneChannelItem.MyChannelGroup))
                 {
                     myAvailableChannelsGroups.Add(myOneChannelItem.MyChannelGroup);
-                    sampleCounter++;
+                    groupCounter++;
                 }
             }
-            return sampleCounter;
+            return groupCounter;
         }
 
         private int FindNoOfOnFFTs()
         {
-            int sampleCounter = 0;
+            int groupCounter = 0;
             List<ChannelGroup> myAvailableChannelsGroups = new List<ChannelGroup>();
             for (int i = 0; i < AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels.Count; i++)
             {
@@ -311,10 +311,10 @@ namespace Online.Helpers
                 if (!myAvailableChannelsGroups.Contains(myOneChannelItem.MyChannelGroup))
                 {
                     myAvailableChannelsGroups.Add(myOneChannelItem.MyChannelGroup);
-                    sampleCounter++;
+                    groupCounter++;
                 }
             }
-            return sampleCounter;
+            return groupCounter;
         }
 
         /// <summary>
@@ -325,7 +325,7 @@ namespace Online.Helpers
         /// </summary>
         private void AutoSetSpatialY(int noOfChannels)
         {
-            int sampleCounter = 0;
+            int groupCounter = 0;
             List<ChannelGroup> myAvailableChannelsGroups = new List<ChannelGroup>();
             List<double> PossibleMins = new List<double>();
             List<double> PossibleMaxs = new List<double>();
@@ -373,7 +373,7 @@ namespace Online.Helpers
                 int j = myAvailableChannelsGroups.IndexOf(myOneChannelItem.MyChannelGroup);
                 if (j < 0)
                     continue;
-                myOneChannelItem.SetOscilloscopeAxisAccordingToAutoSet(PossibleMins[j], PossibleMaxs[j], noOfChannels, sampleCounter++);
+                myOneChannelItem.SetOscilloscopeAxisAccordingToAutoSet(PossibleMins[j], PossibleMaxs[j], noOfChannels, groupCounter++);
                 PossibleMins.RemoveAt(j);
                 PossibleMaxs.RemoveAt(j);
                 myAvailableChannelsGroups.RemoveAt(j);
@@ -387,7 +387,7 @@ namespace Online.Helpers
         /// </summary>
         private void AutoSetSpectralY(int noOfChannels)
         {
-            int sampleCounter = 0;
+            int groupCounter = 0;
             List<ChannelGroup> myAvailableChannelsGroups = new List<ChannelGroup>();
             List<double> PossibleMins = new List<double>();
             List<double> PossibleMaxs = new List<double>();
@@ -423,7 +423,7 @@ namespace Online.Helpers
                 int j = myAvailableChannelsGroups.IndexOf(myOneChannelItem.MyChannelGroup);
                 if (j < 0)
                     continue;
-                myOneChannelItem.SetSpectrumAxisAccordingToAutoSet(PossibleMins[j], PossibleMaxs[j], noOfChannels, sampleCounter++);
+                myOneChannelItem.SetSpectrumAxisAccordingToAutoSet(PossibleMins[j], PossibleMaxs[j], noOfChannels, groupCounter++);
                 PossibleMins.RemoveAt(j);
                 PossibleMaxs.RemoveAt(j);
                 myAvailableChannelsGroups.RemoveAt(j);
@@ -443,15 +443,15 @@ namespace Online.Helpers
             for (int i = 0; i < AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels.Count; i++)
             {
                 Channel myOneChannelItem = AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels[i];
-                double timeSpan = 1;
+                double hzPerBin = 1;
                 if (myOneChannelItem is Input)
-                    timeSpan = 1 / (double)(myOneChannelItem as Input).MyHABIV.HzToBinConverter;
+                    hzPerBin = 1 / (double)(myOneChannelItem as Input).MyHABIV.HzToBinConverter;
                 else
-                    timeSpan = 1 / (double)(myOneChannelItem as Operation).AllInputs[0].MyHABIV.HzToBinConverter;
+                    hzPerBin = 1 / (double)(myOneChannelItem as Operation).AllInputs[0].MyHABIV.HzToBinConverter;
                 if (AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels[i].IsSelectedSpectralBuffered)
                 {
-                    double tempMin = myOneChannelItem.MySpectralMinAfterAutoSet * timeSpan;
-                    double tempMax = myOneChannelItem.MySpectralMaxAfterAutoSet * timeSpan;
+                    double tempMin = myOneChannelItem.MySpectralMinAfterAutoSet * hzPerBin;
+                    double tempMax = myOneChannelItem.MySpectralMaxAfterAutoSet * hzPerBin;
                     if (theMinValue > tempMin)
                         theMinValue = tempMin;
                     if (theMaxValue < tempMax)

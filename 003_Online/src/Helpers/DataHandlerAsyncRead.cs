@@ -258,18 +258,18 @@ namespace Online.Helpers
                             decimal limitsDelay;
 
                             AppResources.MyMainViewModel.MySharedSpatialScope.GetTriggerTimeLimits(out triggerShift, out xTrigger);
-                            bool gt = AppResources.MyMainViewModel.MyHorizontalAxisBasedInputVariantsManager.GetTriggerLimits(triggerShift, xTrigger, out xScopeLeft, out xScopeRight, out limitsDelay);
+                            bool enoughSamples = AppResources.MyMainViewModel.MyHorizontalAxisBasedInputVariantsManager.GetTriggerLimits(triggerShift, xTrigger, out xScopeLeft, out xScopeRight, out limitsDelay);
 
-                            // When no trigger limits are found, triggerDelay stays 0 and gt=false
+                            // When no trigger limits are found, triggerDelay stays 0 and enoughSamples=false
                             // is passed on. Otherwise the delay is the trigger point minus the
                             // shift: a point of 12.5 with a shift of 2.5 gives 10.
-                            if (gt)
+                            if (enoughSamples)
                             {
                                 triggerTime = AppResources.MyMainViewModel.MyTriggerManager.GetTriggerPoint(xScopeLeft, xScopeRight);
                                 triggerDelay = triggerTime - triggerShift;
                             }
 
-                            AppResources.MyMainViewModel.MyHorizontalAxisBasedInputVariantsManager.PrepareSpatialXData_AcquirePass(triggerDelay, gt, limitsDelay, AppResources.MyMainViewModel.MySharedSpatialScope.HalfTimeSpan_Decimal);
+                            AppResources.MyMainViewModel.MyHorizontalAxisBasedInputVariantsManager.PrepareSpatialXData_AcquirePass(triggerDelay, enoughSamples, limitsDelay, AppResources.MyMainViewModel.MySharedSpatialScope.HalfTimeSpan_Decimal);
                             AppResources.MyMainViewModel.MyInputManager.PrepareSpatialYData();
 
                             AppFlagsAndLocks.SpatialDisplayRequested.Set();
@@ -436,7 +436,7 @@ namespace Online.Helpers
             while (!AppFlagsAndLocks.IsAppClosing)
             {
                 AppFlagsAndLocks.RequestAnalyzeCollectEvent.WaitOne();
-                bool b = true;
+                bool isCollectionComplete = true;
                 lock (AppFlagsAndLocks.LockAnalysisInput)
                 {
                     // Leaving the analysis mode marks a refresh, so the indexers are reset when
@@ -454,10 +454,10 @@ namespace Online.Helpers
                         for (int i = 0; i < AppResources.MyMainViewModel.MyInputs.Count; i++)
                         {
                             if (AppResources.MyMainViewModel.MyInputs[i].CollectAnalysisData() == false)
-                                b = false;
+                                isCollectionComplete = false;
                         }
 
-                        if (b == true)
+                        if (isCollectionComplete == true)
                         {
                             AppFlagsAndLocks.IsAnalysisInputActiveRefreshed = true;
                             // The switch to the results mode also stops spatial and spectral
@@ -486,8 +486,8 @@ namespace Online.Helpers
 
                 // The mode is read once, so a single pass acts on one consistent mode even if
                 // another thread changes it.
-                OperationalModeType o = AppInfo.BufferedMode;
-                if (o == OperationalModeType.AutoSetSpat)
+                OperationalModeType mode = AppInfo.BufferedMode;
+                if (mode == OperationalModeType.AutoSetSpat)
                 {
                     if (AppFlagsAndLocks.IsAutoSetInputActiveRefreshed)
                     {
@@ -496,23 +496,23 @@ namespace Online.Helpers
                     }
                     AppResources.MyMainViewModel.MyAutoSetManager.SelectedInput.CollectAutoSetSpatialDataX();
                 }
-                else if (o == OperationalModeType.AutoSetSpec)
+                else if (mode == OperationalModeType.AutoSetSpec)
                 {
                     if (AppFlagsAndLocks.IsAutoSetInputActiveRefreshed)
                     {
                         AppResources.MyMainViewModel.MyAutoSetManager.Reset();
                         AppFlagsAndLocks.IsAutoSetInputActiveRefreshed = false;
                     }
-                    bool b = true;
+                    bool isCollectionComplete = true;
                     for (int i = 0; i < AppResources.MyMainViewModel.MyInputs.Count; i++)
                     {
                         // As in analysis, every input collects before completion is decided.
                         if (AppResources.MyMainViewModel.MyInputs[i].CollectAutoSetSpatialDataY() == false)
                         {
-                            b = false;
+                            isCollectionComplete = false;
                         }
                     }
-                    if (b == true)
+                    if (isCollectionComplete == true)
                     {
                         AppInfo.BufferedMode = OperationalModeType.AnalysisContinousResults;
                         AppFlagsAndLocks.ReportAutoSetInternalEvent.Set();

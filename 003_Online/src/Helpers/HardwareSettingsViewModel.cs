@@ -394,18 +394,18 @@ namespace Online.Helpers
 
 
                         DeviceDetails[] Devices = proxy.GetDeviceList();
-                        bool isServiceDevicesAvailable = false;
-                        // Despite its name, this is true when the service returned no devices
+                        bool isServiceDeviceListEmpty = false;
+                        // This is true when the service returned no devices
                         // (null or empty). In that case all four lists stay empty and every shown
                         // entry is removed.
-                        isServiceDevicesAvailable =
+                        isServiceDeviceListEmpty =
                                 Devices == null || Devices.Length <= 0;
                         List<DeviceDetails> availableDevices = new List<DeviceDetails>();
                         List<DeviceDetails> nonAvailableDevices = new List<DeviceDetails>();
                         List<DeviceDetails> busyDevices = new List<DeviceDetails>();
                         List<DeviceDetails> bootLoaderDevices = new List<DeviceDetails>();
 
-                        if (!isServiceDevicesAvailable)
+                        if (!isServiceDeviceListEmpty)
                             for (int i = 0; i < Devices.Length; i++)
                             {
                                 // The order of the checks sets priority. Not-allocatable wins

@@ -347,10 +347,10 @@ namespace Online.Helpers
                             // The samples still owed to this channel are compared with the samples
                             // available in the device buffer. For example, with 1000 still owed
                             // and 300 available, 300 are written in this block.
-                            var inputModelTempTotaToNotLog = inputModelTemp.MyRecordingLength - inputModelTemp.MyLogSizeReached;
+                            var remainingToLog = inputModelTemp.MyRecordingLength - inputModelTemp.MyLogSizeReached;
                             //this excludes samples not collected from the current block
-                            var inputModelTempTotaToLog = (int)((inputModelTemp.MyInput.DevicePackage.MyCommunicator.MyEndingPosition - inputModelTemp.MyLogBeginIndex) / inputModelTemp.MyBufferedExtrapolation - inputModelTemp.MyLogSizeReached);
-                            lengthToAdd = inputModelTempTotaToNotLog > inputModelTempTotaToLog ? inputModelTempTotaToLog : (int)inputModelTempTotaToNotLog;
+                            var availableToLog = (int)((inputModelTemp.MyInput.DevicePackage.MyCommunicator.MyEndingPosition - inputModelTemp.MyLogBeginIndex) / inputModelTemp.MyBufferedExtrapolation - inputModelTemp.MyLogSizeReached);
+                            lengthToAdd = remainingToLog > availableToLog ? availableToLog : (int)remainingToLog;
                         }
                         else
                         {
@@ -367,7 +367,7 @@ namespace Online.Helpers
                         var data = inputModelTemp.MyInput.InputDataFromDevice;
                         // Masking with Length-1 wraps the index around the ring. This only works
                         // when the buffer length is a power of two.
-                        int count = data.Length - 1;
+                        int mask = data.Length - 1;
                         var decimator = inputModelTemp.MyBufferedExtrapolation;
 
                         // Access time of modulus operator is around 10ns. 
@@ -375,13 +375,13 @@ namespace Online.Helpers
                         if (decimator == 1)
                         {
                             for (int k = 0; k < lengthToAdd; k++)
-                                logIndividualTemp.Writer.Write(data[localIndex++ & count]);
+                                logIndividualTemp.Writer.Write(data[localIndex++ & mask]);
                         }
                         else
                         {
                             for (int k = 0; k < lengthToAdd; k++)
                             {
-                                logIndividualTemp.Writer.Write(data[localIndex & count]);
+                                logIndividualTemp.Writer.Write(data[localIndex & mask]);
                                 localIndex += decimator;
                             }
                         }

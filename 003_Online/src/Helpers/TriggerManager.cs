@@ -258,7 +258,7 @@ namespace Online.Helpers
         public void RefreshSources()
         {
             Channel selected = MySelectedChannel;
-            bool stillSelectedExists = true;
+            bool isSelectedMissing = true;
             MyTriggerSources.Clear();
             MyTriggerSources.AddItem(myChannelWrappers[0]);
             for (int e = 1; e < myChannelWrappers.Count; e++)
@@ -267,13 +267,13 @@ namespace Online.Helpers
                 {
                     MyTriggerSources.AddItem(myChannelWrappers[e]);
                     if (myChannelWrappers[e].MyChannel == selected)
-                        stillSelectedExists = false;
+                        isSelectedMissing = false;
                 }
             }
             // If the previous selection was neither re-listed nor "None", selection falls back to
             // "None", which also covers a null selection. Otherwise the same channel is selected
             // again.
-            if(stillSelectedExists & (myChannelWrappers[0].MyChannel != selected))
+            if(isSelectedMissing & (myChannelWrappers[0].MyChannel != selected))
                 MyTriggerSources.MySelectedItem = MyTriggerSources.MyItems[0];
             else
             {
