@@ -775,7 +775,7 @@ namespace Online.ScopeSettings
         #region New Vertical Cursor
 
         [NonSerialized]
-        private double _Cursor1Timer;
+        private double _Cursor1Time;
         [NonSerialized]
         private double _Cursor2Time;
         [NonSerialized]
@@ -832,10 +832,10 @@ namespace Online.ScopeSettings
         /// </summary>
         public double Cursor1Time
         {
-            get { return _Cursor1Timer; }
+            get { return _Cursor1Time; }
             set
             {
-                _Cursor1Timer = value;
+                _Cursor1Time = value;
                 OnPropertyChanged("Cursor1Time");
             }
         }
@@ -1144,15 +1144,15 @@ namespace Online.ScopeSettings
                 yDelta = 1;
                 double pressedDevicePositionY = pressedLocation.Y - this.MyScope.DataView.Top;
                 double relativeDevicePositionY = (0.5 - pressedDevicePositionY / this.MyScope.DataView.Height);
-                double YPixToSet = relativeDevicePositionY * 10;
+                double scopeY = relativeDevicePositionY * 10;
                 double pressedDevicePositionX = pressedLocation.X - this.MyScope.DataView.Left;
                 double relativeDevicePositionX = (0.5 - pressedDevicePositionX / this.MyScope.DataView.Width);
-                double XPixToSet = relativeDevicePositionX * 10;
+                double scopeX = relativeDevicePositionX * 10;
 
                 if (mouseLeftPressed && mouseRightPressed)
                 {
-                    AppResources.MyMainViewModel.MyChannelManager.SetPressedTimeDivisionsSpatial(YPixToSet);
-                    SetXAxisDragZoomReferences(XPixToSet);
+                    AppResources.MyMainViewModel.MyChannelManager.SetPressedTimeDivisionsSpatial(scopeY);
+                    SetXAxisDragZoomReferences(scopeX);
                 }
 
                 else if (mouseLeftPressed)
@@ -1167,9 +1167,9 @@ namespace Online.ScopeSettings
 
                 else if (mouseRightPressed)
                 {
-                    SetXAxisDragZoomReferences(XPixToSet);
+                    SetXAxisDragZoomReferences(scopeX);
                     Channel selected = AppResources.MyMainViewModel.MyChannelManager.SelectedChannel;
-                    if (selected != null && selected.MySpatialScope != null) selected.MySpatialScope.SetPressedTimeDivision(YPixToSet);
+                    if (selected != null && selected.MySpatialScope != null) selected.MySpatialScope.SetPressedTimeDivision(scopeY);
                 }
                 SetCursorType();
             }
@@ -1195,13 +1195,13 @@ namespace Online.ScopeSettings
                     // Two right presses within the system double-click time undo the last spatial
                     // zoom; otherwise timing starts for the next press.
                     sw.Stop();
-                    int TimeReq = System.Windows.Forms.SystemInformation.DoubleClickTime;
+                    int doubleClickTime = System.Windows.Forms.SystemInformation.DoubleClickTime;
                     // Elapsed time is limited to int range before the cast; zero means the
                     // stopwatch was not running, so the very first press never counts as a double
                     // click.
-                    int structIntDouble = sw.Elapsed.TotalMilliseconds > Int32.MaxValue ? Int32.MaxValue : (Int32)sw.Elapsed.TotalMilliseconds;
+                    int elapsedMilliseconds = sw.Elapsed.TotalMilliseconds > Int32.MaxValue ? Int32.MaxValue : (Int32)sw.Elapsed.TotalMilliseconds;
                     sw.Reset();
-                    if (structIntDouble <= TimeReq && structIntDouble>0) AppResources.MyMainViewModel.ZoomingHistory.UndoLastSpatialZoomAsync();
+                    if (elapsedMilliseconds <= doubleClickTime && elapsedMilliseconds>0) AppResources.MyMainViewModel.ZoomingHistory.UndoLastSpatialZoomAsync();
                     else sw.Start();
                     AppResources.MyMainViewModel.ZoomingHistory.SelectZoomNone();
                 }
@@ -1214,15 +1214,15 @@ namespace Online.ScopeSettings
                 // top edge gives +5, the centre 0, the right or bottom edge -5.
                 double clickedDevicePositionY = e.Location.Y - this.MyScope.DataView.Top;
                 double relativeDevicePositionY = (0.5 - clickedDevicePositionY / this.MyScope.DataView.Height);
-                double YPixToSet = relativeDevicePositionY * 10;
+                double scopeY = relativeDevicePositionY * 10;
                 double clickedDevicePositionX = e.Location.X - this.MyScope.DataView.Left;
                 double relativeDevicePositionX = (0.5 - clickedDevicePositionX / this.MyScope.DataView.Width);
-                double XPixToSet = relativeDevicePositionX * 10;
+                double scopeX = relativeDevicePositionX * 10;
 
                 if (mouseLeftPressed && mouseRightPressed)
                 {
-                    AppResources.MyMainViewModel.MyChannelManager.SetPressedTimeDivisionsSpatial(YPixToSet);
-                    SetXAxisDragZoomReferences(XPixToSet);
+                    AppResources.MyMainViewModel.MyChannelManager.SetPressedTimeDivisionsSpatial(scopeY);
+                    SetXAxisDragZoomReferences(scopeX);
                 }
 
                 else if (mouseLeftPressed)
@@ -1237,9 +1237,9 @@ namespace Online.ScopeSettings
 
                 else if (mouseRightPressed)
                 {
-                    SetXAxisDragZoomReferences(XPixToSet);
+                    SetXAxisDragZoomReferences(scopeX);
                     Channel selected = AppResources.MyMainViewModel.MyChannelManager.SelectedChannel;
-                    if (selected != null && selected.MySpatialScope!=null )selected.MySpatialScope.SetPressedTimeDivision(YPixToSet);
+                    if (selected != null && selected.MySpatialScope!=null )selected.MySpatialScope.SetPressedTimeDivision(scopeY);
                 }
                 SetCursorType();
             }
@@ -1619,44 +1619,44 @@ namespace Online.ScopeSettings
             double selectedDivision = divisionValue;
             if (MyDivision != null) selectedDivision = MyDivision.MyValue;
             MyDivisions.Clear();
-            int seconds0Milli1Micro2Nano3;
+            int one2FiveIndex;
 
-            double smallestDiv = GetSmallestDivision(minDataPeriod, out seconds0Milli1Micro2Nano3);
+            double smallestDiv = GetSmallestDivision(minDataPeriod, out one2FiveIndex);
             double difference = Math.Abs(smallestDiv - selectedDivision);
-            int index = 0;
-            int validIndex = 0;
-            double i = smallestDiv;
+            int nearestIndex = 0;
+            int itemIndex = 0;
+            double division = smallestDiv;
             minPossibleDivision = smallestDiv;
             // Builds the division list from the smallest usable step upwards, stopping at the
             // configured maximum seconds per division or at the end of the multiplier table,
             // whichever comes first.
-            while (i <= AppConstants.MaxXAxisSecondsPerDivision && seconds0Milli1Micro2Nano3 < AppConstants.SecondsAndHzMultipliers.Length)
+            while (division <= AppConstants.MaxXAxisSecondsPerDivision && one2FiveIndex < AppConstants.SecondsAndHzMultipliers.Length)
             {
 
                 MyDivisions.AddItem(new
                     DoublePrePostFormat()
-                    { MyPostFix = "s / Div", MyPreFix = "Divs: ", MyValue = i });
+                    { MyPostFix = "s / Div", MyPreFix = "Divs: ", MyValue = division });
                 // Keeps the index of the item closest to the previously chosen division; the first
                 // item is the fallback when none is closer.
-                if (Math.Abs(i - selectedDivision) < difference)
+                if (Math.Abs(division - selectedDivision) < difference)
                 {
-                    difference = Math.Abs(i - selectedDivision);
-                    index = validIndex;
+                    difference = Math.Abs(division - selectedDivision);
+                    nearestIndex = itemIndex;
                 }
-                maxPossibleDivision = i;
-                validIndex++;
-                if (seconds0Milli1Micro2Nano3 + 1 < AppConstants.SecondsAndHzMultipliers.Length)
+                maxPossibleDivision = division;
+                itemIndex++;
+                if (one2FiveIndex + 1 < AppConstants.SecondsAndHzMultipliers.Length)
                 {
-                    seconds0Milli1Micro2Nano3++;
+                    one2FiveIndex++;
                     // Each next step is the smallest division times the next multiplier, so the
                     // list grows from smallDiv in the steps the table defines.
-                    i = smallestDiv * AppConstants.SecondsAndHzMultipliers[seconds0Milli1Micro2Nano3];
+                    division = smallestDiv * AppConstants.SecondsAndHzMultipliers[one2FiveIndex];
                 }
                 else break;
             }
             // Selecting the item raises SelectionUpdated, which sets MyDivision and so refreshes
             // the axis while still in lock mode.
-            MyDivisions.MyItems[index].IsSelected = true;
+            MyDivisions.MyItems[nearestIndex].IsSelected = true;
             // From here on division changes from the UI go through ChangeAsync on a worker task.
             isInLockMode = false;
         }
