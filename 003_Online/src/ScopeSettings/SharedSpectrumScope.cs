@@ -451,20 +451,20 @@ namespace Online.ScopeSettings
                 double maxAllowedDivisionValue = maxPresentDataRateDouble / 10;
 
 
-                int i2to5Index;
-                double d = GetSmallestDivision(out i2to5Index);
+                int one2FiveIndex;
+                double baseDivision = GetSmallestDivision(out one2FiveIndex);
                 // The nearest-match search starts at the first entry, so index 0 wins when no
                 // later entry is closer.
-                double min = Math.Abs(d - divisionValue);
+                double smallestDifference = Math.Abs(baseDivision - divisionValue);
                 int index = 0, divisionValueIndex = 0;
 
-                minPossibleDivision = d;
-                double currVal = d;
-                while (currVal <= maxAllowedDivisionValue && i2to5Index < AppConstants.SecondsAndHzMultipliers.Length)
+                minPossibleDivision = baseDivision;
+                double currVal = baseDivision;
+                while (currVal <= maxAllowedDivisionValue && one2FiveIndex < AppConstants.SecondsAndHzMultipliers.Length)
                 {
-                    if (Math.Abs(currVal - divisionValue) < min)
+                    if (Math.Abs(currVal - divisionValue) < smallestDifference)
                     {
-                        min = Math.Abs(currVal - divisionValue);
+                        smallestDifference = Math.Abs(currVal - divisionValue);
                         divisionValueIndex = index;
                     }
                     MyDivisions.AddItem(new DoublePrePostFormat { MyPostFix = "Hz / Div", MyPreFix = "Divs: ", MyValue = currVal });
@@ -472,11 +472,11 @@ namespace Online.ScopeSettings
 
                     // The walk also stops when the multiplier table runs out, even if larger
                     // divisions would still fit under the rate.
-                    if (++i2to5Index >= AppConstants.SecondsAndHzMultipliers.Length)
+                    if (++one2FiveIndex >= AppConstants.SecondsAndHzMultipliers.Length)
                     {
                         break;
                     }
-                    currVal = d * AppConstants.SecondsAndHzMultipliers[i2to5Index];
+                    currVal = baseDivision * AppConstants.SecondsAndHzMultipliers[one2FiveIndex];
 
                     index++;
                 }
@@ -779,9 +779,9 @@ namespace Online.ScopeSettings
                 }
                 AppResources.MyMainViewModel.TypeOfScopes.MyItems[1].IsSelectedItem = true;
             }
-            catch (Exception generatedExceptionName)
+            catch (Exception ex)
             {
-                ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, generatedExceptionName.Message);
+                ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, ex.Message);
             }
         }
 
@@ -879,9 +879,9 @@ namespace Online.ScopeSettings
                     }
                     else MouseLeave();
                 }
-                catch (Exception generatedExceptionName)
+                catch (Exception ex)
                 {
-                    ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, generatedExceptionName.Message);
+                    ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, ex.Message);
                 }
             }
         }
@@ -958,9 +958,9 @@ namespace Online.ScopeSettings
                 }
                 SetCursorType();
             }
-            catch (Exception generatedExceptionName)
+            catch (Exception ex)
             {
-                ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, generatedExceptionName.Message);
+                ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, ex.Message);
             }
         }
 
@@ -987,12 +987,12 @@ namespace Online.ScopeSettings
                 {
                     mouseRightPressed = true;
                     sw.Stop();
-                    int minMilliDif = SystemInformation.DoubleClickTime;
+                    int doubleClickTime = SystemInformation.DoubleClickTime;
                     // Clamps the elapsed time to int range; a zero reading (first press, stopwatch
                     // never run) never counts as a double click.
-                    int currMilliDif = sw.Elapsed.TotalMilliseconds > int.MaxValue ? int.MaxValue : (int)sw.Elapsed.TotalMilliseconds;
+                    int elapsedMilliseconds = sw.Elapsed.TotalMilliseconds > int.MaxValue ? int.MaxValue : (int)sw.Elapsed.TotalMilliseconds;
                     sw.Reset();
-                    if (currMilliDif <= minMilliDif && currMilliDif > 0)
+                    if (elapsedMilliseconds <= doubleClickTime && elapsedMilliseconds > 0)
                         AppResources.MyMainViewModel.ZoomingHistory.UndoLastSpectralZoomAsync();
                     else sw.Start();
                     AppResources.MyMainViewModel.ZoomingHistory.SelectZoomNone();
@@ -1037,9 +1037,9 @@ namespace Online.ScopeSettings
                 }
                 SetCursorType();
             }
-            catch (Exception generatedExceptionName)
+            catch (Exception ex)
             {
-                ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, generatedExceptionName.Message);
+                ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, ex.Message);
             }
         }
 
@@ -1080,9 +1080,9 @@ namespace Online.ScopeSettings
                         MouseMoveRightPressed(e.X, e.Y);
                 }
             }
-            catch (Exception generatedExceptionName)
+            catch (Exception ex)
             {
-                ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, generatedExceptionName.Message);
+                ErrorFileStream.Write(GetType().Name, MethodInfo.GetCurrentMethod().Name, ex.Message);
             }
         }
 
