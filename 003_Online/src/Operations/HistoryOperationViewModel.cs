@@ -94,11 +94,11 @@ namespace Online.Operations
             for (int i = 0; i < AppResources.MyMainViewModel.MyInputs.Count; i++)
                 if (dependencies[i])
                 {
-                    int cons = Inputs.Count;
+                    int newIndex = Inputs.Count;
                     Inputs.Add(new HistoryOperationInputMapping());
-                    Inputs[cons].DesignatedInputIdentifier = AppResources.MyMainViewModel.MyInputs[i].MyIdentifier;
-                    Inputs[cons].InputName = AppResources.MyMainViewModel.MyInputs[i].MyName;
-                    Inputs[cons].IsConnected = true;
+                    Inputs[newIndex].DesignatedInputIdentifier = AppResources.MyMainViewModel.MyInputs[i].MyIdentifier;
+                    Inputs[newIndex].InputName = AppResources.MyMainViewModel.MyInputs[i].MyName;
+                    Inputs[newIndex].IsConnected = true;
                 }
 
             // Order matters: input placeholders are replaced in the text produced by the operation
@@ -121,10 +121,10 @@ namespace Online.Operations
 
             for (int i = 0; i < inputs.Count; i++)
             {
-                int cons = Inputs.Count;
+                int newIndex = Inputs.Count;
                 Inputs.Add(new HistoryOperationInputMapping());
-                Inputs[cons].DesignatedInputIdentifier = inputs[i].MyIdentifier;
-                Inputs[cons].InputName = inputs[i].MyName;
+                Inputs[newIndex].DesignatedInputIdentifier = inputs[i].MyIdentifier;
+                Inputs[newIndex].InputName = inputs[i].MyName;
                 // Set inside the loop, so an empty input list leaves IsInternal false.
                 IsInternal = true;
             }

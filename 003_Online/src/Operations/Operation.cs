@@ -153,12 +153,12 @@ namespace Online.Operations
                 // current final output.
                 double[] input1 = result;
                 double[] input2 = result;
-                double[] resultInd = result;
+                double[] output = result;
 
                 // A nonzero ResultIndex sends this operator's output to a scratch slot. For
                 // example, ResultIndex 2 writes TempResults[1].
                 if (myOperation.ResultIndex != 0)
-                    resultInd = TempResults[myOperation.ResultIndex - 1];
+                    output = TempResults[myOperation.ResultIndex - 1];
                 switch (myOperation.MyOperand1.MyType)
                 {
                     case OperandType.CONSTANT:
@@ -210,7 +210,7 @@ namespace Online.Operations
                     default:
                         break;
                 }
-                PerformOperation(myOperation, input1, input2, constant, resultInd);
+                PerformOperation(myOperation, input1, input2, constant, output);
             }
         }
 

@@ -112,16 +112,16 @@ namespace Online.Operations
                     // Each validator returns an empty string when its input is acceptable and an
                     // error text otherwise; both run before anything is shown, so a bad name is
                     // reported ahead of a bad expression.
-                    string name = NewOperation.ValidateName(); string expression = NewOperation.ValidateExpression();
+                    string nameError = NewOperation.ValidateName(); string expressionError = NewOperation.ValidateExpression();
 
                     // The operation is built only when both checks pass; the two message branches
                     // below are then skipped because both strings are empty.
-                    if (name == string.Empty && expression == string.Empty)
+                    if (nameError == string.Empty && expressionError == string.Empty)
                     {
                         AddNewOperationRunOnAsync();
                     }
-                    if (name != string.Empty) UIResponseBasic.DisplayModalMessage(new WPFMessageBoxViewModel("Invalid Name!", name, MessageBoxButton.OK));
-                    else if (expression != string.Empty) UIResponseBasic.DisplayModalMessage(new WPFMessageBoxViewModel("Invalid Expression!", expression, MessageBoxButton.OK));
+                    if (nameError != string.Empty) UIResponseBasic.DisplayModalMessage(new WPFMessageBoxViewModel("Invalid Name!", nameError, MessageBoxButton.OK));
+                    else if (expressionError != string.Empty) UIResponseBasic.DisplayModalMessage(new WPFMessageBoxViewModel("Invalid Expression!", expressionError, MessageBoxButton.OK));
                     return;
                 }
                 catch (TaskCanceledException) { }
@@ -212,10 +212,10 @@ namespace Online.Operations
             HistoryOperationViewModel newOperation = new HistoryOperationViewModel(expression, operations, dependencies);
             Operation operation = new Operation(newOperation, NewOperation.MyName, myAppResources);
             SolidColorBrush receivedBrush = null; System.Drawing.Color receivedColor = default(System.Drawing.Color);
-            int systemScale = 0;
+            int colorIndex = 0;
             // Takes a colour slot from the theme; the returned index must be handed back through
             // FreeIndex when the operation is removed, otherwise the slot stays taken.
-            int index = ThemeManager.Instance.GetFreeColor(out receivedBrush, out receivedColor, out systemScale);
+            int index = ThemeManager.Instance.GetFreeColor(out receivedBrush, out receivedColor, out colorIndex);
             operation.ColorIndex = index;
             operation.AssignedBrush = receivedBrush;
             operation.MyColorForWF = receivedColor;
@@ -325,8 +325,8 @@ namespace Online.Operations
                 // PresentOperations, so the last element is the one just created.
                 Operation receivedOperation = AppliedOperationItems.PresentOperations[AppliedOperationItems.PresentOperations.Count - 1];
                 SolidColorBrush receivedBrush = null; System.Drawing.Color receivedColor = default(System.Drawing.Color);
-                int systemScale = 0;
-                int index = ThemeManager.Instance.GetFreeColor(out receivedBrush, out receivedColor, out systemScale);
+                int colorIndex = 0;
+                int index = ThemeManager.Instance.GetFreeColor(out receivedBrush, out receivedColor, out colorIndex);
                 receivedOperation.ColorIndex = index;
                 receivedOperation.AssignedBrush = receivedBrush;
                 receivedOperation.MyColorForWF = receivedColor;
@@ -414,8 +414,8 @@ namespace Online.Operations
                 if (AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels.Count > 0)
                 {
                     SolidColorBrush receivedBrush = null; System.Drawing.Color receivedColor = default(System.Drawing.Color);
-                    int systemScale = 0;
-                    int index = ThemeManager.Instance.GetFreeColor(out receivedBrush, out receivedColor, out systemScale);
+                    int colorIndex = 0;
+                    int index = ThemeManager.Instance.GetFreeColor(out receivedBrush, out receivedColor, out colorIndex);
                     receivedOperation.ColorIndex = index;
                     receivedOperation.AssignedBrush = receivedBrush;
                     receivedOperation.MyColorForWF = receivedColor;
