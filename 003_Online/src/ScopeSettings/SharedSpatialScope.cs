@@ -330,8 +330,7 @@ namespace Online.ScopeSettings
         {
             try
             {
-                bool shouldDisplay = _ShouldAllBeDisplayed;
-                if (shouldDisplay)
+                if (_ShouldAllBeDisplayed)
                 {
                     IsAreaVisible = true;
                     MyScope.Visible = true;
@@ -1354,8 +1353,7 @@ namespace Online.ScopeSettings
                     {
                         // Pivot zoom around the clicked point, only when the drag both started and
                         // is still in pause mode.
-                        double newPosition = division * (-pointOfClick) + baseXPositionForDivRef;
-                        MyPosition.MyValue = newPosition;
+                        MyPosition.MyValue = division * (-pointOfClick) + baseXPositionForDivRef;
                     }
                 }
             }

@@ -1387,8 +1387,7 @@ namespace Online.ScopeSettings
         private delegate void EmptyDelegate();
         private void SetScopeVisibilty()
         {
-            bool val = _ShouldAllBeDisplayed;
-            if (val)
+            if (_ShouldAllBeDisplayed)
             {
                 IsAreaVisible = true;
                 MyScope.Visible = true;
