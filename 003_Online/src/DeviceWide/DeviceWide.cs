@@ -313,9 +313,7 @@ namespace Online.DeviceWide
             if (this is INT_Bridge.INT_Bridge_PackageAsync)
                 obj = (MyInputs[0] as INTBridge_Input).MyRanges.MySelectedIndex;
 
-            bool ret = MyCommunicator.Configure(1 / MyPossibleSamplingRate,out error,obj);
-
-            return ret;
+            return MyCommunicator.Configure(1 / MyPossibleSamplingRate,out error,obj);
         }       
         
         public virtual DeviceDetails GetDeviceForConnection()

@@ -89,9 +89,7 @@ namespace Online.DeviceWide
             AppFlagsAndLocks.IsSpatialInputActiveRefreshed = true;
             AppFlagsAndLocks.IsAnalysisInputActiveRefreshed = true;
             AppFlagsAndLocks.IsAutoSetInputActiveRefreshed = true;
-            String _Message = String.Format("Data for {0} ms skipped due to CPU usage limitations", ((e.data.missedBytesCount) * DoubleBufferedDataPeriod * 1000).ToString("F3"));
-
-            AppResources.MyMainViewModel.MyStatusBar.MyMessage = _Message;
+            AppResources.MyMainViewModel.MyStatusBar.MyMessage = String.Format("Data for {0} ms skipped due to CPU usage limitations", ((e.data.missedBytesCount) * DoubleBufferedDataPeriod * 1000).ToString("F3"));
         }
 
         public override bool Configure(out string error, decimal samplingRate = -1)

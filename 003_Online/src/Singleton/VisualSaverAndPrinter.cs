@@ -377,9 +377,8 @@ namespace Online.Singleton
         /// </summary>
         void PrintUsingExternalPrinter(string path)
         {
-            string fileName = path;
             Process process = new Process();
-            process.StartInfo.FileName = fileName;
+            process.StartInfo.FileName = path;
             process.StartInfo.Verb = "Print";
             process.Start();
         }
@@ -393,7 +392,7 @@ namespace Online.Singleton
             try
             {
                 double dpiX = 96, dpiY = 96;
-                PresentationSource pre = PresentationSource.FromVisual(AppResources.MyMainWindow as Visual);
+                PresentationSource pre = PresentationSource.FromVisual(AppResources.MyMainWindow);
                 if (pre != null)
                 {
                     dpiX = 96 * pre.CompositionTarget.TransformToDevice.M11;
@@ -427,7 +426,7 @@ namespace Online.Singleton
                 else
                     screenShot = new RenderTargetBitmap(width, height, 96, 96,
                     PixelFormats.Pbgra32);
-                screenShot.Render(f as Visual);
+                screenShot.Render(f);
 
                 enc.Frames.Add(BitmapFrame.Create(screenShot));
 

@@ -51,7 +51,7 @@ namespace Online.DeviceWide.INTi2_A1
 
              this.myAppResources = myAppResources;
           
-             ReleventDeviceInfo = representation as DeviceDetails;
+             ReleventDeviceInfo = representation;
 
              this.MyPath = representation.Settings.Path;
 
@@ -164,9 +164,7 @@ namespace Online.DeviceWide.INTi2_A1
              AppFlagsAndLocks.IsSpatialInputActiveRefreshed = true;
              AppFlagsAndLocks.IsAnalysisInputActiveRefreshed = true;
              AppFlagsAndLocks.IsAutoSetInputActiveRefreshed = true;
-             String _Message = String.Format("Data for {0} ms skipped due to CPU usage limitations", ((e.data.missedBytesCount) * DoubleBufferedDataPeriod * 1000).ToString("F3"));
-
-             AppResources.MyMainViewModel.MyStatusBar.MyMessage = _Message;
+             AppResources.MyMainViewModel.MyStatusBar.MyMessage = String.Format("Data for {0} ms skipped due to CPU usage limitations", ((e.data.missedBytesCount) * DoubleBufferedDataPeriod * 1000).ToString("F3"));
          }
                 
 
