@@ -297,17 +297,17 @@ namespace Online.Inputs
         private void InitializeSpectrumResources()
         {
             // Only FFT size defined below
-            double temp1 = Math.Pow(2, maxOrder);
+            double maxSpectrumSize = Math.Pow(2, maxOrder);
             // The divisor sets the smallest spectrum bin relative to the sampling rate.
-            double temp2 = 3;              // To get max of 100 Hz frequency resolution
-            double temp3 = Math.Floor(DoubleSamplingRate / temp2);
+            double binDivisor = 3;              // To get max of 100 Hz frequency resolution
+            double sampleCount = Math.Floor(DoubleSamplingRate / binDivisor);
             // Clamps to just above 2^17 so the floor of log2 below never exceeds maxOrder.
-            if (temp3 > temp1)
-                temp3 = temp1 + 1;
+            if (sampleCount > maxSpectrumSize)
+                sampleCount = maxSpectrumSize + 1;
 
             // Largest power of two not above the clamped count, e.g. 5000 gives order 12, size
             // 4096.
-            order = (int)Math.Floor(Math.Log(temp3, 2));
+            order = (int)Math.Floor(Math.Log(sampleCount, 2));
             size = (int)Math.Pow(2.0, order);
             halfSize = size / 2;
 

@@ -785,14 +785,14 @@ namespace Online.Inputs
                 // Copies the smaller of what the spectrum still needs and what the device has
                 // written since the start index. Example: needing 100 with 40 available copies 40.
                 int remainingSpectral = MyHABIV.SpectrumSize - SpectralDataIndex;
-                long temp = _MySpectralInputStartIndex + SpectralDataIndex;
-                int temp2 = (int)(DevicePackage.MyCommunicator.MyEndingPosition - temp + 1);
+                long readStartIndex = _MySpectralInputStartIndex + SpectralDataIndex;
+                int availableSamples = (int)(DevicePackage.MyCommunicator.MyEndingPosition - readStartIndex + 1);
                 // The mask wraps reads in the device ring, and it works only when the ring length
                 // is a power of two.
                 int maskTemp = tempInputData.Length - 1;
-                int temp3 = remainingSpectral > temp2 ? temp2 : remainingSpectral;
-                for (int i = 0; i < temp3; i++)
-                    SpectrumData[SpectralDataIndex++] = tempInputData[(i + temp) & maskTemp];
+                int samplesToCopy = remainingSpectral > availableSamples ? availableSamples : remainingSpectral;
+                for (int i = 0; i < samplesToCopy; i++)
+                    SpectrumData[SpectralDataIndex++] = tempInputData[(i + readStartIndex) & maskTemp];
             }
             catch (Exception f)
             {
@@ -1019,9 +1019,9 @@ namespace Online.Inputs
                 // already collected. Example: 1000 new samples at step 10 with 30 collected gives
                 // 70.
                 int tempUpcomingIterations = (int)((DevicePackage.MyCommunicator.MyEndingPosition - autosetInfo.StartIndex) / tempExtrapolation) - reachedIndex;
-                int tempFull2Iteration = maxAutasetIndex - reachedIndex;
+                int tempRemainingIterations = maxAutasetIndex - reachedIndex;
                 long tempInputIndexer = reachedIndex * tempExtrapolation + autosetInfo.StartIndex;
-                int tempSuitableForAutoSet = tempFull2Iteration > tempUpcomingIterations ? tempUpcomingIterations : tempFull2Iteration;
+                int tempSuitableForAutoSet = tempRemainingIterations > tempUpcomingIterations ? tempUpcomingIterations : tempRemainingIterations;
                 double[] internalAutoSetData = autosetInfo.AutoSetData; 
                 double[] tempInputData = myDevResources.MyDataAndIndexers.InputsData[MyIdentifier.MyChannelIndex];
                 int maskForInput = tempInputData.Length - 1;
