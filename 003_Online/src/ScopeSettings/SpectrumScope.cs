@@ -124,45 +124,44 @@ namespace Online.ScopeSettings
                     // value is selected instead, so the selector still shows something close to a
                     // free, continuous value.
                     bool isFound = false;
-                    double minDivision = Double.PositiveInfinity;
-                    int minDivisionIndex = -1, divIndex;
+                    double smallestDifference = Double.PositiveInfinity;
+                    int nearestIndex = -1;
 
                     double newDif = 0;
-                    for (int currentDivision = 0; currentDivision < MyDivisions.MyItems.Count; currentDivision++)
+                    for (int i = 0; i < MyDivisions.MyItems.Count; i++)
                     {
                         // Matching is by reference first; a new object with an equal value is
                         // caught by the value check below.
-                        if (MyDivisions.MyItems[currentDivision] == MyDivision)
+                        if (MyDivisions.MyItems[i] == MyDivision)
                         {
                             isFound = true;
                             break;
                         }
 
-                        divIndex = currentDivision;
-                        var currDiv = (MyDivisions.MyItems[currentDivision] as DoublePrePostFormat).MyValue;
+                        var currDiv = (MyDivisions.MyItems[i] as DoublePrePostFormat).MyValue;
                         if (currDiv == MyDivision.MyValue)
                         {
-                            minDivisionIndex = divIndex;
+                            nearestIndex = i;
                             break;
                         }
 
                         newDif = Math.Abs(currDiv - MyDivision.MyValue);
-                        if (newDif < minDivision)
+                        if (newDif < smallestDifference)
                         {
-                            minDivision = newDif;
-                            minDivisionIndex = divIndex;
+                            smallestDifference = newDif;
+                            nearestIndex = i;
                         }
                     }
 
                     if (!isFound)
                         if (MyDivisions.MyItems.Count > 0)
                         {
-                            if (minDivisionIndex < 0)
-                                minDivisionIndex = 0;
+                            if (nearestIndex < 0)
+                                nearestIndex = 0;
                             // Selection must not feed back into MyDivision here, or the continuous
                             // value just set would be replaced by the list item's value.
                             shouldDivisionItemRaiseEvent = false;
-                            MyDivisions.MyItems[minDivisionIndex].IsSelected = true;
+                            MyDivisions.MyItems[nearestIndex].IsSelected = true;
                             shouldDivisionItemRaiseEvent = true;
                         }
 
