@@ -1868,9 +1868,9 @@ namespace Online.Channels
                 if (theXData != null && theXData.Length > 1)
                 {
 
-                    double dataRate = theXData[1] - theXData[0];
-                    double start = (p1 - theXData[0]) / dataRate;
-                    double stop = (p2 - theXData[0]) / dataRate;
+                    double sampleSpacing = theXData[1] - theXData[0];
+                    double start = (p1 - theXData[0]) / sampleSpacing;
+                    double stop = (p2 - theXData[0]) / sampleSpacing;
                     SpatialCursorResults.GetCursorInfo(start, stop, mySpatialYCoupledData, 0);
                 }
             }

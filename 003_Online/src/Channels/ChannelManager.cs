@@ -359,13 +359,13 @@ namespace Online.Channels
         {
             AppResources.MyMainViewModel.MyGroupingManager.IsTempGroupChanger = false;
 
-            List<ChannelGroup> changedGroups1 = new List<ChannelGroup>();
+            List<ChannelGroup> changedGroups = new List<ChannelGroup>();
 
             for (var counter = 0; counter < ConnectedChannels.Count; counter++)
             {
-                if (!changedGroups1.Contains(ConnectedChannels[counter].MyChannelGroup))
+                if (!changedGroups.Contains(ConnectedChannels[counter].MyChannelGroup))
                 {
-                    changedGroups1.Add(ConnectedChannels[counter].MyChannelGroup);
+                    changedGroups.Add(ConnectedChannels[counter].MyChannelGroup);
                     ConnectedChannels[counter].MySpatialScope.IncreasePositionCommand.Execute(null);
                 }
             }
