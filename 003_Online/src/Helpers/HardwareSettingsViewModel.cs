@@ -1146,16 +1146,16 @@ namespace Online.Helpers
         private bool TryInitializeSequenceForSpecificDevice(
             out string error, int deviceIndex, bool isMaster, decimal synchWaveKHzMaster, decimal synchWaveKHzSlave, bool shouldDivide)
         {
-            ICommunicator tempComTest = AppResources.MyMainViewModel.AllConnectableDevices[deviceIndex].MyCommunicator;
+            ICommunicator communicator = AppResources.MyMainViewModel.AllConnectableDevices[deviceIndex].MyCommunicator;
             error = string.Empty;
             bool IsToMaster = false;
             if (isMaster)
             {
-                return tempComTest.TryInitializationSequenceAsMaster(ref error);
+                return communicator.TryInitializationSequenceAsMaster(ref error);
             }
             else
             {
-                return tempComTest.TryInitializationSequenceAsSlave(
+                return communicator.TryInitializationSequenceAsSlave(
                     synchWaveKHzMaster, synchWaveKHzSlave, ref error, shouldDivide);
             }
         }

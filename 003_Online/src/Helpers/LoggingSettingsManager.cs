@@ -193,21 +193,21 @@ namespace Online.Helpers
                 // valid value.
                 if (valid && totalSeconds > decimal.Zero)
                 {
-                    if (MyErrors.Contains(timeWarning))
-                        MyErrors = MyErrors.Replace(timeWarning, string.Empty);
+                    if (MyErrors.Contains(timeError))
+                        MyErrors = MyErrors.Replace(timeError, string.Empty);
 
                     MyRecordingTimeS = totalSeconds;
                 }
                 else
                 {
-                    if (!MyErrors.Contains(timeWarning))
-                        MyErrors += timeWarning;
+                    if (!MyErrors.Contains(timeError))
+                        MyErrors += timeError;
                 }
             }
             else
             {
-                if (!MyErrors.Contains(timeWarning))
-                    MyErrors += timeWarning;
+                if (!MyErrors.Contains(timeError))
+                    MyErrors += timeError;
             }
         }
         #endregion
@@ -228,7 +228,7 @@ namespace Online.Helpers
         [NonSerialized] static string nameError = "Invalid file name" + Environment.NewLine;
         [NonSerialized] static string pathError = "Invalid path" + Environment.NewLine;
         [NonSerialized] static string spaceWarning = "Not enough space" + Environment.NewLine;
-        [NonSerialized] static string timeWarning = "Not Valid Time" + Environment.NewLine;
+        [NonSerialized] static string timeError = "Not Valid Time" + Environment.NewLine;
         [NonSerialized] static string sourceError = "No Source is Selected" + Environment.NewLine;
         [NonSerialized] static string sampleError = "Not Enough Samples";
 
@@ -595,7 +595,7 @@ namespace Online.Helpers
                 try
                 {
                     long length = 0;
-                    long addBits = 0;
+                    long sampleNumberBytes = 0;
                     for (int i = 0; i < MyInputs.Count; i++)
                     {
                         if (MyInputs[i].ShouldBeLogged)
@@ -618,10 +618,10 @@ namespace Online.Helpers
                                     for (int j = 0; j < lengthOfString - 1; j++)
                                     {
                                         numbersWithLowerPlaces += 9 * (long)Math.Pow(10, j);
-                                        addBits += 9 * (long)Math.Pow(10, j) * (j + 1);
+                                        sampleNumberBytes += 9 * (long)Math.Pow(10, j) * (j + 1);
                                     }
 
-                                    addBits += (MyInputs[i].MyRecordingLength - numbersWithLowerPlaces) * (lengthOfString);
+                                    sampleNumberBytes += (MyInputs[i].MyRecordingLength - numbersWithLowerPlaces) * (lengthOfString);
                                 }
                             }
                             length += MyInputs[i].MyRecordingLength;
@@ -632,9 +632,9 @@ namespace Online.Helpers
                     // bytes plus 4000 for both files, 18 for csv only, and 16 for the .is file
                     // only.
                     if (MyFileTypeOptions.MySelectedIndex == 0)
-                        MyRequiredSpace = (length * 26 + addBits + 4000);
+                        MyRequiredSpace = (length * 26 + sampleNumberBytes + 4000);
                     else if (MyFileTypeOptions.MySelectedIndex == 2)
-                        MyRequiredSpace = (length * 18 + addBits + 4000);
+                        MyRequiredSpace = (length * 18 + sampleNumberBytes + 4000);
                     else if (MyFileTypeOptions.MySelectedIndex == 1)
                         MyRequiredSpace = (length * 16);
                 }
