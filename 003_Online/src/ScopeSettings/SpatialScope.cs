@@ -384,10 +384,10 @@ namespace Online.ScopeSettings
                     {
                         this.container.MyChannelGroup.UpdateVerticalSpatialDivisions(_MyDivision);
                     }
-                    bool flag = false;
-                    double num = double.PositiveInfinity;
-                    int index = -1;
-                    double num3 = 0.0;
+                    bool isFound = false;
+                    double smallestDifference = double.PositiveInfinity;
+                    int nearestIndex = -1;
+                    double difference = 0.0;
                     // If the instance is in the list, nothing is reselected. Otherwise the entry
                     // with an equal value, or else the nearest one, is marked selected. That keeps
                     // the step commands working from a free-form value.
@@ -395,32 +395,32 @@ namespace Online.ScopeSettings
                     {
                         if (this.MyDivisions.MyItems[i] == this.MyDivision)
                         {
-                            flag = true;
+                            isFound = true;
                             break;
                         }
-                        double myValue = (this.MyDivisions.MyItems[i] as DoublePrePostFormat).MyValue;
-                        if (myValue == this.MyDivision.MyValue)
+                        double itemValue = (this.MyDivisions.MyItems[i] as DoublePrePostFormat).MyValue;
+                        if (itemValue == this.MyDivision.MyValue)
                         {
-                            index = i;
+                            nearestIndex = i;
                             break;
                         }
-                        num3 = Math.Abs((double)(myValue - this.MyDivision.MyValue));
-                        if (num3 < num)
+                        difference = Math.Abs(itemValue - this.MyDivision.MyValue);
+                        if (difference < smallestDifference)
                         {
-                            num = num3;
-                            index = i;
+                            smallestDifference = difference;
+                            nearestIndex = i;
                         }
                     }
-                    if (!flag && (this.MyDivisions.MyItems.Count > 0))
+                    if (!isFound && (this.MyDivisions.MyItems.Count > 0))
                     {
-                        if (index < 0)
+                        if (nearestIndex < 0)
                         {
-                            index = 0;
+                            nearestIndex = 0;
                         }
                         // The selection event is muted here. Without this, it would replace the
                         // free-form division with the list entry just selected.
                         this.shouldDivisionItemRaiseEvent = false;
-                        this.MyDivisions.MyItems[index].IsSelected = true;
+                        this.MyDivisions.MyItems[nearestIndex].IsSelected = true;
                         this.shouldDivisionItemRaiseEvent = true;
                     }
                     // The position limits are ±5 divisions. A small step is 0.2 of a division, a
@@ -469,27 +469,27 @@ namespace Online.ScopeSettings
             // The scale grows or shrinks by 0.5% per unit of deltaY/yDelta. A ratio of 100
             // multiplies the division by about 1.647. The result is clamped to the range of the
             // rebuilt list.
-            double num = this.baseYDivision * Math.Pow(1.005, deltaY / yDelta);
-            if (num > this.maxPossibleDivision)
+            double newDivision = this.baseYDivision * Math.Pow(1.005, deltaY / yDelta);
+            if (newDivision > this.maxPossibleDivision)
             {
-                num = this.maxPossibleDivision;
+                newDivision = this.maxPossibleDivision;
             }
-            else if (num < this.minPossibleDivision)
+            else if (newDivision < this.minPossibleDivision)
             {
-                num = this.minPossibleDivision;
+                newDivision = this.minPossibleDivision;
             }
-            if ((this.MyDivisions.MyItems.Count > 0) && (this.MyDivision.MyValue != num))
+            if ((this.MyDivisions.MyItems.Count > 0) && (this.MyDivision.MyValue != newDivision))
             {
                 DoublePrePostFormat item = this.MyDivisions.MyItems[0] as DoublePrePostFormat;
                 this.MyDivision = new DoublePrePostFormat {
                     MyPostFix = item.MyPostFix,
                     MyPreFix = item.MyPreFix,
-                    MyValue = num
+                    MyValue = newDivision
                 };
             }
             // New position = newDiv × click − (oldDiv × click − oldPos), so the data value at the
             // click point stays where it was.
-            this.MyPosition.MyValue = (num * this.pointOfClick) - this.baseYPositionForDivRef;
+            this.MyPosition.MyValue = (newDivision * this.pointOfClick) - this.baseYPositionForDivRef;
         }
 
         private void InitializeDivisions()
@@ -514,25 +514,25 @@ namespace Online.ScopeSettings
             // The decade is read from the exponent of the "E1" text. For 0.034 the text is
             // "3.4E-002": the digits after the sign give 2, the '-' negates it, and the decade is
             // 10^-2 = 0.01.
-            string str = this.smallestDivision.ToString("E1", CultureInfo.InvariantCulture);
-            int index = str.IndexOf('E');
-            string s = str.Substring(index + 2);
-            double num2 = double.Parse(s);
-            if (str[index + 1] == '-')
+            string expo = this.smallestDivision.ToString("E1", CultureInfo.InvariantCulture);
+            int indexOfE = expo.IndexOf('E');
+            string exponentDigits = expo.Substring(indexOfE + 2);
+            double exponent = double.Parse(exponentDigits);
+            if (expo[indexOfE + 1] == '-')
             {
-                num2 *= -1.0;
+                exponent *= -1.0;
             }
-            double num3 = Math.Pow(10.0, num2);
-            double num4 = num3 * 2.0;
-            double num5 = num3 * 5.0;
+            double baseDivision = Math.Pow(10.0, exponent);
+            double baseDivision2 = baseDivision * 2.0;
+            double baseDivision5 = baseDivision * 5.0;
             // For 0.034, 2 × 0.01 = 0.02 is below the minimum and 5 × 0.01 = 0.05 is not, so the
             // index is 1; for 0.06 it is 2. The return value is always the decade itself, not the
             // 1-2-5 step.
-            if (num5 < this.smallestDivision)
+            if (baseDivision5 < this.smallestDivision)
             {
                 one2FiveIndex = 2;
             }
-            else if (num4 < this.smallestDivision)
+            else if (baseDivision2 < this.smallestDivision)
             {
                 one2FiveIndex = 1;
             }
@@ -540,7 +540,7 @@ namespace Online.ScopeSettings
             {
                 one2FiveIndex = 0;
             }
-            return num3;
+            return baseDivision;
         }
 
         private void ValidateDivisionsRunInBack()
@@ -566,41 +566,41 @@ namespace Online.ScopeSettings
             {
                 // Without a current division, 1.0 is the target, so the nearest list entry to 1.0
                 // gets selected.
-                double num = 1.0;
+                double previousDivision = 1.0;
                 if (this.MyDivision != null)
                 {
-                    num = this.MyDivision.MyValue;
+                    previousDivision = this.MyDivision.MyValue;
                 }
                 // The list is rebuilt from scratch. Selecting an entry below raises
                 // SelectionUpdated, and that sets MyDivision.
                 this.MyDivisions.Clear();
-                int index = 0;
-                double smallestDivision = this.GetSmallestDivision(out index);
-                double num4 = Math.Abs(smallestDivision - num);
-                int num5 = 0;
-                int num6 = 0;
+                int one2FiveIndex = 0;
+                double baseDivision = this.GetSmallestDivision(out one2FiveIndex);
+                double smallestDifference = Math.Abs(baseDivision - previousDivision);
+                int nearestIndex = 0;
+                int itemIndex = 0;
                 // The first entry is always the decade. Each further entry is the decade times the
                 // next multiplier, starting after the index from GetSmallestDivision. The list
                 // stops at largestDivision or at the end of the multiplier table.
-                double num7 = smallestDivision;
+                double division = baseDivision;
                 // The drag and continuous clamps use the list's first and last values as their
                 // bounds.
-                this.minPossibleDivision = smallestDivision;
-                while ((num7 <= this.largestDivision) && (index < (AppConstants.SecondsAndHzMultipliers.Length - 1)))
+                this.minPossibleDivision = baseDivision;
+                while ((division <= this.largestDivision) && (one2FiveIndex < (AppConstants.SecondsAndHzMultipliers.Length - 1)))
                 {
-                    if (Math.Abs((double)(num7 - num)) < num4)
+                    if (Math.Abs(division - previousDivision) < smallestDifference)
                     {
-                        num4 = Math.Abs((double)(num7 - num));
-                        num5 = num6;
+                        smallestDifference = Math.Abs(division - previousDivision);
+                        nearestIndex = itemIndex;
                     }
-                    this.MyDivisions.AddItem(new DoublePrePostFormat { MyPostFix = this.currentPerUnit, MyPreFix = "Divs: ", MyValue = num7 });
-                    this.maxPossibleDivision = num7;
-                    num7 = smallestDivision * AppConstants.SecondsAndHzMultipliers[++index];
-                    num6++;
+                    this.MyDivisions.AddItem(new DoublePrePostFormat { MyPostFix = this.currentPerUnit, MyPreFix = "Divs: ", MyValue = division });
+                    this.maxPossibleDivision = division;
+                    division = baseDivision * AppConstants.SecondsAndHzMultipliers[++one2FiveIndex];
+                    itemIndex++;
                 }
                 // The entry nearest the previous division is selected, so a rebuild keeps the
                 // scale as close as possible.
-                this.MyDivisions.MyItems[num5].IsSelected = true;
+                this.MyDivisions.MyItems[nearestIndex].IsSelected = true;
             }
             catch (Exception exception)
             {
@@ -727,18 +727,18 @@ namespace Online.ScopeSettings
         public void SetDevisionGreaterThanRefDiscreet(double referenece)
         {
             this.inLockMode = true;
-            double num = referenece * 1.2;
-            bool flag = false;
+            double threshold = referenece * 1.2;
+            bool isFound = false;
             for (int i = 0; i < this.MyDivisions.ItemsCountMinus1; i++)
             {
-                if ((this.MyDivisions.MyItems[i] as DoublePrePostFormat).MyValue > num)
+                if ((this.MyDivisions.MyItems[i] as DoublePrePostFormat).MyValue > threshold)
                 {
                     this.MyDivisions.MyItems[i].IsSelected = true;
-                    flag = true;
+                    isFound = true;
                     break;
                 }
             }
-            if (!flag)
+            if (!isFound)
             {
                 this.MyDivisions.MyItems[this.MyDivisions.ItemsCountMinus1].IsSelected = true;
             }
@@ -752,16 +752,16 @@ namespace Online.ScopeSettings
             if ((referenece > double.NegativeInfinity) && (referenece < double.PositiveInfinity))
             {
                 this.inLockMode = true;
-                double num = referenece * 1.2;
+                double newDivision = referenece * 1.2;
                 DoublePrePostFormat item = this.MyDivisions.MyItems[0] as DoublePrePostFormat;
                 // The result is clamped to the list's first and last values. The new division
                 // copies the labels of the first list entry.
-                num = (num > this.maxPossibleDivision) ? this.maxPossibleDivision : ((num < this.minPossibleDivision) ? this.minPossibleDivision : num);
+                newDivision = (newDivision > this.maxPossibleDivision) ? this.maxPossibleDivision : ((newDivision < this.minPossibleDivision) ? this.minPossibleDivision : newDivision);
                 this.MyDivision = new DoublePrePostFormat
                 {
                     MyPreFix = item.MyPreFix,
                     MyPostFix = item.MyPostFix,
-                    MyValue = num
+                    MyValue = newDivision
                 };
                 this.inLockMode = false;
             }
@@ -993,27 +993,27 @@ namespace Online.ScopeSettings
             {
                 if (this.container != null)
                 {
-                    bool IsEnabled = this.IsEnabled;
+                    bool isVisible = this.IsEnabled;
                     // The handler is always removed before it may be added again, so repeated
                     // calls never stack subscriptions. The handler is kept only while the scope is
                     // enabled.
                     SharedFlags.Instance.ConnectionChanged -= new EventHandler<EventArgs>(this.MainConnectionChanged);
-                    if (IsEnabled)
+                    if (isVisible)
                     {
                         SharedFlags.Instance.ConnectionChanged += new EventHandler<EventArgs>(this.MainConnectionChanged);
                     }
                     // The trace and zero line show only when the scope is enabled and the
                     // connection is up.
-                    IsEnabled &= SharedFlags.Instance.IsConnected;
+                    isVisible &= SharedFlags.Instance.IsConnected;
                     try
                     {
                         if (this.MyChannel != null)
                         {
-                            this.MyChannel.Visible = IsEnabled;
+                            this.MyChannel.Visible = isVisible;
                         }
                         if ((this.myYAxis != null) && (this.myYAxis.DataView != null) && (this.myYAxis.DataView.ZeroLine != null))
                         {
-                            this.myYAxis.DataView.ZeroLine.Visible = IsEnabled;
+                            this.myYAxis.DataView.ZeroLine.Visible = isVisible;
                         }
                     }
                     catch (Exception exception)
@@ -1205,18 +1205,18 @@ namespace Online.ScopeSettings
                 return;
             }
             double division = this.MyDivision.MyValue;
-            double myValue = this.MyPosition.MyValue;
+            double position = this.MyPosition.MyValue;
             // These convert the zoom box's grid units into data units for the current scale and
             // position: top = yMax × div − pos, bottom = yMin × div − pos.
-            double num3 = (yMax * division) - myValue;
-            double num4 = (yMin * division) - myValue;
-            double num5 = (num3 + num4) * 0.5;
-            double num6 = num3 - num4;
-            if (displayMax < num4)
+            double boxTop = (yMax * division) - position;
+            double boxBottom = (yMin * division) - position;
+            double boxMiddle = (boxTop + boxBottom) * 0.5;
+            double boxHeight = boxTop - boxBottom;
+            if (displayMax < boxBottom)
             {
                 return;
             }
-            if (displayMin > num3)
+            if (displayMin > boxTop)
             {
                 return;
             }
@@ -1224,10 +1224,10 @@ namespace Online.ScopeSettings
             // The new division is the first list entry at least a tenth of the box height, so the
             // box fits in ten divisions. With div 1, pos 0 and a box from −2 to 2 on a 1-2-5 list,
             // the target is 0.4 and 0.5 is chosen. When nothing qualifies, the last entry is used.
-            double num8 = (num3 - num4) * 0.1;
+            double targetDivision = (boxTop - boxBottom) * 0.1;
             for (int i = 0; i < this.MyDivisions.ItemsCountMinus1; i++)
             {
-                if ((this.MyDivisions.MyItems[i] as DoublePrePostFormat).MyValue >= num8)
+                if ((this.MyDivisions.MyItems[i] as DoublePrePostFormat).MyValue >= targetDivision)
                 {
                     index = i;
                     break;
@@ -1237,28 +1237,28 @@ namespace Online.ScopeSettings
             {
                 index = this.MyDivisions.ItemsCountMinus1;
             }
-            double num9 = (this.MyDivisions.MyItems[index] as DoublePrePostFormat).MyValue;
-            double num10 = (myValue * num9) / division;
-            num10 = -0.5 * (num3 + num4);
+            double newDivision = (this.MyDivisions.MyItems[index] as DoublePrePostFormat).MyValue;
+            double newPosition = (position * newDivision) / division;
+            newPosition = -0.5 * (boxTop + boxBottom);
             this.MyDivisions.MyItems[index].IsSelected = true;
             // When the box centre lies beyond a display edge, the trace is pinned to that edge and
             // the overshoot is rescaled by the division ratio. Otherwise the box centre is
             // centred.
-            if (num5 >= displayMax)
+            if (boxMiddle >= displayMax)
             {
-                double num11 = num5 - displayMax;
-                num10 = -(displayMax + ((num11 * num9) / division));
+                double overshoot = boxMiddle - displayMax;
+                newPosition = -(displayMax + ((overshoot * newDivision) / division));
             }
-            else if (num5 <= displayMin)
+            else if (boxMiddle <= displayMin)
             {
-                double num12 = num5 - displayMin;
-                num10 = -(displayMin + ((num12 * num9) / division));
+                double overshoot = boxMiddle - displayMin;
+                newPosition = -(displayMin + ((overshoot * newDivision) / division));
             }
             else
             {
-                num10 = -num5;
+                newPosition = -boxMiddle;
             }
-            this.MyPosition.MyValue = num10;
+            this.MyPosition.MyValue = newPosition;
         }
 
         public void AdjustForZoomRegionContinuous(double displayMin, double displayMax, double yMin, double yMax, ZoomInternalOperation zoomOperation)
@@ -1268,16 +1268,16 @@ namespace Online.ScopeSettings
                 return;
             }
             double division = this.MyDivision.MyValue;
-            double myValue = this.MyPosition.MyValue;
-            double num3 = (yMax * division) - myValue;
-            double num4 = (yMin * division) - myValue;
-            double num5 = (num3 + num4) * 0.5;
-            double num6 = num3 - num4;
-            if (displayMax < num4)
+            double position = this.MyPosition.MyValue;
+            double boxTop = (yMax * division) - position;
+            double boxBottom = (yMin * division) - position;
+            double boxMiddle = (boxTop + boxBottom) * 0.5;
+            double boxHeight = boxTop - boxBottom;
+            if (displayMax < boxBottom)
             {
                 return;
             }
-            if (displayMin > num3)
+            if (displayMin > boxTop)
             {
                 return;
             }
@@ -1288,34 +1288,33 @@ namespace Online.ScopeSettings
                 MyChannel = this.container, 
                 Position = this.MyPosition.MyValue
             });
-            double num7 = (num3 - num4) * 0.1;
+            double newDivision = (boxTop - boxBottom) * 0.1;
             // The continuous zoom uses the exact tenth of the box height, clamped to the list
             // range instead of snapping to an entry.
-            num7 = ((num7 > this.maxPossibleDivision) ? this.maxPossibleDivision : ((num7 < this.minPossibleDivision) ? this.minPossibleDivision : num7));
+            newDivision = ((newDivision > this.maxPossibleDivision) ? this.maxPossibleDivision : ((newDivision < this.minPossibleDivision) ? this.minPossibleDivision : newDivision));
             // The group notification is suppressed so the zoom changes only this channel. Each
             // member is adjusted by its own call.
             this._OverrideDivisionChangeNotificationForGroups = true;
-            this.MyDivision = new DoublePrePostFormat { MyPostFix = this.currentPerUnit, MyPreFix = "Divs: ", MyValue = num7 };
+            this.MyDivision = new DoublePrePostFormat { MyPostFix = this.currentPerUnit, MyPreFix = "Divs: ", MyValue = newDivision };
             this._OverrideDivisionChangeNotificationForGroups = false;
-            double num8 = num7;
-            double num9 = (num8 * myValue) / division;
-            num9 = -0.5 * (num3 + num4);
-            if (num5 >= displayMax)
+            double newPosition = (newDivision * position) / division;
+            newPosition = -0.5 * (boxTop + boxBottom);
+            if (boxMiddle >= displayMax)
             {
-                double num10 = num5 - displayMax;
-                num9 = -(displayMax + ((num10 * num8) / division));
+                double overshoot = boxMiddle - displayMax;
+                newPosition = -(displayMax + ((overshoot * newDivision) / division));
             }
-            else if (num5 <= displayMin)
+            else if (boxMiddle <= displayMin)
             {
-                double num11 = num5 - displayMin;
-                num9 = -(displayMin + ((num11 * num8) / division));
+                double overshoot = boxMiddle - displayMin;
+                newPosition = -(displayMin + ((overshoot * newDivision) / division));
             }
             else
             {
-                num9 = -num5;
+                newPosition = -boxMiddle;
             }
             this._OverridePositionChangeNotificationForGroups = true;
-            this.MyPosition.MyValue = num9;
+            this.MyPosition.MyValue = newPosition;
             this._OverridePositionChangeNotificationForGroups = false;
         }
 
