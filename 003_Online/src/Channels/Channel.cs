@@ -1240,7 +1240,7 @@ namespace Online.Channels
 
                 // The mask 15 only works because meanOfPreviousDisplays has a length of exactly
                 // 16, which is a power of two.
-                int historyMask = 15;
+                int historyMask = AppConstants.MeanArrayForACSizeMinus1;
 
                 if (MyBufferedCouplingType == GeneralItems.Enums.CouplingType.AC)
                 {
@@ -1336,7 +1336,7 @@ namespace Online.Channels
         /// <summary>
         /// The history size of 16 must stay a power of two to match the mask in EvaluateSpatial.
         /// </summary>
-        public virtual void ResetSpatialIndexers() { meanOfPreviousDisplays = new double[16]; meanOfPreviousDisplaysIndex = 0; previousMeanForACCoupling = 0; }
+        public virtual void ResetSpatialIndexers() { meanOfPreviousDisplays = new double[AppConstants.MeanArrayForACSize]; meanOfPreviousDisplaysIndex = 0; previousMeanForACCoupling = 0; }
 
         public double[] GetSpatialX()
         {

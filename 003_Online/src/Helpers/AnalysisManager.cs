@@ -358,7 +358,7 @@ namespace Online.Helpers
             MyObservableResults = new ObservableCollection<HarmonicViewModel>();
             // The table holds 50 fixed rows, for orders 1..50. Range limits and restored settings
             // index into this list.
-            for (int i = 0; i < 50; i++)
+            for (int i = 0; i < AppConstants.MaxNoOfHarmonics; i++)
             {
                 allHarmonics.Add(new HarmonicViewModel() { IsComputed = false, IsVisible = true, MyOrder = i+1 });
             }
@@ -556,13 +556,13 @@ namespace Online.Helpers
         void InitializeIxvotixScope()
         {
             MyHarmonicScope = new Scope();
-            IxvotixMethods.InitializeScopeWithXAndYand1AddX(MyHarmonicScope, 10, 10);
+            IxvotixMethods.InitializeScopeWithXAndYand1AddX(MyHarmonicScope, AppConstants.NoOfXAxisBoxes, AppConstants.NoOfYAxisBoxes);
             (MyHarmonicScope.Controls[0] as Label).Text = "Harmonics";
             MyHarmonicScope.SizeChanged += MyHarmonicsScope_SizeChanged;
 
 
             MyPreviewScope = new Scope();
-            IxvotixMethods.InitializeScopeWithXAndYand1AddX(MyPreviewScope, 10, 10);
+            IxvotixMethods.InitializeScopeWithXAndYand1AddX(MyPreviewScope, AppConstants.NoOfXAxisBoxes, AppConstants.NoOfYAxisBoxes);
             (MyPreviewScope.Controls[0] as Label).Text = "Data";
 
             MyPreviewScope.Zooming.MouseWheelEnabled = false;
@@ -715,7 +715,7 @@ namespace Online.Helpers
         void InitializeRange()
         {
             // Default orders 1..50, shown as indexes 0..49 below.
-            MyRange = new RangeInt(1, 50);
+            MyRange = new RangeInt(1, AppConstants.MaxNoOfHarmonics);
             MyRange.MinMaxChanged += MyRange_MinMaxChanged;
             SetLimitsRunOnUI(0, 49);
         }
@@ -866,11 +866,11 @@ namespace Online.Helpers
             // Symbol width is half the pixel width per shown order, clamped to 1..10. Example: an
             // 800 px scope with 50 orders gives 8.
             double bufferedWidth = ((MyHarmonicScope.Width) / ((double)range * 2));
-            if (bufferedWidth > 10)
-                bufferedWidth = 10;
+            if (bufferedWidth > AppConstants.MaxHarmonicWidth)
+                bufferedWidth = AppConstants.MaxHarmonicWidth;
             else
-                if (bufferedWidth < 1)
-                    bufferedWidth = 1;
+                if (bufferedWidth < AppConstants.MinHarmonicWidth)
+                    bufferedWidth = AppConstants.MinHarmonicWidth;
 
             if (AppResources.MyDispatcher != Dispatcher.FromThread(Thread.CurrentThread))
                 AppResources.MyDispatcher.Invoke(() => { ChangeHarmonicsRunOnUI(bufferedWidth); }, System.Windows.Threading.DispatcherPriority.Normal);
@@ -1025,7 +1025,7 @@ namespace Online.Helpers
             bufferedDataRateDouble = input.DevicePackage.DoubleBufferedDataRate;
             bufferedDataRateDecimal = input.DevicePackage.DecimalBufferedDataRate;
 
-            uint maxOrder = 21;
+            uint maxOrder = AppConstants.DetailedOrder;
             double maxSize = Math.Pow(2, maxOrder);
             double resolution = 0.125;
             // The target block length is the data rate divided by 0.125 Hz, which is about eight

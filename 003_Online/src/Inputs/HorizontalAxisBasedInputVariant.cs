@@ -121,7 +121,7 @@ namespace Online.Inputs
         public double[] SpatialXData = new double[0];
 
         // Spectrum and general
-        private const int maxOrder = 17;
+        private const int maxOrder = AppConstants.CoarseOrder;
         private int order;
         public int SpectrumOrder { get { return order; } }
         private int size;
@@ -158,7 +158,7 @@ namespace Online.Inputs
             long maximumSizeExtrapolatedOrNot = (long)Math.Ceiling(xAxisRangeInMicroseconds * DecimalSamplingRate) + 2;  // One more to always be > size, one to compensate for margins first and last
             // Chooses the smallest whole step that keeps the samples across the range at or below
             // 2000, e.g. 4500 samples gives an extrapolation of 3.
-            SpatialExtrapolation = (int)Math.Ceiling((maximumSizeExtrapolatedOrNot * 1.0) / 2000.0);
+            SpatialExtrapolation = (int)Math.Ceiling((maximumSizeExtrapolatedOrNot * 1.0) / AppConstants.MaxSamplesPerScreen);
             // Effective rate of the decimated spatial history; every spatial index-to-time
             // conversion below divides by this.
             DataRateAfterSpatialExtrapolation = DecimalSamplingRate / SpatialExtrapolation;

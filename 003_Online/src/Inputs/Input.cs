@@ -958,7 +958,7 @@ namespace Online.Inputs
             base.BulkValidateRunInBack();
             int tempDataSize = (int)Math.Floor(500000.0/ MyHABIV.DoubleSamplingRate);
             tempDataSize = 1;
-            tempDataSize = 1048576 / tempDataSize;
+            tempDataSize = AppConstants.InputsDataBufferedSize / tempDataSize;
             // The device buffer is replaced only when it is missing or a different size, so
             // existing data survives a validation that changes nothing.
             if (myDevResources.MyDataAndIndexers.InputsData[MyIdentifier.MyChannelIndex] == null ||
