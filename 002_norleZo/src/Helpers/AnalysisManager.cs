@@ -921,7 +921,7 @@ namespace norleZo.Helpers
         #region Spectrum Computer
         void InitializeSpectumComputer()
         {
-            spectrumComputer = new SpectrumComputerVM(MySharedSpectrumHarmonicScope.MyWindowType, 1d, (uint)bufferedOrder, 50, bufferedDataRateDouble);
+            spectrumComputer = new SpectrumComputerVM(MySharedSpectrumHarmonicScope.MyWindowType, 1d, bufferedOrder, 50, bufferedDataRateDouble);
         }
         void ClearSpectrumComputer()
         {

@@ -1,6 +1,5 @@
 using GeneralItems.Classes;
 using GeneralItems.FlagsAndLocks;
-using Measurements.Managers;
 using SharedOnlineAndViewer.SingleInstance;
 using System;
 using System.Threading;
@@ -115,7 +114,7 @@ namespace norleZo.Helpers
                                     AppResources.MyMainViewModel.MyHorizontalAxisBasedInputVariantsManager.PrepareSpatialXData((decimal)triggerResults.DisplayStartTime, (decimal)triggerResults.DisplayEndTime, AppResources.MyMainViewModel.MyPlayer.Tracker.EndingTime, (decimal)triggerBufferedSettings.HalfTimeSpan);
                                     AppResources.MyMainViewModel.MyInputManager.CollectSpatialData();
                                     AppResources.MyMainViewModel.MyOperationManager.CollectSpatialData();
-                                    ((DualChannelMeasurementsManager)AppResources.MyMainViewModel.MyDualChannelMeasurementManager).Compute();
+                                    AppResources.MyMainViewModel.MyDualChannelMeasurementManager.Compute();
                                     AppResources.MyMainViewModel.MyChannelManager.DisplayAllChannelsSpatial();
                                     AppResources.MyMainViewModel.MySharedSpatialScope.UpdateRequirementForCursors.Value = true;
 

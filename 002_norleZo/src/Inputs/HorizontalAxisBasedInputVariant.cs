@@ -412,7 +412,7 @@ namespace norleZo.Inputs
             {
                 // Casting to long truncates toward zero. A center time before the delay therefore
                 // gives a negative or zero index, and the start sample is then set to 0.
-                long iCenterSample = (long)(((double)CenterTime - DoubleDelay) * DoubleSamplingRate);
+                long iCenterSample = (long)((CenterTime - DoubleDelay) * DoubleSamplingRate);
                 if (halfSize > iCenterSample)
                     spectrumStartSample = 0;
                 else if (iCenterSample + halfSize >= NoOfSamples)

@@ -44,7 +44,7 @@ namespace norleZo.PowerAnalysisModule
                         {
                             // The playback position is read once, so every input collects its data
                             // at the same instant.
-                            var currentTime = (double)(double)AppResources.MyMainViewModel.MyPlayer.Tracker.CurrentTime;
+                            var currentTime = (double)AppResources.MyMainViewModel.MyPlayer.Tracker.CurrentTime;
                             mainViewModel.MyUIResponseVM.MyBusyProgressMessage.MyMessage = LanguageSupport.FetchStringUsingCurrentCulture("SA_CollectingData");//"Collecting Data ............";
                             var powerComputerDataModel = this.AcquireDataModel();
 

@@ -1357,7 +1357,7 @@ namespace norleZo.ScopeSettings
 
 			// The pre-zoom division and position are recorded before anything changes, so UndoZoom
 			// can restore them for this channel.
-			zoomOperation.SubOperations.Add(new Zooming.Helpers.ZoomInternalSubOperation() { Division = MyDivision.MyValue, MyChannel = (IZoomingMember)container, Position = MyPosition.MyValue });
+			zoomOperation.SubOperations.Add(new Zooming.Helpers.ZoomInternalSubOperation() { Division = MyDivision.MyValue, MyChannel = container, Position = MyPosition.MyValue });
 
 			double newDivisionValue = (max2 - min2) * 0.1;
 
