@@ -81,10 +81,10 @@ namespace Online.ApplicationWide
         public static void Initialize()
         {
             // CoarseSize = 2^17 = 131,072, and CoarseSizeHalf = 65,536.
-            CoarseSize = (int)Math.Pow(2, 17);
+            CoarseSize = (int)Math.Pow(2, CoarseOrder);
             CoarseSizeHalf = CoarseSize / 2;
 
-            DetailedSize = (int)Math.Pow(2, 21);
+            DetailedSize = (int)Math.Pow(2, DetailedOrder);
             DetailedSizeHalf = DetailedSize / 2;
 
             SpatialHistorySize = (int)Math.Pow(2, 14);

@@ -613,7 +613,7 @@ namespace Online.ScopeSettings
             MinXValue = -MaxXValue;
             SmallChange = currentDivision / 10;
             LargeChange = currentDivision;
-            AnglePerValue = 15 / SmallChange;
+            AnglePerValue = AppConstants.anglePerSmallChange / SmallChange;
             TriggerPoint = MyPosition.MyValue;
             // While paused the visible window follows the buffered position without limits, so
             // position bounds are not reapplied.
@@ -1475,7 +1475,7 @@ namespace Online.ScopeSettings
             MyScope.Legend.Visible = true;
             AppResources.MyInvokeScope = MyScope;
             MyScope.Visible = false;
-            IxvotixMethods.InitializeScopeWithXAndYand1AddX(MyScope, 10, 10);
+            IxvotixMethods.InitializeScopeWithXAndYand1AddX(MyScope, AppConstants.NoOfXAxisBoxes, AppConstants.NoOfYAxisBoxes);
 
 
            (MyScope.Controls[0] as Label).Text = "Oscilloscope";

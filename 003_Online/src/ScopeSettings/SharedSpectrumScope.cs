@@ -399,7 +399,7 @@ namespace Online.ScopeSettings
                 MinimumPosition = -(10 * myDivisionValue) / 2;
                 SmallChange = myDivisionValue / 10;
                 LargeChange = myDivisionValue;
-                AnglePerValue = 15 / SmallChange;
+                AnglePerValue = AppConstants.anglePerSmallChange / SmallChange;
 
                 ValidateXAxisRunInBack(minValue, maxValue);
                 // Pushed back through the editable property so bound text boxes show the position;
@@ -688,7 +688,7 @@ namespace Online.ScopeSettings
             MyScope = new Scope();
             AppResources.MyMainViewModel.ChannelWidthVM.RegisterScope(MyScope);
             MyScope.Visible = false;
-            IxvotixMethods.InitializeScopeWithXAndYand1AddX(MyScope, 10, 10);
+            IxvotixMethods.InitializeScopeWithXAndYand1AddX(MyScope, AppConstants.NoOfXAxisBoxes, AppConstants.NoOfYAxisBoxes);
             (MyScope.Controls[0] as Label).Text = "Spectrum";
 
             MyScope.SizeChanged += new EventHandler(MyScope_SizeChanged);

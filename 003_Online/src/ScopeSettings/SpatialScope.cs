@@ -430,7 +430,7 @@ namespace Online.ScopeSettings
                     this.MinYPosition = -this.MaxYPosition;
                     this.SmallChange = this.MaxYPosition * 0.04;
                     this.LargeChange = this.SmallChange * 5.0;
-                    this.AnglePerValue = 15.0 / this.SmallChange;
+                    this.AnglePerValue = AppConstants.anglePerSmallChange / this.SmallChange;
                     this.ValidateAxisRunInBack();
                     base.OnPropertyChanged("MyDivision");
                 }

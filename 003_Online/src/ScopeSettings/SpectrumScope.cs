@@ -177,7 +177,7 @@ namespace Online.ScopeSettings
                     LargeChange = SmallChange * 5;
                     // Angle per unit value is 15 divided by the small step, so one small step
                     // always maps to 15 units of angle whatever the division.
-                    AnglePerValue = 15 / SmallChange;
+                    AnglePerValue = AppConstants.anglePerSmallChange / SmallChange;
 
                     ValidateAxisRunInBack();
                     OnPropertyChanged("MyDivision");
