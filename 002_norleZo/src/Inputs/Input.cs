@@ -573,8 +573,7 @@ namespace norleZo.Inputs
             }
          
             data.Source = this.Info;
-            var getDataResult = AppResources.MyMainViewModel.MyPlayer.GetTriggerPoint(data);
-            return getDataResult;
+            return AppResources.MyMainViewModel.MyPlayer.GetTriggerPoint(data);
         }
 
         public double GetInitialTriggerLevel()

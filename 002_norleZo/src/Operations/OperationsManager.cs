@@ -584,14 +584,13 @@ namespace norleZo.Operations
         {
             var task = Task.Run(() =>
             {
-                var item = historyItem;
                 lock (BasicFlagsAndLocks.LockWorkerCounter)
                 {
                     BasicFlagsAndLocks.MyQueuedChangesCounter++;
                 }
                 try
                 {
-                    AddInternalOperationRunOnAsync(item);
+                    AddInternalOperationRunOnAsync(historyItem);
                 }
                 catch (TaskCanceledException)
                 {

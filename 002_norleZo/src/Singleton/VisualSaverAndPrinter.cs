@@ -405,9 +405,8 @@ namespace norleZo.Singleton
         /// </summary>
         private void PrintUsingExternalPrinter(string path)
         {
-            String skFileName = path;
             System.Diagnostics.Process printJob = new System.Diagnostics.Process();
-            printJob.StartInfo.FileName = skFileName;
+            printJob.StartInfo.FileName = path;
             printJob.StartInfo.Verb = "Print";
             printJob.Start();
         }
