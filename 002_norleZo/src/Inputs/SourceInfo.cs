@@ -191,7 +191,7 @@ namespace norleZo.Inputs
             MyDataMultiplier = reader.ReadDouble();         // Need trial if required
             // Range fields are present in the stream only for device type 2. Reading them for
             // other types would shift every field that follows.
-            if (DeviceTypeIndex == 2)     // Cfd - Current
+            if (DeviceTypeIndex == Const_DeviceTypes.INTBridge)     // Cfd - Current
             {
                 MyRange = reader.ReadDouble();
                 MyRangeMultiplier = reader.ReadDouble();

@@ -509,7 +509,7 @@ namespace norleZo.ScopeSettings
         {
             MyPosition = new DoublePrePostFormat()
             {
-                MyValue = 0,
+                MyValue = defaultPosition,
                 MyPostFix = currentUnit,
                 MyPreFix = "Pos: "
             };
@@ -848,7 +848,7 @@ namespace norleZo.ScopeSettings
                     if (source.MyPosition != null)
                         this.MyPosition.MyValue = source.MyPosition.MyValue;
                     else
-                        this.MyPosition.MyValue = 0;
+                        this.MyPosition.MyValue = defaultPosition;
 
                     if (source.MyDivisions != null)
                         this.MyDivisions.DeSerialize(source.MyDivisions);
@@ -857,8 +857,8 @@ namespace norleZo.ScopeSettings
                 }
                 else
                 {
-                    this.IsEnabled = true;
-                    this.MyPosition.MyValue = 0;
+                    this.IsEnabled = defaultIsSelected;
+                    this.MyPosition.MyValue = defaultPosition;
                     this.MyDivisions.DeSerialize(null);
                 }
             }
