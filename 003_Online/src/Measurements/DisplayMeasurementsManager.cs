@@ -19,7 +19,7 @@ namespace Online.Measurements
         [NonSerialized]
         private const char maxSizedChar = 'W';
         [NonSerialized]
-        private const string sabiqaLahika = "-888.888M";
+        private const string sampleValueText = "-888.888M";
         public DisplayMeasurementsManager()
         {
             _Measurements = new ObservableCollection<IMeasurement>();
@@ -61,11 +61,11 @@ namespace Online.Measurements
                 // measured.
                 if (MaxLength == 0)
                 {
-                    MeasurementWidthComputer.Instance.NewSizeGetter(MaxString + sabiqaLahika);
+                    MeasurementWidthComputer.Instance.NewSizeGetter(MaxString + sampleValueText);
                 }
                 else
                 {
-                    MeasurementWidthComputer.Instance.NewSizeGetter(MaxString + sabiqaLahika);
+                    MeasurementWidthComputer.Instance.NewSizeGetter(MaxString + sampleValueText);
                 }
             }
         }

@@ -17,7 +17,7 @@ namespace Online.Views
         /// Index to select in the device list once the window has loaded; stays 0 with the
         /// single-argument constructor.
         /// </summary>
-        int tempInputSelected = 0;
+        int deviceIndexToSelect = 0;
 
         /// <summary>
         /// constructor 
@@ -44,7 +44,7 @@ namespace Online.Views
             this.DataContext = mainViewModel;
             this.Loaded += DeviceDetailedSettingsWindow_Loaded;
 
-            tempInputSelected = i;
+            deviceIndexToSelect = i;
         }
 
         private void DeviceDetailedSettingsWindow_Loaded(object sender, RoutedEventArgs e)
@@ -52,7 +52,7 @@ namespace Online.Views
             // Any failure while preselecting is written to the error file instead of being thrown.
             try
             {
-                this.deviceSelector.deviceNameList.SelectedIndex = tempInputSelected;
+                this.deviceSelector.deviceNameList.SelectedIndex = deviceIndexToSelect;
             }
             catch (Exception error)
             {

@@ -28,12 +28,12 @@ namespace Online.Views
             {
                 bool wasStarted = false;
 
-                string Name = "SOFTWARE\\Soldalin Technologies\\intelliSENS Viewer";
+                string viewerKeyPath = "SOFTWARE\\Soldalin Technologies\\intelliSENS Viewer";
                 // The 32-bit registry view is read on purpose, so the same key is found whether
                 // this process runs as 32-bit or 64-bit.
                 using (Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry32))
                 {
-                    using (Microsoft.Win32.RegistryKey key = hklm.OpenSubKey(Name))
+                    using (Microsoft.Win32.RegistryKey key = hklm.OpenSubKey(viewerKeyPath))
                     {
                         if (key != null)
                         {
