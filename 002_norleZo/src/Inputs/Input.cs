@@ -24,7 +24,7 @@ namespace norleZo.Inputs
     public class Input : Channels.Channel, IDisposable
     {
         [NonSerialized]
-        private long previousLastSample = -1;
+        private long previousSpectrumStartSample = -1;
 
         [NonSerialized]
         private double tempDataMultiplier;
@@ -206,14 +206,14 @@ namespace norleZo.Inputs
                     sw.Start();
                     // Data is fetched again only when forced, when a previous spectrum is marked
                     // invalid, or when the spectrum window start moved since the last valid fetch.
-                    if ((_IsFreshSpectrumNecessary || AppFlagsAndLocks.IsPreviousSpectrumInvalid) || (MyHABIV.SpectrumStartSample != previousLastSample))
+                    if ((_IsFreshSpectrumNecessary || AppFlagsAndLocks.IsPreviousSpectrumInvalid) || (MyHABIV.SpectrumStartSample != previousSpectrumStartSample))
                     {
                         var result = AppResources.MyMainViewModel.MyPlayer.GetData(MyHABIV.SpectrumStartSample, MyHABIV.SpectrumSize, 1, Info, ref SpectrumData);
                         if (result.IsValid)
                         {
                             _IsFreshSpectrumNecessary = false;
                             IsSpectrumEvaluationPending = true;
-                            previousLastSample = MyHABIV.SpectrumStartSample;
+                            previousSpectrumStartSample = MyHABIV.SpectrumStartSample;
                             _IsFreshSpectrumAvailable = true;
                         }                        
                         else
@@ -221,7 +221,7 @@ namespace norleZo.Inputs
                             IsSpectrumEvaluationPending = false;
                             // Resetting the remembered start forces a fetch on the next call even
                             // if the window has not moved.
-                            previousLastSample = -1;
+                            previousSpectrumStartSample = -1;
                         }
                     }
                     sw.Stop();

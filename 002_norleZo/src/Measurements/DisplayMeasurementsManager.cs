@@ -21,7 +21,7 @@ namespace norleZo.Measurements
         /// for a value.
         /// </summary>
         [System.NonSerialized]
-        private const string sabiqaLahika = @"-888.888M";
+        private const string sampleValueText = @"-888.888M";
         [System.NonSerialized]
         private const char maxSizedChar = 'W';
         #endregion
@@ -69,11 +69,11 @@ namespace norleZo.Measurements
                 // only the sample text is measured.
                 if (maxSize == 0)
                 {
-                    MeasurementWidthComputer.Instance.NewSizeGetter(maxString + sabiqaLahika);
+                    MeasurementWidthComputer.Instance.NewSizeGetter(maxString + sampleValueText);
                 }
                 else
                 {
-                    MeasurementWidthComputer.Instance.NewSizeGetter(maxString + sabiqaLahika);
+                    MeasurementWidthComputer.Instance.NewSizeGetter(maxString + sampleValueText);
                 }
             }
         }

@@ -552,14 +552,14 @@ namespace norleZo.ScopeSettings
         private DispatcherTimer updateCursorValuesTimer;
 
         [NonSerialized]
-        double _Cursor1Timer;
+        double _Cursor1Time;
 
         public double Cursor1Time
         {
-            get { return _Cursor1Timer; }
+            get { return _Cursor1Time; }
             set
             {
-                _Cursor1Timer = value;
+                _Cursor1Time = value;
                 OnPropertyChanged();
             }
         }
