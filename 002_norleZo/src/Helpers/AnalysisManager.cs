@@ -858,17 +858,16 @@ namespace norleZo.Helpers
         {
             try
             {
-                // Despite the names, minPos means all values are positive and maxPos means all are
-                // negative. In either case the axis is extended to include zero, so bars always
+                // When all values share a sign, the axis is extended to include zero, so bars always
                 // grow from the zero line.
-                bool minPos = min > 0 && max > 0;
-                bool maxPos = min < 0 && max < 0;
-                bool minMax = min == 0 && max == 0;
-                if (maxPos)
+                bool minIsPositive = min > 0 && max > 0;
+                bool maxIsNegative = min < 0 && max < 0;
+                bool minAndMaxAreZero = min == 0 && max == 0;
+                if (maxIsNegative)
                     max = 0;
-                else if (minPos)
+                else if (minIsPositive)
                     min = 0;
-                else if (minMax)
+                else if (minAndMaxAreZero)
                 {
                     // All values zero would give a zero span, so a fixed window of ±0.5 is used
                     // instead.
@@ -1368,12 +1367,12 @@ namespace norleZo.Helpers
             }
 
             double ChannelYDisplayHeight = ranges.YOldMax - ranges.YOldMin;
-            double ChannelXDisplayHeight = (ranges.XOldMax - ranges.XOldMin);
+            double ChannelXDisplayWidth = (ranges.XOldMax - ranges.XOldMin);
             // The new X bounds are taken as fractions of the old visible width. Example: old X
             // 0..10 and new X 2..5 give xMin 0.2 and xMax 0.5. With lastMinSample 100 and
             // lastMaxSample 300, the new samples become 140..200.
-            double xMin = (ranges.XMin) / ChannelXDisplayHeight;
-            double xMax = (ranges.XMax) / ChannelXDisplayHeight;
+            double xMin = (ranges.XMin) / ChannelXDisplayWidth;
+            double xMax = (ranges.XMax) / ChannelXDisplayWidth;
             // Adding YOldMax shifts the Y bounds before they are divided by the old height. The
             // results are fractions that scale the last value window in the same way as the X
             // bounds.
@@ -1783,15 +1782,15 @@ namespace norleZo.Helpers
                 xDelta = 1f;
                 yDelta = 1f;
 
-                double pointOfClick = pressedLocation.Y - MyScope.DataView.Top;
+                double yHit = pressedLocation.Y - MyScope.DataView.Top;
                 // The click is converted to divisions from the centre, with up positive. It runs
                 // from -5 at the bottom to +5 at the top. Example: a click at a quarter of the
                 // height gives +2.5.
-                double clickValueY = (0.5f - pointOfClick / MyScope.DataView.Height) * 10;
+                double clickValueY = (0.5f - yHit / MyScope.DataView.Height) * 10;
 
-                double pointOfClickX = pressedLocation.X - MyScope.DataView.Left;
+                double xHit = pressedLocation.X - MyScope.DataView.Left;
                 // The click is converted to divisions from the left edge, from 0 to 10.
-                double clickValueX = pointOfClickX / MyScope.DataView.Width * 10;
+                double clickValueX = xHit / MyScope.DataView.Width * 10;
 
                 if (mouseRightPressed)
                 {
@@ -1851,11 +1850,11 @@ namespace norleZo.Helpers
                 xDelta = 1f;
                 yDelta = 1f;
 
-                double pointOfClick = pressedLocation.Y - MyScope.DataView.Top;
-                double clickValueY = (0.5f - pointOfClick / MyScope.DataView.Height) * 10;
+                double yHit = pressedLocation.Y - MyScope.DataView.Top;
+                double clickValueY = (0.5f - yHit / MyScope.DataView.Height) * 10;
 
-                double pointOfClickX = pressedLocation.X - MyScope.DataView.Left;
-                double clickValueX = pointOfClickX / MyScope.DataView.Width * 10;
+                double xHit = pressedLocation.X - MyScope.DataView.Left;
+                double clickValueX = xHit / MyScope.DataView.Width * 10;
 
                 if (mouseRightPressed)
                 {
