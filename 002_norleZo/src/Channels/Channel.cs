@@ -1499,9 +1499,9 @@ namespace norleZo.Channels
 
                 if (theXData != null && theXData.Length > 1)
                 {
-                    double dataRate = theXData[1] - theXData[0];
-                    double start = (p1 - theXData[0]) / dataRate;
-                    double stop = (p2 - theXData[0]) / dataRate;
+                    double sampleSpacing = theXData[1] - theXData[0];
+                    double start = (p1 - theXData[0]) / sampleSpacing;
+                    double stop = (p2 - theXData[0]) / sampleSpacing;
                     spatialCursorResults.GetCursorInfo(start, stop, mySpatialYCoupledData, 0);
                 }
             }

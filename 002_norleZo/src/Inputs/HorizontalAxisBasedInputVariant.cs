@@ -364,14 +364,14 @@ namespace norleZo.Inputs
             if (NoOfSamplesSpatialComputing < 0) NoOfSamplesSpatialComputing = 0;
 
             //  Horizontal Axis Points
-            double dataRateAfterDelay = (double)(1 / this.DataRateAfterSpatialExtrapolation);
+            double spatialPeriod = (double)(1 / this.DataRateAfterSpatialExtrapolation);
             // The array is reused when its size has not changed. This avoids a new allocation on
             // every pass.
             if(SpatialXData.Length != NoOfSamplesSpatialComputing) SpatialXData =new double[NoOfSamplesSpatialComputing];
             if(NoOfSamplesSpatialComputing > 0)
             {
                 SpatialXData[0] = (double)InitialTimeSpatialComputing;
-                for (int i = 1; i < NoOfSamplesSpatialComputing; i ++) SpatialXData[i] = SpatialXData[i - 1] + dataRateAfterDelay;
+                for (int i = 1; i < NoOfSamplesSpatialComputing; i ++) SpatialXData[i] = SpatialXData[i - 1] + spatialPeriod;
             }
         }
 

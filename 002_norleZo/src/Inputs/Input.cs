@@ -749,13 +749,13 @@ namespace norleZo.Inputs
                                     if (measurementManager.MyFreq.IsComputed)
                                     {
                                         double valueEnd = measurementManager.MyPeriod.MyValue;
-                                        double med = (valueStart + valueMiddle + valueEnd) / 3;
+                                        double average = (valueStart + valueMiddle + valueEnd) / 3;
                                         double filter = .9;
 
                                         // Accepts the estimate only when each of the three periods
                                         // is close to their mean, i.e. the period is stable across
                                         // the whole span; the largest of the three is returned.
-                                        if (med / valueStart > filter && med / valueMiddle > filter && med / valueEnd > filter)
+                                        if (average / valueStart > filter && average / valueMiddle > filter && average / valueEnd > filter)
                                         {
                                             double max = valueMiddle;
                                             if (valueStart > valueMiddle) max = valueStart;

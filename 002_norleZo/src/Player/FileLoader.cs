@@ -28,7 +28,7 @@ namespace norleZo.Player
         public ResultError OpenFile(string fileName)
         {
             var temp = new ResultError {Error = string.Empty, IsValid = false};
-            var compressed = true;
+            var allInMemory = true;
             try
             {
                 if (FileReader != null)
@@ -151,11 +151,11 @@ namespace norleZo.Player
                 {
                     if (t.MyDataReadMethodType == DataReadMethodType.FileRead)
                     {
-                        compressed = false;
+                        allInMemory = false;
                         break;
                     }
                 }
-                if (compressed)
+                if (allInMemory)
                     CloseLoadedFile();
             }
             else

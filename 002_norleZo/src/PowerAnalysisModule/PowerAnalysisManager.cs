@@ -65,10 +65,10 @@ namespace norleZo.PowerAnalysisModule
                                 if (index != -1)
                                 {
                                     // Store the data required for every input
-                                    var maxNoOfSamples = this.AcquireNewOrder(input.MyHABIV.DecimalSamplingRate,
+                                    var requiredOrder = this.AcquireNewOrder(input.MyHABIV.DecimalSamplingRate,
                                         (uint)this.MaxOrder);
                                     // For example, an order of 10 gives 2^10 = 1024 samples.
-                                    int caliberOfSamples = (int)Math.Pow(2, maxNoOfSamples);
+                                    int requiredSize = (int)Math.Pow(2, requiredOrder);
 
                                     powerComputerDataModel.PhaseInfo[index].Data =
                                         (input).CollectDataForAnalysis(currentTime);
