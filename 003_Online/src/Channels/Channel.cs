@@ -216,9 +216,9 @@ namespace Online.Channels
                         MyName = "OP 1";
                 }
 
-                MySpatialScope = new SpatialScope((Channel)this);
+                MySpatialScope = new SpatialScope(this);
 
-                MySpectralScope = new SpectrumScope((Channel)this);
+                MySpectralScope = new SpectrumScope(this);
 
                 // The spectrum scope is kept in this field even when MySpectralScope is cleared
                 // below, so multi-input operations can get it back and colours, limits and

@@ -92,9 +92,9 @@ namespace Online.Operations
             Operations = new ObservableCollection<string>();
             // The dropdown lists permitted symbols first, followed by permitted functions.
             for (int i = 0; i < AppConstants.MyPermittedSymbols.Count; i++)
-                Operations.Add((AppConstants.MyPermittedSymbols[i]).ToString());
+                Operations.Add(AppConstants.MyPermittedSymbols[i]);
             for (int i = 0; i < AppConstants.MyPermittedFuncs.Count; i++)
-                Operations.Add((AppConstants.MyPermittedFuncs[i]).ToString());
+                Operations.Add(AppConstants.MyPermittedFuncs[i]);
 
             InsertCmd = new DelegateCommandManual<object>(InsertCmd_Execute, InsertCmd_CanExecute);        
         }
