@@ -812,11 +812,7 @@ namespace Online.Channels
                         else
                             Task.Run(() =>
                             {
-                                // The values are copied into locals for the worker closure. The
-                                // candidate checked in UpdateNameRunInBack2 is this copied name.
-                                string tempName2 = name;
-                                bool isInternal2 = isInternal;
-                                UpdateNameRunOnAsync(tempName2, isInternal2);
+                                UpdateNameRunOnAsync(name, isInternal);
                             });
                     }
                 }

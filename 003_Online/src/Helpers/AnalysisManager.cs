@@ -494,18 +494,12 @@ namespace Online.Helpers
 
         void InitializeMeasurements()
         {
-            Freq f = new Freq() { MyUnit = "Hz", IsRequired = true };
-            MyFrequency = f;
-            Period p = new Period() { MyUnit = "s", IsRequired = true };
-            MyPeriod = p;
-            THD thd = new THD() { MyUnit = "%", IsRequired = true };
-            MyTHD = thd;
-            THDN thdn = new THDN() { MyUnit = "%", IsRequired = true };
-            MyTHDN = thdn;
-            SINAD sinad = new SINAD() { IsRequired = true };
-            MySINAD = sinad;
-            SNR snr = new SNR() { IsRequired = true };
-            MySNR = snr;
+            MyFrequency = new Freq() { MyUnit = "Hz", IsRequired = true };
+            MyPeriod = new Period() { MyUnit = "s", IsRequired = true };
+            MyTHD = new THD() { MyUnit = "%", IsRequired = true };
+            MyTHDN = new THDN() { MyUnit = "%", IsRequired = true };
+            MySINAD = new SINAD() { IsRequired = true };
+            MySNR = new SNR() { IsRequired = true };
 
             MyMeasurements = new ObservableCollection<Measurement>();
             MyMeasurements.Add(MyFrequency);

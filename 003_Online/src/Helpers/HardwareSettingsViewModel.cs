@@ -966,10 +966,9 @@ namespace Online.Helpers
             }
             else
             {
-                var deviceArray = availableDevices.ToArray();
                 // The lock is taken for the whole set in one call. A failure shows the service's
                 // error text.
-                ErrorInfo tempErrorInfo = proxy.LockDevices(deviceArray, PID);
+                ErrorInfo tempErrorInfo = proxy.LockDevices(availableDevices.ToArray(), PID);
                 if (!tempErrorInfo.IsNotFaulted)
                     UIResponseBasic.DisplayModalMessageSameThread(
                         new GeneralItems.Classes.WPFMessageBoxViewModel(

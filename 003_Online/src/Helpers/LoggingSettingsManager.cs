@@ -350,8 +350,7 @@ namespace Online.Helpers
             // selected rate is 333,333.33. The selected rate is never below 1.
             if (maxAllowedSamplingRate > 0)
             {
-                decimal temp = maxAllowedSamplingRate / (decimal)_MyRequiredSamplingRate;
-                int decimation = (int)Math.Round(temp);
+                int decimation = (int)Math.Round(maxAllowedSamplingRate / (decimal)_MyRequiredSamplingRate);
                 if (decimation < 1)
                     decimation = 1;
 
@@ -547,10 +546,8 @@ namespace Online.Helpers
                 // With no valid drive, the space warning is left as it was.
                 if (di != null)
                 {
-                    double d = di.TotalFreeSpace;
-
                     // The space shortage is only a warning and does not block logging.
-                    if (d > MyRequiredSpace)
+                    if (di.TotalFreeSpace > MyRequiredSpace)
                     {
                         if(MyWarnings.Contains(spaceWarning))
                             MyWarnings = MyWarnings.Replace(spaceWarning, string.Empty);
@@ -586,9 +583,7 @@ namespace Online.Helpers
 
         private void UpdateSpace()
         {
-            bool b = IsManualExit;
-
-            if (b)
+            if (IsManualExit)
                 MyRequiredSpace = 0;
             else
             {

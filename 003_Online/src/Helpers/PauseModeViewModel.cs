@@ -82,8 +82,7 @@ namespace Online.Helpers
 
                     try
                     {
-                        bool p = isPaused;
-                        if (p)
+                        if (isPaused)
                             ConvertToPauseModeAsync();
                         else 
                             ConvertToPlayModeAsync();

@@ -1047,8 +1047,7 @@ namespace Online.Inputs
 
         public bool CollectAutoSetSpatialDataY()
         {
-            bool result = true;
-            return result;
+            return true;
         }
         #endregion Auto Set
 

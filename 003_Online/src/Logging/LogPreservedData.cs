@@ -277,8 +277,7 @@ namespace Online.Logging
         public ResultError Inititalize(LoggingSettingsManager MySettings)
         {
             ResultError result = new ResultError();
-            MainViewModelMulti Main = Online.ApplicationWide.AppResources.MyMainViewModel;
-            ObservableCollection<Input> Inputs = Main.MyInputs;
+            ObservableCollection<Input> Inputs = Online.ApplicationWide.AppResources.MyMainViewModel.MyInputs;
             result.IsValid = false;
             result.Error = string.Empty;
             
