@@ -181,7 +181,7 @@ namespace norleZo.Autoset
             mainViewModel.MyOperationManager.CollectSpatialData();
 
             int itemCount = 0;
-            var divisionsAffected = new List<ChannelGroup>();
+            var groupsAffected = new List<ChannelGroup>();
             var gminValues = new List<double>();
             var gmaxValues = new List<double>();
             AppResources.MyMainViewModel.MyGroupingManager.IsTempGroupChanger = false;
@@ -208,10 +208,10 @@ namespace norleZo.Autoset
                         }
                         // min and max are merged per group, so every channel in a group shares one
                         // range covering all its members.
-                        int index = divisionsAffected.IndexOf(ch.MyChannelGroup);
+                        int index = groupsAffected.IndexOf(ch.MyChannelGroup);
                         if (index < 0)
                         {
-                            divisionsAffected.Add(ch.MyChannelGroup);
+                            groupsAffected.Add(ch.MyChannelGroup);
                             gminValues.Add(min);
                             gmaxValues.Add(max);
                         }
@@ -231,13 +231,13 @@ namespace norleZo.Autoset
             for (int i = 0; i < AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels.Count; i++)
             {
                 Channel ch = AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels[i];
-                int index = divisionsAffected.IndexOf(ch.MyChannelGroup);
+                int index = groupsAffected.IndexOf(ch.MyChannelGroup);
                 if (index >= 0)
                 {
                     ch.SetOscilloscopeAxisAccordingToAutoSet(gminValues[index], gmaxValues[index], noOfChannels, itemCount++);
                     gminValues.RemoveAt(index);
                     gmaxValues.RemoveAt(index);
-                    divisionsAffected.RemoveAt(index);
+                    groupsAffected.RemoveAt(index);
                 }
             }
             AppResources.MyMainViewModel.MyGroupingManager.IsTempGroupChanger = true;
@@ -251,7 +251,7 @@ namespace norleZo.Autoset
         {
             int itemCount = 0;
 
-            var divisionsAffected = new List<ChannelGroup>();
+            var groupsAffected = new List<ChannelGroup>();
             var minValues = new List<double>();
             var maxValues = new List<double>();
             AppResources.MyMainViewModel.MyGroupingManager.IsTempGroupChanger = false;
@@ -263,10 +263,10 @@ namespace norleZo.Autoset
                     double min, max;
                     if (ch.AutoSetSpectrum(out min, out max))
                     {
-                        int index = divisionsAffected.IndexOf(ch.MyChannelGroup);
+                        int index = groupsAffected.IndexOf(ch.MyChannelGroup);
                         if (index < 0)
                         {
-                            divisionsAffected.Add(ch.MyChannelGroup);
+                            groupsAffected.Add(ch.MyChannelGroup);
                             minValues.Add(min);
                             maxValues.Add(max);
                         }
@@ -283,13 +283,13 @@ namespace norleZo.Autoset
             for (int i = 0; i < AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels.Count; i++)
             {
                 Channel ch = AppResources.MyMainViewModel.MyChannelManager.ConnectedChannels[i];
-                int index = divisionsAffected.IndexOf(ch.MyChannelGroup);
+                int index = groupsAffected.IndexOf(ch.MyChannelGroup);
                 if (index >= 0)
                 {
                     ch.SetSpectrumAxisAccordingToAutoSet(minValues[index], maxValues[index], noOfChannels, itemCount++);
                     minValues.RemoveAt(index);
                     maxValues.RemoveAt(index);
-                    divisionsAffected.RemoveAt(index);
+                    groupsAffected.RemoveAt(index);
                 }
             }
             AppResources.MyMainViewModel.MyGroupingManager.IsTempGroupChanger = true;
@@ -341,7 +341,7 @@ namespace norleZo.Autoset
 
         private int FindNoOfOnFFTs()
         {
-            int numberOfOscillscopes = 0;
+            int numberOfFFTs = 0;
             List<ChannelGroup> channelsSet = new List<ChannelGroup>();
             for (int i = 0; i < mainViewModel.MyChannelManager.ConnectedChannels.Count; i++)
             {
@@ -351,11 +351,11 @@ namespace norleZo.Autoset
                     if (!channelsSet.Contains(channel.MyChannelGroup))
                     {
                         channelsSet.Add(channel.MyChannelGroup);
-                        numberOfOscillscopes++;
+                        numberOfFFTs++;
                     }
                 }
             }
-            return numberOfOscillscopes;
+            return numberOfFFTs;
         }
     }
 }

@@ -157,8 +157,8 @@ namespace norleZo.Helpers
             double totalExec = 0;
             double spectrumRetrieveTime = 0;
             double xPrepTime = 0;
-            double inputSpectrumManager = 0;
-            double operationSpectrumManager = 0;
+            double inputSpectrumTime = 0;
+            double operationSpectrumTime = 0;
             Stopwatch forWaiting = new Stopwatch();
             while (!AppFlagsAndLocks.IsAppClosing)
             {
@@ -192,12 +192,12 @@ namespace norleZo.Helpers
                                 sw.Start();
                                 AppResources.MyMainViewModel.MyInputManager.CollectSpectrumData();
                                 sw.Stop();
-                                inputSpectrumManager = sw.Elapsed.TotalMilliseconds;
+                                inputSpectrumTime = sw.Elapsed.TotalMilliseconds;
                                 sw.Reset();
                                 sw.Start();
                                 AppResources.MyMainViewModel.MyOperationManager.CollectSpectrumData();
                                 sw.Stop();
-                                operationSpectrumManager = sw.Elapsed.TotalMilliseconds;
+                                operationSpectrumTime = sw.Elapsed.TotalMilliseconds;
                                 sw.Reset();
                                 AppResources.MyMainViewModel.MyChannelManager.DisplayAllChannelsSpectrum();
 

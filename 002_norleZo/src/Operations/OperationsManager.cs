@@ -391,11 +391,11 @@ namespace norleZo.Operations
                             //split the FUNCTIONS(VARIABLE/constant) 
                             //and generate separate operations
                             string expressionRaw = NewOperation.MyExpression;
-                            List<string> functionCollection = new List<string>();
+                            List<string> inputNames = new List<string>();
                             for (int i = 0;
                                 i < AppResources.MyMainViewModel.MyInputManager.MyInputs.Count;
                                 i++)
-                                functionCollection.Add(AppResources.MyMainViewModel.MyInputManager.MyInputs[i].MyProperName);
+                                inputNames.Add(AppResources.MyMainViewModel.MyInputManager.MyInputs[i].MyProperName);
                             List<Operator> resolvedOperations = new List<Operator>();
                             string resolvedEquation = expressionRaw;
                             // The solver fills these by ref. They start empty, and the solver's
@@ -404,7 +404,7 @@ namespace norleZo.Operations
                             string msg = null;
                             if (EquationSolver.EquationSolver.Solve(ref resolvedEquation, ref resolvedOperations,
                                                             AppConstants.MyPermittedFuncs,
-                                                            AppConstants.MyPermittedSymbols, functionCollection,
+                                                            AppConstants.MyPermittedSymbols, inputNames,
                                                             ref dependecies, ref msg))
                             {
                                 // The operation and channel are created on the dispatcher thread

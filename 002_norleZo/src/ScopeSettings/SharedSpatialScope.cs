@@ -326,9 +326,9 @@ namespace norleZo.ScopeSettings
             // Rounds the minimum span down to its power of ten, then picks the start of the 1-2-5
             // ladder: for a data period of 0.003 s, minSeconds is 0.006, "6.0E-003" gives 10^-3,
             // and since 2 ms and 5 ms are both below 6 ms the index is 2.
-            decimal msFiveTwo = (decimal)Math.Pow(10, digits);
-            decimal msTwo = (msFiveTwo * 2);
-            decimal msFive = (msFiveTwo * 5);
+            decimal msOne = (decimal)Math.Pow(10, digits);
+            decimal msTwo = (msOne * 2);
+            decimal msFive = (msOne * 5);
             if (msFive < minSeconds)
                 one2FiveIndex = 2;
             else if (msTwo < minSeconds)
@@ -336,7 +336,7 @@ namespace norleZo.ScopeSettings
             else
                 one2FiveIndex = 0;
 
-            return (double)msFiveTwo;
+            return (double)msOne;
         }
 
         /// <summary>

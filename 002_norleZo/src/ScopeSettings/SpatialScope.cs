@@ -165,13 +165,13 @@ namespace norleZo.ScopeSettings
                             foundItem = true;
                             break;
                         }
-                        double mathed = (MyDivisions.MyItems[i] as DoublePrePostFormat).MyValue;
-                        if (mathed == MyDivision.MyValue)
+                        double itemValue = (MyDivisions.MyItems[i] as DoublePrePostFormat).MyValue;
+                        if (itemValue == MyDivision.MyValue)
                         {
                             closestIndex = i;
                             break;
                         }
-                        distance = Math.Abs(mathed - MyDivision.MyValue);
+                        distance = Math.Abs(itemValue - MyDivision.MyValue);
                         if (distance < closestDistance)
                         {
                             closestDistance = distance;

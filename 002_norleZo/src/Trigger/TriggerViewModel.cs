@@ -250,17 +250,17 @@ namespace norleZo.Trigger
       {
         // This flag is true when the input is already wrapped, so only inputs not yet wrapped are
         // added.
-        bool newChannel = false;
+        bool foundInList = false;
         for (int k = 1; k < myChannelWrappers.Count; k++)
         {
           if (myChannelWrappers[k].MyChannel == AppResources.MyMainViewModel.MyInputManager.MyInputs[j])
           {
-            newChannel = true;
+            foundInList = true;
             break;
           }
         }
 
-        if (!newChannel)
+        if (!foundInList)
         {
           TwoStateAndChannel newChannelWrap = new TwoStateAndChannel() { MyChannel = AppResources.MyMainViewModel.MyInputManager.MyInputs[j], IsSelected = false };
           myChannelWrappers.Add(newChannelWrap);
