@@ -29,6 +29,8 @@ namespace norleZo.Tests
             Assert.Equal("Probe", loader.Sources[1].Name);
             Assert.Equal(50000m, loader.Sources[0].SampleRateDecimal);
             Assert.Equal(1000.5m, loader.Sources[1].SampleRateDecimal);
+            // The coarse spectrum has 2^17 bins, so each is the rate divided by 2^17 wide.
+            Assert.Equal(50000.0 / 131072, loader.Sources[0].HzPerBin, 12);
             Assert.Equal(20, loader.Sources[0].MyRange);
             Assert.Equal(0.5, loader.Sources[1].MyDataMultiplier);
             Assert.Equal("V", loader.Sources[1].MyUnit);

@@ -103,9 +103,7 @@ namespace norleZo.Inputs
             CoarseOrder = (int)Math.Floor(Math.Log(maxSpectralSizeThatCanBeConsidered, 2));
             CoarseSize = (int)Math.Pow(2, CoarseOrder);
             CoarseHalfSize = CoarseSize / 2;
-            // This is size times rate, not size divided by rate, so these names do not mean bins
-            // per hertz here.
-            BinPerHz = (double)(CoarseSize * SampleRateDecimal);
+            BinPerHz = CoarseSize / SampleRateDouble;
             HzPerBin = 1 / BinPerHz;
 
             if (CoarseOrder < 15)

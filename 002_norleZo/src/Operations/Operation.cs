@@ -742,9 +742,6 @@ namespace norleZo.Operations
                 sourceInfo.Offset = 0;
                 // Decimal.MaxValue is a starting value, so the first input always replaces it.
                 sourceInfo.SampleRateDecimal = Decimal.MaxValue;
-                double min = double.MaxValue;
-                double max = 0;
-                double width = double.MaxValue;
                 for (int i = 0; i < AllInputs.Count; i++)
                 {
                     if (AllInputs[i].Info.IsAnalysisPossible == false) sourceInfo.IsAnalysisPossible = false;
@@ -768,7 +765,7 @@ namespace norleZo.Operations
 
                 Info = sourceInfo;
                 UpdateMinandMax();
-                MyInfo = new OperationInfo(max, width, min);
+                MyInfo = new OperationInfo(MyUsedMaxLimit, MyUsedMinLimit, MyUsedMinLimit);
 
                 // The flag is set before the variant is requested, so ReAssignSpectralScope and
                 // GetVariant both see the new value.

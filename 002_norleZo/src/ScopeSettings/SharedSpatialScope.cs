@@ -1422,7 +1422,7 @@ namespace norleZo.ScopeSettings
 
 
         /// <summary>
-        /// The axis runs from -half span to the full span; cursor values are flagged for refresh
+        /// The axis runs from -half span to +half span; cursor values are flagged for refresh
         /// because the axis changed.
         /// </summary>
         void ValidateXAxisMaxRunOnUI()
@@ -1434,7 +1434,7 @@ namespace norleZo.ScopeSettings
                 maxXValue = halfTimeSpan;
                 myXAxis.Min.Value = -halfTimeSpan;
                 myXAxis.Min.DataValue = myXAxis.Min.Value;
-                myXAxis.Max.Value = HalfTimeSpan_Double * 2;
+                myXAxis.Max.Value = halfTimeSpan;
                 myXAxis.Max.DataValue = myXAxis.Max.Value;
                 _UpdateRequirementForCursors.Value = true;
             }

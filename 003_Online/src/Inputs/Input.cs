@@ -953,8 +953,8 @@ namespace Online.Inputs
 
         public override void BulkValidateRunInBack()
         {
-            // Validating always marks the buffered channel active before buffers are sized.
-            IsActivatedBuffered = true;
+            // The buffered activation state follows IsActivated before buffers are sized.
+            IsActivatedBuffered = IsActivated;
             base.BulkValidateRunInBack();
             int tempDataSize = (int)Math.Floor(500000.0/ MyHABIV.DoubleSamplingRate);
             tempDataSize = 1;

@@ -576,14 +576,11 @@ namespace Online.Operations
             {
                 GlobalToLocalIndex = globalToLocalIndex;
                 LocalToGlobalIndex = localToGlobalIndex;
-                double MinLimit = double.MaxValue;
-                double MaxLimit = 0;
-                double MinUsedLimit = double.MaxValue;
                 UpdateMinandMax();
 
-                // OperationInfo is built from the local values declared just above, not from the
-                // limits that UpdateMinandMax computes.
-                myDevResources.MyInfo = new OperationInfo(MaxLimit, MinUsedLimit, MinLimit);
+                // OperationInfo is built from the limits that UpdateMinandMax computes from the
+                // inputs; the smallest limit is also the trigger tolerance.
+                myDevResources.MyInfo = new OperationInfo(MyUsedMaxLimit, MyUsedMinLimit, MyUsedMinLimit);
                 IsSingleInputVariant = isSingleInputVariant;
                 // The variant lookup runs after IsSingleInputVariant is set, because that setter
                 // re-scopes the spectral buffers first.
