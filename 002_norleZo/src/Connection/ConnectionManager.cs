@@ -524,7 +524,7 @@ namespace norleZo.Connection
             bool IsReaderPresent = mainViewModel.MyPlayer.Loader.FileReader != null;
             try
             {
-                IFormatter formatter = new BinaryFormatter();
+                IFormatter formatter = new BinaryFormatter { Binder = new Serialization.ViewerFileSettingsBinder() };
                 Serialization.ViewerFileSettingsSerializer ViewerFileSerializer;
 
                 if (IsReaderPresent)
