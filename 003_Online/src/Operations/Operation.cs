@@ -1014,14 +1014,15 @@ namespace Online.Operations
         }
 
         /// <summary>
-        /// Recomputes the spatial result at the first input's buffer length before the base class
+        /// Recomputes the spatial result at the input variant's marker length before the base class
         /// derives the plot range. On failure it falls back to a range of 0 to 1 and returns false.
         /// </summary>
         public override bool AutoSetOscilloscope(out double min, out double max)
         {
             try
             {
-                int ArraySize = AllInputs[0].SpatialDataY.Length;
+                MyInputVariant.ComputeSpatialEvaluation();
+                int ArraySize = MyInputVariant.SpatialHorizontalMarkers.Length;
                 SpatialDataY = new double[ArraySize];
                 // Scratch slots are allocated only for this computation and emptied again before
                 // the base scaling call.
