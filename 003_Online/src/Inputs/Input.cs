@@ -588,6 +588,7 @@ namespace Online.Inputs
                                     }
                                 }
                                 finalIndex = cnt;
+                                cnt = BelowTriggerLevelIdx;
                                 // Interpolates linearly between sample cnt and cnt + 1 to get the
                                 // fractional crossing. Example: level 1.0 between samples 0.5 and
                                 // 1.5 gives 0.5. Equal neighbours would divide by zero, so 0.5 is
@@ -650,6 +651,7 @@ namespace Online.Inputs
                                     }
                                 }
                                 finalIndex = cnt;
+                                cnt = AboveTriggerLevelIdx;
                                 double exactTriggerLocation = ((SpatialHistory[cnt + 1 & mask] == SpatialHistory[cnt & mask] ? 0.5 : (myLevel - SpatialHistory[cnt & mask]) / (SpatialHistory[cnt + 1 & mask] - SpatialHistory[cnt & mask])) + AboveTriggerLevelIdx);
 
                                 decimal tempExactTriggerIndex = (decimal)exactTriggerLocation - startIndex + maxSpatialRefIndex;
